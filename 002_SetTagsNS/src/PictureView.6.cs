@@ -30,8 +30,7 @@ namespace SetTagsNS
                 sSrcPath = System.IO.Path.GetDirectoryName(sFile);
 
                 string sName = System.IO.Path.GetFileName(sFile);
-                Type shell = Type.GetTypeFromProgID("Shell.Application");
-                dynamic folder = Activator.CreateInstance(shell);
+                dynamic folder = new Shell32.Shell();
                 var items = folder.NameSpace(sSrcPath);
                 var o = items.ParseName(sName);
 

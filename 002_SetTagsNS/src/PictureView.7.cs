@@ -190,8 +190,7 @@ namespace SetTagsNS
             string dir = Path.GetDirectoryName(strFileName);
             string file = Path.GetFileName(strFileName);
 
-            Type shellAppType = Type.GetTypeFromProgID("Shell.Application");
-            dynamic shell = Activator.CreateInstance(shellAppType);
+            dynamic shell = new Shell32.Shell();
             dynamic directory = shell.NameSpace(dir);
             dynamic folderitem = directory.ParseName(file);
 

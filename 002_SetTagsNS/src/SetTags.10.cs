@@ -94,8 +94,7 @@ namespace SetTagsNS
                                     // A new shell object is created for every shortcut; any
                                     // failure here is logged and only that file is skipped, so one
                                     // broken link does not stop the export.
-                                    Type shellAppType = Type.GetTypeFromProgID("Shell.Application");
-                                    dynamic shell = Activator.CreateInstance(shellAppType);
+                                    dynamic shell = new Shell32.Shell();
                                     dynamic folder = shell.NameSpace(dPath);
                                     dynamic folderItem = folder.ParseName(fPath);
                                     // If the shortcut cannot be parsed, sFile keeps the value from

@@ -48,8 +48,7 @@ namespace SetTagsNS
                                 {
                                     string path = f.DirectoryName;
                                     string file = f.Name;
-                                    Type shell = Type.GetTypeFromProgID("Shell.Application");
-                                    dynamic folder = Activator.CreateInstance(shell);
+                                    dynamic folder = new Shell32.Shell();
                                     dynamic folderitem = folder.NameSpace(path).ParseName(file);
                                     if (folderitem != null)
                                     {

@@ -47,8 +47,7 @@ namespace SetTagsNS
 							{
 								string Folder = Path.GetDirectoryName(sShortcut);
 								string File = Path.GetFileName(sShortcut);
-								Type tyShell = Type.GetTypeFromProgID("Shell.Application");
-								dynamic shellApplication = Activator.CreateInstance(tyShell);
+								dynamic shellApplication = new Shell32.Shell();
 								dynamic objFolder = shellApplication.NameSpace(Folder);
 								dynamic objFolderItem = objFolder.ParseName(File);
 

@@ -86,8 +86,7 @@ namespace SetTagsNS
                     }
 
                 Cursor.Current = Cursors.WaitCursor;
-                Type shellAppType = Type.GetTypeFromProgID("Shell.Application");
-                Shell = Activator.CreateInstance(shellAppType);
+                Shell = new Shell32.Shell();
                 foreach (string sFile in Directory.EnumerateFiles(GetFacetFolder(), "*.lnk", SearchOption.AllDirectories))
                 {
                     var Shell16 = Shell.NameSpace(Path.GetDirectoryName(sFile));
@@ -156,9 +155,9 @@ namespace SetTagsNS
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
-                // Outlook is created from its CLSID; the MAPI namespace obtained from it looks up
+                // The MAPI namespace obtained from Outlook looks up
                 // each stored OutlookEntryID.
-                var oApp = (Microsoft.Office.Interop.Outlook.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046")));  //Class type
+                var oApp = new Microsoft.Office.Interop.Outlook.Application();  //Class type
                 NameSpace outlookNs = oApp.GetNamespace("MAPI");
                 var lstMailIDtoDelete = new List<int>();
                 string strError = "";
