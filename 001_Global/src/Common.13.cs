@@ -98,7 +98,14 @@ namespace Global
             CaptionInImage,
             MediaPlayer,
             PictureBox,
-            PhotosApp
+            PhotosApp,
+            Checked,
+            Tagged,
+            Image,
+            Video,
+            ImageFile,
+            VideoFile,
+            FileSharingError
         }
 
         public enum FolderOrder

@@ -1,13 +1,7 @@
 using System;
 using System.Windows.Forms;
-using IFilterTextReader;
 using System.Data.SqlClient;
 using System.Data;
-using iTextSharp;
-using iTextSharp.text;
-using iTextSharp.text.pdf;
-using iTextSharp.text.xml.xmp;
-using iTextSharp.text.pdf.parser;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Net.NetworkInformation;
 using VistaDB.Provider;

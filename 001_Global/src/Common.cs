@@ -10,17 +10,14 @@ using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using System.Security.Cryptography;
-using VistaDB.Engine.Internal;
 using VistaDB;
 using System.Configuration;
 using log4net;
-using Scan;
 using VistaDB.DDA;
 using VistaDB.Provider;
 using System.Net;
 using SearchAPILib;
 using Outlook = Microsoft.Office.Interop.Outlook;
-using System.Deployment.Application;
 using System.Security.Principal;
 
 namespace Global
@@ -495,6 +492,20 @@ namespace Global
                     return CheckFileExtPictureBox(sExt);
                 case Common.FileStatus.MediaPlayer:
                     return CheckFileExtMediaPlayer(sExt);
+                case Common.FileStatus.Image:
+                    return CheckFileExtPictureBox(sExt);
+                case Common.FileStatus.Video:
+                    return CheckFileExtMediaPlayer(sExt);
+                case Common.FileStatus.ImageFile:
+                    return File.Exists(sPath) && CheckFileExtPictureBox(sExt);
+                case Common.FileStatus.VideoFile:
+                    return File.Exists(sPath) && CheckFileExtMediaPlayer(sExt);
+                case Common.FileStatus.Checked:     // an existing file whose caption can be read and edited
+                    return File.Exists(sPath) && (CheckFileStatus(sPath, Common.FileStatus.CaptionInImage) || (!IsSetTags() && IsCaptionableVideo(sExt)));
+                case Common.FileStatus.Tagged:      // an existing file that can take tags (SetTags) or captions
+                    return File.Exists(sPath) && CheckFileStatus(sPath, IsSetTags() ? Common.FileStatus.InternalViewable : Common.FileStatus.Captionable);
+                case Common.FileStatus.FileSharingError:
+                    return File.Exists(sPath) && IsFileLocked(sPath, false);
             }
             return false;
         }
