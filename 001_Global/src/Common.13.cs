@@ -162,7 +162,7 @@ namespace Global
         public static bool PowerPointDoc = false;
         public static string sOutlookEntryID = "";
         public static bool bStopIndexing = false;
-        public static Microsoft.Win32.RegistryKey SoftwareKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software", true);
+        public static Microsoft.Win32.RegistryKey SoftwareKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software");
         /// <summary>
         /// Both keys are opened when the class first loads. CreateSubKey opens the key if it
         /// already exists and creates it if not, and it is opened writable.

@@ -477,7 +477,7 @@ namespace Global
                 {
                     // No args into program, used for licence
                 }
-                    RegistryKey rsw = Registry.CurrentUser.OpenSubKey(@"Software\Classes",true);
+                    RegistryKey rsw = Registry.CurrentUser.CreateSubKey(@"Software\Classes");
                 // The marker is created before the key is saved, so a later call finds it and
                 // refuses a second demo.
                 RegistryKey rk = rsw.CreateSubKey(DemoLicEntry);

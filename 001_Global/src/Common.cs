@@ -268,7 +268,9 @@ namespace Global
         public static string AssocQueryString(AssocStr association, string extension)
         {
             uint length = 0;
-            uint ret = AssocQueryString(AssocF.None, association, extension, null, null, ref length);
+            uint ret;
+            try { ret = AssocQueryString(AssocF.None, association, extension, null, null, ref length); }
+            catch (DllNotFoundException) { return ""; }     // no shell file associations on this platform
             if (ret != 1) throw new InvalidOperationException("Could not determine associated string");
             var sb = new StringBuilder((int) length); // (length-1) will probably work too as the marshaller adds null termination
             ret = AssocQueryString(AssocF.None, association, extension, null, sb, ref length);
@@ -279,12 +281,12 @@ namespace Global
         {
             // https://stackoverflow.com/questions/1209847/how-to-tell-what-version-of-windows-without-vanity-edition-name
             RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
-            string productName = (string)regKey.GetValue("ProductName");
+            string productName = (string)regKey?.GetValue("ProductName") ?? "";
             return productName;
         }
         public static string GetTempPath()
         {
-            string path = System.Environment.GetEnvironmentVariable("TEMP");
+            string path = System.Environment.GetEnvironmentVariable("TEMP") ?? Path.GetTempPath();
             if (!path.EndsWith(@"\")) path += @"\";
             return path;
         }
