@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
 namespace VistaDB.Provider
@@ -36,34 +37,74 @@ namespace VistaDB.Provider
         public override void Prepare() { }
         protected override DbParameter CreateDbParameter() { return new VistaDBParameter(); }
 
-        /// <summary>The SQLite commands for this command's text, parameters bound; all but the
-        /// last one are run here.</summary>
+        /// <summary>Runs every SQLite statement of this command's text but the last, each
+        /// statement of the engine's SQL translated just before it runs, and gives the last one
+        /// with its parameters bound.</summary>
         private SqliteCommand RunAllButLast(out int changes)
         {
             if (Connection == null || Connection.State != ConnectionState.Open)
                 throw new InvalidOperationException("The connection is not open.");
-            List<string> statements = SqlDialect.Translate(CommandText, Connection.Inner);
             changes = 0;
-            for (int i = 0; ; i++)
+            List<string> batch = SqlDialect.Split(CommandText);
+            if (batch.Count == 0) batch.Add("SELECT 0 WHERE 0");
+            for (int b = 0; ; b++)
             {
-                var cmd = new SqliteCommand(statements[i], Connection.Inner);
-                cmd.CommandTimeout = CommandTimeout;
-                foreach (VistaDBParameter p in parameters)
+                List<string> statements = SqlDialect.Translate(batch[b], Connection.Inner);
+                bool group = statements.Count > 1;
+                if (group) statements.Insert(0, "SAVEPOINT vistadb");
+                try
                 {
-                    string name = p.ParameterName.StartsWith("@") ? p.ParameterName : "@" + p.ParameterName;
-                    if (statements[i].IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0)
-                        cmd.Parameters.Add(new SqliteParameter(name, p.Value ?? DBNull.Value));
+                    for (int i = 0; i < statements.Count; i++)
+                    {
+                        SqliteCommand cmd = Bind(statements[i]);
+                        if (!group && b == batch.Count - 1) return cmd;
+                        using (cmd)
+                        {
+                            int n = cmd.ExecuteNonQuery();
+                            if (!group && IsDml(statements[i])) changes += Math.Max(0, n);
+                        }
+                    }
+                    if (group) Bind("RELEASE vistadb").ExecuteNonQuery();
                 }
-                if (i == statements.Count - 1) return cmd;
-                using (cmd) changes += Math.Max(0, cmd.ExecuteNonQuery());
+                catch
+                {
+                    if (group)
+                        try { Bind("ROLLBACK TO vistadb; RELEASE vistadb").ExecuteNonQuery(); }
+                        catch (SqliteException) { }
+                    throw;
+                }
+                if (b == batch.Count - 1) return Bind("SELECT 0 WHERE 0");
             }
+        }
+
+        /// <summary>Whether a statement changes rows (SQLite keeps the last count across others).</summary>
+        private static bool IsDml(string statement)
+        {
+            return Regex.IsMatch(statement, @"^\s*(INSERT|UPDATE|DELETE)\b", RegexOptions.IgnoreCase);
+        }
+
+        /// <summary>An SQLite command for one statement, with the parameters that it names.</summary>
+        private SqliteCommand Bind(string statement)
+        {
+            var cmd = new SqliteCommand(statement, Connection.Inner);
+            cmd.CommandTimeout = CommandTimeout;
+            foreach (VistaDBParameter p in parameters)
+            {
+                string name = p.ParameterName.StartsWith("@") ? p.ParameterName : "@" + p.ParameterName;
+                if (Regex.IsMatch(statement, Regex.Escape(name) + @"\b", RegexOptions.IgnoreCase))
+                    cmd.Parameters.Add(new SqliteParameter(name, p.Value ?? DBNull.Value));
+            }
+            return cmd;
         }
 
         public override int ExecuteNonQuery()
         {
             int changes;
             using (SqliteCommand last = RunAllButLast(out changes))
-                return changes + Math.Max(0, last.ExecuteNonQuery());
+            {
+                int n = last.ExecuteNonQuery();
+                return changes + (IsDml(last.CommandText) ? Math.Max(0, n) : 0);
+            }
         }
 
         public override object ExecuteScalar()

@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using Mono.Data.Sqlite;
 
 namespace VistaDB.Provider
@@ -33,7 +34,13 @@ namespace VistaDB.Provider
 
         public override object GetValue(int ordinal)
         {
-            object v = inner.GetValue(ordinal);
+            object v;
+            try { v = inner.GetValue(ordinal); }
+            catch (FormatException) when (inner.GetFieldType(ordinal) == typeof(DateTime))
+            {
+                // A date written as text in the local format rather than the ISO one.
+                v = DateTime.Parse(inner.GetString(ordinal), CultureInfo.CurrentCulture);
+            }
             return v is long && AsInt32(ordinal) ? (object)Convert.ToInt32(v) : v;
         }
 
