@@ -38,7 +38,7 @@ namespace SetTagsNS
         /// Async void: the caller cannot await this, so the outcome is only reported through the
         /// shared title, error message and finished flag.
         /// </summary>
-        async void DoCaption(string imageFilePath)
+        internal async void DoCaption(string imageFilePath)
         {
             try
             {
@@ -48,7 +48,8 @@ namespace SetTagsNS
                 var client = new HttpClient();
                 client.DefaultRequestHeaders.Add("Ocp-Apim-Subscription-Key", subscriptionKey);
                 string requestParameters = "visualFeatures=Description&language=en";
-                string uri = "https://australiaeast.api.cognitive.microsoft.com/vision/v1.0/analyze?" + requestParameters;
+                // The registry value VisionURL, when set, stands in for the service's base address.
+                string uri = (Global.Common.AppNameKey.GetValue("VisionURL") as string ?? uriBase) + "/analyze?" + requestParameters;
 
                 HttpResponseMessage response;
 

@@ -175,7 +175,7 @@ namespace SetTagsNS
             {
                 using (MagickImage image = new MagickImage(str))
                 {
-                    ExifProfile exifProfile = image.GetExifProfile();
+                    ExifProfile exifProfile = (ExifProfile)image.GetExifProfile();
                     // An image with no EXIF data gets an empty profile, so null means only that
                     // the image could not be read.
                     if (exifProfile == null)
@@ -205,7 +205,7 @@ namespace SetTagsNS
                     return true;
                 using (MagickImage image = new MagickImage(sFileIn))
                 {
-                    image.AddProfile(ExifProfile1);
+                    image.SetProfile(ExifProfile1);
                     image.Write(sFileOut);
                 }
                 return false;
