@@ -17,6 +17,15 @@ namespace Global
     public static partial class Common
     {
         /// <summary>
+        /// Base address of the geocoding service: the registry value GeocodeURL when set, else
+        /// Google's.
+        /// </summary>
+        public static string GeocodeURL()
+        {
+            return AppNameKey.GetValue("GeocodeURL") as string ?? "https://maps.googleapis.com";
+        }
+
+        /// <summary>
         /// Returns the formatted address of the first geocoding result, or "" when the request
         /// fails, the status is not OK or there are no results. Callers cannot tell these cases
         /// apart except through the error log.
@@ -27,7 +36,7 @@ namespace Global
             {
                 // The coordinate is appended to the query string exactly as given, so it must
                 // already be in the form the latlng parameter expects.
-                string url = "https://maps.googleapis.com/maps/api/geocode/xml?latlng=" + coordinate
+                string url = GeocodeURL() + "/maps/api/geocode/xml?latlng=" + coordinate
                 + "&sensor=false&key=YOUR_API_KEY";
                 var xmldoc = new XmlDocument();
                 xmldoc.Load(url);

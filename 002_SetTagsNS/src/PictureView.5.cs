@@ -420,7 +420,7 @@ namespace SetTagsNS
                     {
                         // If the geolocation host cannot be reached, the option falls back to
                         // Folder for good and the batch does not start.
-                        if (!SetTags.PingHost("maps.google.apis.com"))
+                        if (!SetTags.PingHost(new Uri(Common.GeocodeURL()).Host))
                         {
                             Common.SetConfig(Common.sEnv, "rbCaptionLocation", "False");
                             Common.SetConfig(Common.sEnv, "rbCaptionFolder", "True");
@@ -450,7 +450,7 @@ namespace SetTagsNS
                 if (Common.GetConfig(Common.sEnv, "rbSubCaptionFile") == "True") sMultiLine = Path.GetFileNameWithoutExtension(LocalFilesToShow[iSeq]);
                 if (Common.GetConfig(Common.sEnv, "rbSubCaptionLocation") == "True")
                 {
-                    if (!SetTags.PingHost("maps.google.apis.com"))
+                    if (!SetTags.PingHost(new Uri(Common.GeocodeURL()).Host))
                     {
                         Common.SetConfig(Common.sEnv, "rbSubCaptionLocation", "False");
                         Common.SetConfig(Common.sEnv, "rbSubCaptionFolder", "True");
@@ -476,7 +476,7 @@ namespace SetTagsNS
                 }
                 if (Common.GetConfig(Common.sEnv, "rbSubCaptionLocation") == "True" && !Common.IsCaptionableVideo(LocalFilesToShow[iSeq]))
                 {
-                    if (!SetTags.PingHost("maps.google.apis.com"))
+                    if (!SetTags.PingHost(new Uri(Common.GeocodeURL()).Host))
                     {
                         Common.SetConfig(Common.sEnv, "rbSubCaptionLocation", "False");
                         Common.SetConfig(Common.sEnv, "rbSubCaptionFolder", "True");

@@ -286,7 +286,7 @@ namespace SetTagsNS
 		{
 			try
 			{
-				string url = string.Format("https://maps.googleapis.com/maps/api/geocode/xml?latlng=" + coordinate + "&sensor=false&key=YOUR_API_KEY");
+				string url = string.Format(GeocodeURL() + "/maps/api/geocode/xml?latlng=" + coordinate + "&sensor=false&key=YOUR_API_KEY");
 				XmlDocument xmlDocLocation = new XmlDocument();
 				xmlDocLocation.Load(url);
 				string status = xmlDocLocation.SelectSingleNode("GeocodeResponse/status").InnerText;
@@ -492,7 +492,7 @@ namespace SetTagsNS
 				// reverted when the geocoding host does not answer a ping.
 				if (chkListTags.Items[e.Index].ToString() == AutoLocationTag)
 				{
-					if (!PingHost("maps.google.apis.com"))
+					if (!PingHost(new Uri(GeocodeURL()).Host))
 					{
 						e.NewValue = e.CurrentValue;
 						Cursor.Current = Cursors.Default;
