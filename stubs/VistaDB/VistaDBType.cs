@@ -6,6 +6,9 @@ namespace VistaDB
         BigInt,
         Bit,
         NVarChar,
-        UniqueIdentifier
+        UniqueIdentifier,
+        Int,
+        DateTime,
+        VarBinary
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using VistaDB.DDA;
 
 namespace VistaDB.Web.AspNetTables
@@ -35,6 +36,30 @@ namespace VistaDB.Web.AspNetTables
         public static string TableName
         {
             get { return TABLE_NAME; }
+        }
+
+        /// <summary>
+        /// Creates the applications table, or opens it when it exists.
+        /// </summary>
+        public static IVistaDBTable CreateTable(IVistaDBDatabase db)
+        {
+            if(!db.GetTableNames().Contains(TABLE_NAME)) {
+                using(IVistaDBTableSchema schema = db.NewTable(TABLE_NAME)) {
+                    schema.AddColumn(ID, VistaDBType.BigInt);                 schema.DefineIdentity(ID);
+                    schema.AddColumn(UID, VistaDBType.UniqueIdentifier);      schema.DefineColumnAttributes(UID, false, false, false, false, null, "Application ID");
+                    schema.AddColumn(NAME, VistaDBType.NVarChar);             schema.DefineColumnAttributes(NAME, false, false, false, false, null, "Application name");
+                    schema.AddColumn(LNAME, VistaDBType.NVarChar);            schema.DefineColumnAttributes(LNAME, false, false, false, false, null, "Lowered application name");
+                    schema.AddColumn(DESCRIPTION, VistaDBType.NVarChar);
+
+                    schema.DefineIndex(KEY, ID, true, true);
+                    schema.DefineIndex(UNIQUE_UID, UID, false, true);
+                    schema.DefineIndex(FIND_BY_LNAME, LNAME, false, true);
+
+                    return db.CreateTable(schema, false, false);
+                }
+            }
+
+            return GetTable(false, db);
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Web;
 using System.Configuration.Provider;
 using System.Web.Management;
@@ -59,6 +60,44 @@ namespace VistaDB.Web.AspNetTables
         public static string TableName
         {
             get { return TABLE_NAME; }
+        }
+
+        /// <summary>
+        /// Creates the membership table, or opens it when it exists. The applications and users
+        /// tables must exist.
+        /// </summary>
+        public static IVistaDBTable CreateTable(IVistaDBDatabase db)
+        {
+            if(!db.GetTableNames().Contains(TABLE_NAME)) {
+                using(IVistaDBTableSchema schema = db.NewTable(TABLE_NAME)) {
+                    foreach(string column in new[] { USER_ID, APP_ID })
+                        schema.AddColumn(column, VistaDBType.BigInt);
+                    foreach(string column in new[] { USER_UID, APP_UID })
+                        schema.AddColumn(column, VistaDBType.UniqueIdentifier);
+                    foreach(string column in new[] { PASSWORD, PWD_SALT, MOBILE_PIN, EMAIL, LEMAIL, PWD_QUESTION, PWD_ANSWER, COMMENT })
+                        schema.AddColumn(column, VistaDBType.NVarChar);
+                    foreach(string column in new[] { PWD_FORMAT, FAILED_PWD_COUNT, FAILED_ANS_COUNT })
+                        schema.AddColumn(column, VistaDBType.Int);
+                    foreach(string column in new[] { APPROVED, LOCKED })
+                        schema.AddColumn(column, VistaDBType.Bit);
+                    foreach(string column in new[] { CREATED, LASTLOGIN, PWD_CHANGED, LAST_LOCKOUT, FAILED_PWD_START, FAILED_ANS_START })
+                        schema.AddColumn(column, VistaDBType.DateTime);
+                    foreach(string column in new[] { USER_ID, APP_ID, USER_UID, APP_UID, PASSWORD, PWD_FORMAT, APPROVED, LOCKED, CREATED, FAILED_PWD_COUNT, FAILED_ANS_COUNT })
+                        schema.DefineColumnAttributes(column, false, false, false, false, null, column);
+
+                    schema.DefineIndex(KEY, USER_ID + ";" + APP_ID, true, true);
+                    schema.DefineIndex(UNIQUE_UID, USER_UID + ";" + APP_UID, false, true);
+                    schema.DefineIndex(FIND_BY_LEMAIL, LEMAIL + ";" + APP_ID, false, false);
+
+                    // Removing a user or an application removes its membership.
+                    IVistaDBTable table = db.CreateTable(schema, false, false);
+                    table.CreateForeignKey(FKEY_APPS, APP_ID, AspNetApplications.TableName, VistaDBReferentialIntegrity.Cascade, VistaDBReferentialIntegrity.Cascade, null);
+                    table.CreateForeignKey(FKEY_USERS, USER_ID, AspNetUsers.TableName, VistaDBReferentialIntegrity.Cascade, VistaDBReferentialIntegrity.Cascade, null);
+                    return table;
+                }
+            }
+
+            return GetTable(false, db);
         }
 
         /// <summary>

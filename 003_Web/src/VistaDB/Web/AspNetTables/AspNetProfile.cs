@@ -36,6 +36,36 @@ namespace VistaDB.Web.AspNetTables
 
     #region table operations
     /// <summary>
+    /// Create the profile table, or open it when it exists. The users table must exist.
+    /// </summary>
+    public static IVistaDBTable CreateTable(IVistaDBDatabase db)
+    {
+      if (!db.GetTableNames().Contains(TABLE_NAME))
+      {
+        using (IVistaDBTableSchema schema = db.NewTable(TABLE_NAME))
+        {
+          const bool NOT_NULL = false;
+
+          schema.AddColumn(USER_ID, VistaDBType.BigInt); schema.DefineColumnAttributes(USER_ID, NOT_NULL, false, false, false, null, "User ID (row binding)");
+          schema.AddColumn(USER_UID, VistaDBType.UniqueIdentifier); schema.DefineColumnAttributes(USER_UID, NOT_NULL, false, false, false, null, "User ID");
+          schema.AddColumn(NAME, VistaDBType.NVarChar); schema.DefineColumnAttributes(NAME, NOT_NULL, false, false, false, null, "Property name");
+          schema.AddColumn(VALUE, VistaDBType.NVarChar);
+          schema.AddColumn(BINARY, VistaDBType.VarBinary);
+          schema.AddColumn(LAST_UPDATE, VistaDBType.DateTime); schema.DefineColumnAttributes(LAST_UPDATE, NOT_NULL, false, false, false, null, "Last update (UTC)");
+
+          schema.DefineIndex(KEY, USER_ID + ";" + NAME, true, true);
+          schema.DefineIndex(UNIQUE_UID, USER_UID + ";" + NAME, false, true);
+
+          // Removing a user removes its profile rows.
+          IVistaDBTable table = db.CreateTable(schema, false, false);
+          table.CreateForeignKey(FKEY_USERS, USER_ID, AspNetUsers.TableName, VistaDBReferentialIntegrity.Cascade, VistaDBReferentialIntegrity.Cascade, null);
+          return table;
+        }
+      }
+      return GetTable(false, db);
+    }
+
+    /// <summary>
     /// Open a table.
     /// </summary>
     /// <param name="readOnly">True if read-only, otherwise false.</param>

@@ -43,6 +43,37 @@ namespace VistaDB.Web.AspNetTables
     #endregion
     #region table operations
     /// <summary>
+    /// Create the roles table, or open it when it exists. The applications table must exist.
+    /// </summary>
+    public static IVistaDBTable CreateTable(IVistaDBDatabase db)
+    {
+      if (!db.GetTableNames().Contains(TABLE_NAME))
+      {
+        using (IVistaDBTableSchema schema = db.NewTable(TABLE_NAME))
+        {
+          const bool NOT_NULL = false;
+
+          schema.AddColumn(ID, VistaDBType.BigInt); schema.DefineIdentity(ID);
+          schema.AddColumn(UID, VistaDBType.UniqueIdentifier); schema.DefineColumnAttributes(UID, NOT_NULL, false, false, false, null, "Role ID");
+          schema.AddColumn(APP_ID, VistaDBType.BigInt); schema.DefineColumnAttributes(APP_ID, NOT_NULL, false, false, false, null, "Application ID (row binding)");
+          schema.AddColumn(APP_UID, VistaDBType.UniqueIdentifier); schema.DefineColumnAttributes(APP_UID, NOT_NULL, false, false, false, null, "Application ID");
+          schema.AddColumn(NAME, VistaDBType.NVarChar); schema.DefineColumnAttributes(NAME, NOT_NULL, false, false, false, null, "Role name");
+          schema.AddColumn(LNAME, VistaDBType.NVarChar); schema.DefineColumnAttributes(LNAME, NOT_NULL, false, false, false, null, "Lowered role name");
+          schema.AddColumn(DESCRIPTION, VistaDBType.NVarChar);
+
+          schema.DefineIndex(KEY, ID, true, true);
+          schema.DefineIndex(UNIQUE_UID, UID, false, true);
+          schema.DefineIndex(FIND_BY_LNAME, LNAME + ';' + APP_ID, false, true);
+
+          IVistaDBTable table = db.CreateTable(schema, false, false);
+          table.CreateForeignKey(FKEY_APPS, APP_ID, AspNetApplications.TableName, VistaDBReferentialIntegrity.Cascade, VistaDBReferentialIntegrity.Cascade, null);
+          return table;
+        }
+      }
+      return GetTable(false, db);
+    }
+
+    /// <summary>
     /// Open a table.
     /// </summary>
     /// <param name="readOnly">True if read-only, otherwise false.</param>
