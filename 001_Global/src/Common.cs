@@ -380,6 +380,7 @@ namespace Global
                         break;
                     case "Custom":
                         files = (from file in directory.EnumerateFiles("*.*", searchOption)
+                                    where reSearchPattern.IsMatch(Path.GetExtension(file.Name))
                                     select file.FullName);
                         break;
                 }

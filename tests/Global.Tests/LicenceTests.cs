@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using VistaDB.Provider;
+using Xunit;
+
+namespace Global.Tests
+{
+    public class LicenceTests : CommonTest
+    {
+        private Label lbl = new Label();
+        private Dictionary<string, string> details = new Dictionary<string, string>();
+
+        // The first run of the tag editor on a machine that has had no demo yet.
+        private string FirstRunDemoKey()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\.jjjjjj", false);
+            VistaDBConnection vdb = Common.LocalConnectionVDB;
+            SqlConnection sql = new SqlConnection();
+            return Common.SetDemoLic(ref vdb, ref sql, ref lbl);
+        }
+
+        [Fact]
+        public void DemoKeyIsLicensedOnceOnly()
+        {
+            string key = FirstRunDemoKey();
+            Assert.NotEqual("", key);
+            Common.IsLicensed(ref lbl, ref details, Common.sEnv);
+            Assert.StartsWith("License OK", lbl.Text);
+            Assert.Equal("Demo", details["Company"]);
+            Assert.Equal(8, Common.LicenseCode);
+
+            VistaDBConnection vdb = Common.LocalConnectionVDB;
+            SqlConnection sql = new SqlConnection();
+            string again = null;
+            Dismissing(() => again = Common.SetDemoLic(ref vdb, ref sql, ref lbl));
+            Assert.Equal("", again);
+            Assert.StartsWith("Demo period expired", lbl.Text);
+            Assert.Equal(key, Common.GetConfig(Common.sEnv, "SetTagsLicenseKey"));
+        }
+
+        [Fact]
+        public void WrongKeyIsRefused()
+        {
+            Common.SetConfig(Common.sEnv, "SetTagsLicenseKey", new string('x', 64));
+            Dismissing(() => Common.IsLicensed(ref lbl, ref details, Common.sEnv));
+            Assert.StartsWith("Invalid License key", lbl.Text);
+        }
+
+        [Fact]
+        public void DemoIsRefusedWhenTwoUsersWorkedInTheLastDay()
+        {
+            FirstRunDemoKey();
+            Common.WriteUserLog("", "", "Open Application", "alice");
+            Common.WriteUserLog("", "", "Open Application", "bob");
+            Common.WriteUserLog("", "", "Open Application", "alice");
+            Common.IsLicensed(ref lbl, ref details, Common.sEnv);
+            Assert.StartsWith("Max users over  past 24 hours (2)", lbl.Text);
+        }
+    }
+}
