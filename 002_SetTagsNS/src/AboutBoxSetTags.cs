@@ -1,0 +1,29 @@
+using System;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace SetTagsNS
+{
+    /// <summary>About box of the tag editor: product, version and copyright of this program.</summary>
+    public class AboutBoxSetTags : Form
+    {
+        public AboutBoxSetTags()
+        {
+            Assembly asm = Assembly.GetExecutingAssembly();
+            Name = "AboutBoxSetTags";
+            Text = "About SetTags";
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MaximizeBox = false;
+            MinimizeBox = false;
+            StartPosition = FormStartPosition.CenterParent;
+            ClientSize = new Size(360, 140);
+            Label lblAbout = new Label { Name = "lblAbout", Location = new Point(15, 15), Size = new Size(330, 80) };
+            lblAbout.Text = "SetTags" + Environment.NewLine + "Version " + asm.GetName().Version + Environment.NewLine +
+                ((AssemblyCopyrightAttribute)Attribute.GetCustomAttribute(asm, typeof(AssemblyCopyrightAttribute)))?.Copyright;
+            Button cmdOK = new Button { Name = "cmdOK", Text = "OK", Location = new Point(270, 105), DialogResult = DialogResult.OK };
+            Controls.AddRange(new Control[] { lblAbout, cmdOK });
+            AcceptButton = cmdOK;
+        }
+    }
+}
