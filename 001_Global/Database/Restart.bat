@@ -1,0 +1,2 @@
+taskkill /F /im SetTags.exe
+start "" "SetTags.exe"
