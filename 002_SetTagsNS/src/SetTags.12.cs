@@ -55,7 +55,7 @@ namespace SetTagsNS
             sShortcutMode = Common.AppNameKey.GetValue("ShortcutMode").ToString();
             switch (sShortcutMode) {
                 case "rbDriveLetter":
-                case "rbServerName":
+                case "rbMappedDrive":
                     // Shortcuts are purged before the grid is rebuilt so the view reflects only
                     // the facets recreated from current tags.
                     PurgeShortcuts(lblTagProgress,false);

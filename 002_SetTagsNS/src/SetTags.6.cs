@@ -130,7 +130,7 @@ namespace SetTagsNS
 
 								break;
 							}
-							case "rbServerName":
+							case "rbMappedDrive":
 								// Only the first two characters, the drive letter and colon, are
 								// swapped for the UNC server share. A path that is already UNC, or
 								// a drive with no mapping, is left as it was.
