@@ -714,7 +714,7 @@ namespace Global
             try
             {
                 RegistryKey r = Registry.CurrentUser.OpenSubKey(@"Control Panel\Desktop\WindowMetrics", false);
-                int DPIval = Convert.ToInt32(r.GetValue("AppliedDPI"));
+                int DPIval = Convert.ToInt32(r?.GetValue("AppliedDPI") ?? 96);    // 96: the Windows default where the key is absent
                 // 120 DPI is the base: 120 gives 1.0, 144 gives 1.2, 96 gives 0.8. On failure
                 // DPIScale keeps its previous value.
                 DPIScale = DPIval / 120d;
