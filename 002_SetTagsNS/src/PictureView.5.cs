@@ -396,7 +396,7 @@ namespace SetTagsNS
             {
                 Owner = this
             };
-            Form1.ShowDialog();  // set up required captions
+            if (!timer1.Enabled) Form1.ShowDialog();  // set up required captions; a running batch (timer1) keeps them
             // bRunBatch is set by the settings dialog; false means the user cancelled.
             if (!bRunBatch) return;	// selected cancel 
             cmdSlideShow.Enabled = false;

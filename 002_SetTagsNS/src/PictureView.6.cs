@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Microsoft.WindowsAPICodePack.Taskbar;
 using System.Drawing;
 using Global;
 using DSO = DSOFile;

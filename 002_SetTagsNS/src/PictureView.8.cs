@@ -8,19 +8,15 @@ using System.Windows.Forms;
 using System.IO;
 using System.Diagnostics;
 using System.Threading;
-using VistaDB.Engine.Core.Utils;
 using System.Web;
 using System.Linq;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Global;
 using NReco.PdfRenderer;
 using VistaDB.DDA;
 using VistaDB.Provider;
 using VistaDB;
 using Microsoft.Win32;
-using static Global.Logging;
 using System.Text.RegularExpressions;
-using MessageBoxManager;
 
 namespace SetTagsNS
 {

@@ -195,10 +195,10 @@ namespace SetTagsNS
             // 
             // axWindowsMediaPlayer1
             // 
-            ((System.Windows.Forms.AxHost)axWindowsMediaPlayer1).Enabled = true;
+            axWindowsMediaPlayer1.Enabled = true;
             ((System.Windows.Forms.Control)axWindowsMediaPlayer1).Location = new System.Drawing.Point(6, 7);
             ((System.Windows.Forms.Control)axWindowsMediaPlayer1).Name = "axWindowsMediaPlayer1";
-            ((System.Windows.Forms.AxHost)axWindowsMediaPlayer1).OcxState = (System.Windows.Forms.AxHost.State)(resources.GetObject("axWindowsMediaPlayer1.OcxState"));
+            axWindowsMediaPlayer1.OcxState = (System.Windows.Forms.AxHost.State)(resources.GetObject("axWindowsMediaPlayer1.OcxState"));
             ((System.Windows.Forms.Control)axWindowsMediaPlayer1).Size = new System.Drawing.Size(422, 244);
             ((System.Windows.Forms.Control)axWindowsMediaPlayer1).TabIndex = 91;
             ((System.Windows.Forms.Control)axWindowsMediaPlayer1).Visible = false;

@@ -24,8 +24,6 @@ using MetadataExtractor.Formats.Png;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using PreviewHandlers;
-using TabControl;
-using TreeViewMS;
 using VistaDB.DDA;
 
 namespace SetTagsNS

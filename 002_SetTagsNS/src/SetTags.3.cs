@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using System.IO;
-using TORNEDOR_AutomaticTagging_and_Organising_System;
 using Global;
 namespace SetTagsNS
 {

@@ -10,8 +10,6 @@ using System.Management;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Outlook;
-using Microsoft.WindowsAPICodePack.Shell;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using VistaDB.Provider;
 using Global;
 using Exception = System.Exception;

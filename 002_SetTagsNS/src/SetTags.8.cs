@@ -10,7 +10,6 @@ using VistaDB;
 using System.Media;
 using WMPLib;
 using Microsoft.Win32;
-using MessageBoxManager;
 
 using Global;
 
