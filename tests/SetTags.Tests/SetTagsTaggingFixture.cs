@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Global;
+using ListBoxWithToolTip;
+using SetTagsNS;
+using Xunit;
+
+// The form and Common are shared state: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SetTags.Tests
+{
+    [CollectionDefinition(SetTagsForm.Name)]
+    public class SetTagsFormCollection : ICollectionFixture<SetTagsForm> { }
+
+    /// <summary>
+    /// The tag editor as a user starts it on a clean machine, with no input items: the first run
+    /// creates its database from the template (installed into %AppData%\SetTags as the installer
+    /// does), issues the demo licence and opens the window. Everything lives under a temporary
+    /// folder named OneDrive, as licence type 8 asks. The registry is the user's, so the process
+    /// needs a fresh HOME (the demo licence is issued once per user). Dialogs that the code opens
+    /// are answered from Answers (else closed) and recorded in Dialogs.
+    /// </summary>
+    public class SetTagsForm : IDisposable
+    {
+        public const string Name = "SetTags form";
+        public readonly string Root, Facets, Input;
+        public SetTagsNS.SetTags Form;
+        public readonly List<string> Dialogs = new List<string>();
+        public readonly Queue<DialogResult> Answers = new Queue<DialogResult>();
+        private readonly Thread ui;
+        private readonly System.Threading.Timer watchdog;
+
+        public SetTagsForm()
+        {
+            string temp = Path.Combine(Path.GetTempPath(), "SetTagsTests-" + Guid.NewGuid().ToString("N"));
+            Root = Path.Combine(temp, "OneDrive");
+            Facets = Path.Combine(Root, "Facets");
+            Input = Path.Combine(Root, "Input");
+            Directory.CreateDirectory(Input);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(temp, "config"));
+            Environment.SetEnvironmentVariable("OneDrive", Root);
+            string appData = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SetTags");
+            Directory.CreateDirectory(appData);
+            File.Copy(Installed("FindAlike_Load.vdb5"), Path.Combine(appData, "FindAlike_Load.vdb5"));
+            File.Copy(Installed("Restart.bat"), Path.Combine(appData, "Restart.bat"));
+            if (Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Classes\.jjjjjj") != null)
+                throw new InvalidOperationException("The demo licence was issued to this user before: run the tests with a fresh HOME.");
+
+            // What Program.Main and OpenSetTags set before the form starts.
+            Common.CallingProgram = "SetTags";
+            Common.CallingArgs = new string[0];
+            Common.bCaptionPro = false;
+            Common.AppNameKey = Common.SoftwareKey.CreateSubKey("SetTags");
+
+            watchdog = new System.Threading.Timer(_ => Answer(), null, 200, 200);
+            ManualResetEvent shown = new ManualResetEvent(false);
+            ui = new Thread(() =>
+            {
+                Form = new SetTagsNS.SetTags(new string[0]);
+                Form.Shown += (s, e) => shown.Set();
+                Application.Run(Form);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            if (!shown.WaitOne(60000)) throw new TimeoutException("the tag editor did not open");
+            // timer1 finishes the start (tag list, seat check) and switches itself off.
+            for (int i = 0; i < 100 && Run(f => Get<System.Windows.Forms.Timer>("timer1").Enabled); i++) Thread.Sleep(200);
+        }
+
+        private static string Installed(string name)
+        {
+            for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
+                foreach (string f in new[] { Path.Combine(d.FullName, name), Path.Combine(d.FullName, "001_Global", "Database", name) })
+                    if (File.Exists(f)) return f;
+            throw new FileNotFoundException(name);
+        }
+
+        private void Answer()
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+            {
+                if (f == Form || !f.Visible || !f.Modal) continue;
+                FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                lock (Dialogs) Dialogs.Add(f.Text + ": " + (text?.GetValue(f) ?? ""));
+                DialogResult r = Answers.Count > 0 ? Answers.Dequeue() : DialogResult.Cancel;
+                f.BeginInvoke(new Action(() => f.DialogResult = r));
+            }
+        }
+
+        public T Run<T>(Func<SetTagsNS.SetTags, T> action) => (T)Form.Invoke(action, Form);
+
+        public void Run(Action<SetTagsNS.SetTags> action) => Form.Invoke(action, Form);
+
+        /// <summary>Calls a member of the form on its own thread; ref arguments come back in args.</summary>
+        public object Call(string method, params object[] args) =>
+            Run(f => typeof(SetTagsNS.SetTags).GetMethod(method, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(f, args));
+
+        public T Get<T>(string field) =>
+            (T)typeof(SetTagsNS.SetTags).GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(Form);
+
+        public void Set(string field, object value) =>
+            typeof(SetTagsNS.SetTags).GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(Form, value);
+
+        /// <summary>Adds the tags (as the tag list editor does), reloads the list and checks them.</summary>
+        public void Check(params string[] tags)
+        {
+            Run(f =>
+            {
+                foreach (string t in tags)
+                    if (!Common.RecordExists(Common.sEnvNetwork, "TagNames", "ConceptNamesDisplay", t, "", false)) Common.AddNewTag(t, "", false, "TagNames");
+                f.ShowTags();
+                ToolTipListBox list = Get<ToolTipListBox>("chkListTags");
+                for (int i = 0; i < list.Items.Count; i++)
+                    list.SetItemChecked(i, tags.Contains(((ListBoxItem)list.Items[i]).DisplayText));
+            });
+        }
+
+        /// <summary>A new file under Input, with the given name and text.</summary>
+        public string NewFile(string name, string text = "x")
+        {
+            string path = Path.Combine(Input, Guid.NewGuid().ToString("N").Substring(0, 6), name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        public void Dispose()
+        {
+            watchdog.Dispose();
+            try { Form.Invoke(new Action(Form.Close)); } catch (Exception) { }
+            ui.Join(10000);
+        }
+    }
+}

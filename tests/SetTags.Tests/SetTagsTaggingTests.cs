@@ -1,0 +1,315 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Global;
+using Xunit;
+
+namespace SetTags.Tests
+{
+    /// <summary>
+    /// The tagging core through the tag editor's own methods, on real files under the facet
+    /// folder that the first run sets up.
+    /// </summary>
+    [Collection(SetTagsForm.Name)]
+    public class SetTagsTaggingTests
+    {
+        private readonly SetTagsForm st;
+
+        public SetTagsTaggingTests(SetTagsForm form)
+        {
+            st = form;
+            st.Dialogs.Clear();
+            st.Answers.Clear();
+            Common.AppNameKey.SetValue("ShortcutMode", "rbDriveLetter");
+        }
+
+        private static string Unix(string path) => path.Replace('\\', '/');
+
+        private void Input(params string[] items)
+        {
+            st.Run(f =>
+            {
+                SetTagsNS.SetTags.FilesInFolder = items;
+                SetTagsNS.SetTags.InputFiles = (string[])items.Clone();
+                st.Set("bFolder", false);
+                st.Get<Label>("lblFile").Text = items[0];
+                st.Get<TextBox>("txtTags").Text = "";
+            });
+        }
+
+        /// <summary>AddTagSingle in replace mode with the given tags checked; returns the new name.</summary>
+        private string Tag(string item, params string[] tags)
+        {
+            st.Check(tags);
+            Input(item);
+            st.Set("bReplace", true);
+            object[] args = { item, "", false };
+            st.Call("AddTagSingle", args);
+            st.Set("bReplace", false);
+            return (string)args[1];
+        }
+
+        private string[] Selected(bool and, params string[] tags)
+        {
+            st.Check(tags);
+            st.Run(f => { st.Get<RadioButton>(and ? "radioAnd" : "radioOr").Checked = true; });
+            return ((string[])st.Call("GetTaggedFilePathsSel2")).Select(Unix).ToArray();
+        }
+
+        [Fact]
+        public void FirstRunIsLicensedByTheDemoKeyWithDefaultSettings()
+        {
+            Assert.Contains("License OK", st.Run(f => st.Get<Label>("lblStatus").Text));
+            Assert.Equal(8, Common.LicenseCode);
+            Assert.Equal(Unix(st.Facets), Unix(Common.GetFacetFolder()));
+            Assert.Equal("Modified Date", Common.GetConfig(Common.sEnv, "cboFolderOrder"));
+            Assert.True(st.Run(f => st.Get<GroupBox>("gpTags").Enabled));
+        }
+
+        [Theory]
+        [InlineData("rbDriveLetter")]
+        [InlineData("rbCopy")]
+        [InlineData("rbMove")]
+        public void TaggingRenamesAndFilesInFacetsAndDeletingUndoes(string mode)
+        {
+            Common.AppNameKey.SetValue("ShortcutMode", mode);
+            string name = mode + ".txt";
+            string entry = mode == "rbDriveLetter" ? name + ".lnk" : name;
+            string tagged = Tag(st.NewFile(name), "Red", "Blue");
+
+            Assert.EndsWith(mode + "[!TS!,Blue,Red].txt", tagged);
+            Assert.True(File.Exists(Path.Combine(st.Facets, "Red", entry)));
+            Assert.True(File.Exists(Path.Combine(st.Facets, "Blue", entry)));
+            Assert.Equal(mode != "rbMove", File.Exists(tagged));
+            string listed = mode == "rbDriveLetter" ? tagged : Path.Combine(st.Facets, "Red", name);
+            Assert.Contains(Unix(listed), Selected(false, "Red"));
+            if (mode == "rbMove") return;
+
+            st.Check("Blue");
+            object[] args = { tagged, "", false };
+            st.Call("DeleteSelectedTagsSingle", args);
+            string red = (string)args[1];
+            Assert.EndsWith(mode + "[!TS!,Red].txt", red);
+            Assert.False(File.Exists(Path.Combine(st.Facets, "Blue", entry)));
+
+            st.Call("DeleteAllTagsSingle", red, false);
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(red), name)));
+            Assert.False(File.Exists(Path.Combine(st.Facets, "Red", entry)));
+            Assert.Empty(st.Dialogs);
+        }
+
+        [Fact]
+        public void AddTagsMultipleTagsEachFileAndReturnsTheNewNames()
+        {
+            List<string> files = new List<string> { st.NewFile("m1.txt"), st.NewFile("m2.txt") };
+            st.Check("Green");
+            Input(files.ToArray());
+            st.Set("bReplace", true);
+            object[] args = { files };
+            st.Call("AddTagsMultiple", args);
+            st.Set("bReplace", false);
+            List<string> tagged = (List<string>)args[0];
+            Assert.Equal(2, tagged.Count);
+            Assert.All(tagged, t => Assert.True(File.Exists(t) && t.EndsWith("[!TS!,Green].txt")));
+        }
+
+        [Fact]
+        public void AndKeepsItemsWithEveryTagOrKeepsItemsWithAny()
+        {
+            string one = Unix(Tag(st.NewFile("one.txt"), "Red"));
+            string both = Unix(Tag(st.NewFile("both.txt"), "Red", "Blue"));
+
+            string[] and = Selected(true, "Red", "Blue");
+            Assert.Contains(both, and);
+            Assert.DoesNotContain(one, and);
+            string[] or = Selected(false, "Red", "Blue");
+            Assert.Contains(both, or);
+            Assert.Contains(one, or);
+        }
+
+        [Fact]
+        public void ExportZipsTheTaggedFilesByTag()
+        {
+            Tag(st.NewFile("export.txt", "exported"), "Red");
+            string zip = Path.Combine(st.Root, "export.zip");
+            st.Call("ExportTaggedFiles", zip);
+            using (ZipArchive archive = ZipFile.OpenRead(zip))
+            {
+                ZipArchiveEntry entry = archive.Entries.Single(e => Unix(e.FullName) == "Tagged Files/Red/export.txt");
+                using (StreamReader r = new StreamReader(entry.Open())) Assert.Equal("exported", r.ReadToEnd());
+            }
+        }
+
+        [Fact]
+        public void WebPageTextIsStoredAndItsTagsAreRows()
+        {
+            HttpListener server = new HttpListener();
+            int port = new Random().Next(20000, 40000);
+            string url = "http://localhost:" + port + "/page";
+            server.Prefixes.Add("http://localhost:" + port + "/");
+            server.Start();
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                while (server.IsListening)
+                {
+                    try
+                    {
+                        HttpListenerContext c = server.GetContext();
+                        byte[] page = Encoding.UTF8.GetBytes("<html><head><script>var x = 1;</script></head><body><h1>Hello</h1>\n<p>tags &amp; pages</p></body></html>");
+                        c.Response.OutputStream.Write(page, 0, page.Length);
+                        c.Response.Close();
+                    }
+                    catch (Exception) { }
+                }
+            });
+            try
+            {
+                Assert.Equal("Hello tags & pages", SetTagsNS.SetTags.GetURLContent(url, 8000));
+                Assert.Equal("Hello", SetTagsNS.SetTags.GetURLContent(url, 5));
+                // As a URL passed at start or through Tag Web Page is stored.
+                Common.RecordInsert3(Common.sEnvNetwork, "URL", "URL", url, "DateLoaded", DateTime.Now, "Text", SetTagsNS.SetTags.GetURLContent(url, 8000));
+
+                Tag(url, "Red");
+                Assert.Equal("!TS!,Red", st.Call("GetURLTags", url));
+                Assert.Equal("Hello tags & pages", st.Call("GetUrlContentFromDb", url));
+                Assert.Contains(url, Selected(false, "Red"));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void MailItemsShowAndTheirTagsAreRows()
+        {
+            // The mail client's add-in writes the Mail row before it starts SetTags with the EntryID.
+            using (VistaDB.Provider.VistaDBConnection c = new VistaDB.Provider.VistaDBConnection(Common.sEnv))
+            using (VistaDB.Provider.VistaDBCommand cmd = new VistaDB.Provider.VistaDBCommand("Insert into Mail (MailFolder, MailSubject, OutlookEntryID, [Date], BodyText) Values (@F, @S, @E, @D, @B)", c))
+            {
+                c.Open();
+                cmd.Parameters.AddWithValue("@F", "Inbox");
+                cmd.Parameters.AddWithValue("@S", "Hello");
+                cmd.Parameters.AddWithValue("@E", "ENTRY1");
+                cmd.Parameters.AddWithValue("@D", new DateTime(2024, 1, 2));
+                cmd.Parameters.AddWithValue("@B", "Body");
+                cmd.ExecuteNonQuery();
+            }
+
+            st.Call("AddMailMessagesToGrid", new object[] { new[] { "ENTRY1" } });
+            Assert.Equal("MailIcon", st.Run(f => st.Get<DataGridView>("dgTagged").Rows[0].Cells[0].Tag));
+
+            Tag("ENTRY1", "Red");
+            Assert.Equal("!TS!,Red", st.Call("GetMailTags", "ENTRY1"));
+            Assert.Contains("ENTRY1", Selected(false, "Red"));
+        }
+
+        [Fact]
+        public void CreateFacetsFilesTaggedNamesWithoutChangingThem()
+        {
+            string file = st.NewFile("facet[!TS!,Teal].txt");
+            st.Check();
+            Input(file);
+            Common.SetConfig(Common.sEnv, "chkDontShowAgain", "True");
+            st.Call("CreateFacets");
+            Assert.True(File.Exists(file));
+            Assert.True(File.Exists(Path.Combine(st.Facets, "Teal", "facet.txt.lnk")));
+            Assert.True(Common.RecordExists(Common.sEnvNetwork, "TagNames", "ConceptNamesDisplay", "Teal", "", false));
+        }
+
+        [Fact]
+        public void DeleteAllTagsFromInputDataRenamesTheItems()
+        {
+            string tagged = Tag(st.NewFile("all.txt"), "Red", "Blue");
+            Input(tagged);
+            st.Answers.Enqueue(DialogResult.Yes); // "Input Data"
+            st.Call("DeleteAllTagsMaster");
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(tagged), "all.txt")));
+            Assert.False(File.Exists(Path.Combine(st.Facets, "Red", "all.txt.lnk")));
+        }
+
+        [Fact]
+        public void LicenceTypeEightRefusesAFacetFolderOutsideTheCloud()
+        {
+            string file = st.NewFile("local.txt");
+            string local = Path.Combine(Path.GetDirectoryName(st.Root), "LocalFacets");
+            Directory.CreateDirectory(local);
+            st.Check("Red");
+            Input(file);
+            Common.SetConfig(Common.sEnv, "chkDontShowAgain", "True");
+            Common.SetConfig(Common.sEnvNetwork, "txtFacetFolder", local, true);
+            try
+            {
+                st.Call("AddTagsMaster");
+            }
+            finally
+            {
+                Common.SetConfig(Common.sEnvNetwork, "txtFacetFolder", st.Facets, true);
+            }
+            Assert.True(File.Exists(file));
+            Assert.Contains(st.Dialogs, d => d.Contains("is not in a cloud folder"));
+        }
+
+        [Fact]
+        public void FoldersTakeOneSlotEachAndOneFolderShowsItsFiles()
+        {
+            string d1 = Path.GetDirectoryName(st.NewFile("f1.txt"));
+            string d2 = Path.GetDirectoryName(st.NewFile("f2.txt"));
+            Input("kept.txt");
+            st.Call("CheckFolders", new[] { d1, d2 }, 1);
+            Assert.Equal(new[] { "kept.txt", d1, d2 }, SetTagsNS.SetTags.FilesInFolder);
+
+            st.Call("CheckFolders", new[] { d1 }, 0);
+            Assert.Equal(new[] { d1 }, SetTagsNS.SetTags.FilesInFolder);
+            Assert.True(st.Get<bool>("bFolder"));
+            Assert.Equal(new[] { Path.Combine(d1, "f1.txt") }, SetTagsNS.SetTags.InputFiles);
+            Assert.Equal(d1, Common.AppNameKey.GetValue("LastTagFolder"));
+        }
+
+        [Fact]
+        public void TagListFileIsWrittenWithItsDateAndLoadedBack()
+        {
+            st.Check("Red");
+            string list = Path.Combine(st.Facets, "TagNameDesc.txt");
+            Assert.Contains("Red\t", File.ReadAllText(list));
+            Assert.Equal(File.GetLastWriteTime(list).ToString(), Common.AppNameKey.GetValue("TagNameDescDate"));
+
+            File.AppendAllText(list, Environment.NewLine + "Purple\tA colour");
+            st.Call("LoadNameDescFile", list, false);
+            string sErr = "";
+            DataTable dt = Common.GetFromDB(Common.sEnvNetwork, "Select Description from TagNames where ConceptNamesDisplay = 'Purple'", ref sErr);
+            Assert.Equal("A colour", dt.Rows[0][0]);
+        }
+
+        [Fact]
+        public void SetImageDatesTakesTheExifDateTaken()
+        {
+            string jpg = st.NewFile("photo.jpg");
+            File.WriteAllBytes(jpg, ExifJpeg("2001:02:03 04:05:06"));
+            Input(jpg);
+            st.Call("SetDates", "Images");
+            Assert.Equal(new DateTime(2001, 2, 3, 4, 5, 6), File.GetLastWriteTime(jpg));
+        }
+
+        /// <summary>A JPEG holding only an EXIF block with DateTimeOriginal.</summary>
+        private static byte[] ExifJpeg(string taken)
+        {
+            MemoryStream tiff = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(tiff);
+            w.Write(Encoding.ASCII.GetBytes("II*\0")); w.Write(8);
+            w.Write((short)1); w.Write((short)0x8769); w.Write((short)4); w.Write(1); w.Write(26); w.Write(0);
+            w.Write((short)1); w.Write((short)0x9003); w.Write((short)2); w.Write(20); w.Write(44); w.Write(0);
+            w.Write(Encoding.ASCII.GetBytes(taken + "\0"));
+            byte[] exif = Encoding.ASCII.GetBytes("Exif\0\0").Concat(tiff.ToArray()).ToArray();
+            int len = exif.Length + 2;
+            return new byte[] { 0xFF, 0xD8, 0xFF, 0xE1, (byte)(len >> 8), (byte)len }.Concat(exif).Concat(new byte[] { 0xFF, 0xD9 }).ToArray();
+        }
+    }
+}
