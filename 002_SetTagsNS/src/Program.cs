@@ -32,7 +32,8 @@ namespace SetTagsNS
                 Common.CallingProgram = "SetTags";
 
 
-                AttachConsole(ATTACH_PARENT_PROCESS);
+                // kernel32 exists only on Windows; elsewhere the console is already the parent's.
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT) AttachConsole(ATTACH_PARENT_PROCESS);
                 Common.CallingArgs = args;
                 // With no arguments the FindAlike key is opened writable and created if missing;
                 // with arguments both keys are opened read-only, and a missing key leaves
