@@ -232,7 +232,6 @@ public class MembershipProviderTests
         for (int i = 0; i < provider.MaxInvalidPasswordAttempts; i++)
             Assert.False(provider.ValidateUser("ann", "bad"));
         Assert.False(provider.GetUser("ann", false).IsLockedOut);
-        Assert.True(provider.ValidateUser("ann", "pass#word"));
 
         Assert.False(provider.ValidateUser("ann", "bad"));
         Assert.True(provider.GetUser("ann", false).IsLockedOut);

@@ -33,17 +33,11 @@ namespace VistaDB.DDA
     public interface IVistaDBColumnAttributes
     {
         string Name { get; }
-        VistaDBType Type { get; }
-        bool AllowNull { get; }
     }
 
     public interface IVistaDBIndexInformation
     {
         string Name { get; }
-        /// <summary>The key columns, separated by ';'.</summary>
-        string KeyExpression { get; }
-        bool Primary { get; }
-        bool Unique { get; }
     }
 
     public interface IVistaDBConstraintInformation
@@ -53,7 +47,6 @@ namespace VistaDB.DDA
 
     public interface IVistaDBTableSchema : IDisposable
     {
-        string Name { get; }
         /// <summary>The column of that name, or null.</summary>
         IVistaDBColumnAttributes this[string columnName] { get; }
         IDictionary<string, IVistaDBIndexInformation> Indexes { get; }
@@ -68,7 +61,6 @@ namespace VistaDB.DDA
 
     public interface IVistaDBTable : IDisposable
     {
-        string Name { get; }
         /// <summary>The index that orders the walk; null walks in insertion order.</summary>
         string ActiveIndex { get; set; }
         /// <summary>A row holding the active index's columns of the current row.</summary>
@@ -108,6 +100,5 @@ namespace VistaDB.DDA
         void AlterTable(string name, IVistaDBTableSchema schema);
         void BeginTransaction();
         void CommitTransaction();
-        void RollbackTransaction();
     }
 }

@@ -191,7 +191,7 @@ namespace VistaDB.DDA
             transaction = null;
         }
 
-        public void RollbackTransaction()
+        private void RollbackTransaction()
         {
             transaction.Rollback();
             transaction = null;
