@@ -70,7 +70,7 @@ namespace SetTagsNS
         private SearchOption so;
         private GridDisplay gDisplay;
         private FormWindowState previousWindowState;
-        private DataSet dsTags;
+        private DataSet dsTags = new DataSet();
         private VistaDBDataAdapter daTagsVDB;
         private SqlDataAdapter daTags;
         private DataTable dtAuto;
@@ -189,8 +189,6 @@ namespace SetTagsNS
         private Timer tmrTaggedUpdate;
         private Timer tmrLoad;
         private ToolStripMenuItem checkForUpdatesToolStripMenuItem;
-        private System.Drawing.SizeF AutoScaleDimensions;
-        private System.Drawing.Size ClientSize;
 
         public SetTags(string[] args)
         {
