@@ -6,10 +6,10 @@ cd "$(dirname "$0")"
 export TEMP=${TEMP:-/tmp} MONO_IOMAP=all
 dotnet build All.slnx -c Release -nologo -v q
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
-dlls=$(ls bin/*.Tests/*.Tests.dll)
-rm -f bin/test-results.xml
-xvfb-run -a mono "$runner" $dlls -noshadow -xml bin/test-results.xml || true
-python3 - bin/test-results.xml <<'PY'
+dlls=$(ls bin${WORKER:-}/*.Tests/*.Tests.dll)
+rm -f bin${WORKER:-}/test-results.xml
+xvfb-run -a mono "$runner" $dlls -noshadow -xml bin${WORKER:-}/test-results.xml || true
+python3 - bin${WORKER:-}/test-results.xml <<'PY'
 import sys, xml.etree.ElementTree as ET
 try:
     root = ET.parse(sys.argv[1]).getroot()
