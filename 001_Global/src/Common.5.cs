@@ -194,6 +194,7 @@ namespace Global
                         }
                     cmd.CommandType = CommandType.Text;
                     cmd.Connection = sqlConnection;
+                    if (sqlConnection.State == ConnectionState.Closed) sqlConnection.Open();
                     result = Convert.ToInt32(cmd.ExecuteScalar());
                     }
                 catch (Exception ex)

@@ -149,6 +149,7 @@ namespace Global
       {
 
         vdbCommand.CommandTimeout = Common.GetTimeout();
+        if (VDBConnection.State == ConnectionState.Closed) VDBConnection.Open();
         ret = Convert.ToInt32(vdbCommand.ExecuteNonQuery());
         logger.Debug("RecordUpdate End");
 
