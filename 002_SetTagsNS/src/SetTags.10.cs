@@ -392,13 +392,12 @@ namespace SetTagsNS
                 c7.HeaderText = "Modified";
                 dgTagged.Columns.Add(c7);
                 DataGridViewColumn c6 = new DataGridViewTextBoxColumn();
-                // The two hidden zero-width columns keep their index positions in the grid, so
-                // column order here must match the order the rows are filled in.
-                c6.Width = 0;
+                // The two hidden columns keep their index positions in the grid, so column order
+                // here must match the order the rows are filled in. No width is set: a width
+                // below the minimum throws under Mono.
                 c6.Visible = false;
                 dgTagged.Columns.Add(c6);
                 DataGridViewColumn c8 = new DataGridViewTextBoxColumn();
-                c8.Width = 0;
                 c8.Visible = false;
                 dgTagged.Columns.Add(c8);
                 DataGridViewColumn c5 = new DataGridViewTextBoxColumn();

@@ -532,10 +532,9 @@ namespace SetTagsNS
                         break;
                     case "rbMove":
                     case "rbCopy":
-                        // This reads the tags from sFile, the name before the rename. The count
-                        // from GetUpperBound sets whether the file is moved once or copied and
-                        // then deleted.
-                        Tags = Common.GetDocTagsFromName(ref sFile, false, true).Split(new char[] { ',' });
+                        // The count from GetUpperBound sets whether the file is moved once or
+                        // copied and then deleted.
+                        Tags = sTags.Split(new char[] { ',' });
                         foreach (String sTag in Tags)
                         {
                             if (sTag != "!TS!" && sTag != "!AT!" && sTag != "")  

@@ -236,7 +236,7 @@ namespace SetTagsNS
                                 string sSubFolder = sFacetsFolder + "\\" + sTag;
                                 // A folder holding only copies (no .lnk files) is handled as copy
                                 // mode: matching copies are deleted, then the folder is deleted if
-                                // no shortcut is left.
+                                // it is left empty.
                                 if (FolderFileTypeCount(sSubFolder, "*.lnk") == 0 && FolderFileTypeCount(sSubFolder, "*.*") != 0) // Get rid of it
                                 {
                                     IEnumerable<string> fileList = Directory.EnumerateFiles(sSubFolder, s + sExt, SearchOption.AllDirectories);
@@ -244,7 +244,7 @@ namespace SetTagsNS
                                     {
                                         File.Delete(file);
                                     }
-                                    if (FolderFileTypeCount(sSubFolder, "*.lnk") == 0) Directory.Delete(sSubFolder);
+                                    if (FolderFileTypeCount(sSubFolder, "*.*") == 0) Directory.Delete(sSubFolder);
                                 }
                                 else
                                 {
