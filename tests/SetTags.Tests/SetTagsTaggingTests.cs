@@ -79,29 +79,32 @@ namespace SetTags.Tests
         [InlineData("rbMove")]
         public void TaggingRenamesAndFilesInFacetsAndDeletingUndoes(string mode)
         {
+            // Tags of their own, as a tag folder holds either shortcuts or copies.
             Common.AppNameKey.SetValue("ShortcutMode", mode);
-            string name = mode + ".txt";
-            string entry = mode == "rbDriveLetter" ? name + ".lnk" : name;
-            string tagged = Tag(st.NewFile(name), "Red", "Blue");
+            string b = "B" + mode, r = "R" + mode;
+            string Entry(string tag, string name) => Path.Combine(st.Facets, tag, mode == "rbDriveLetter" ? name + ".lnk" : name);
+            string one = Tag(st.NewFile("one.txt"), r, b);
+            string two = Tag(st.NewFile("two.txt"), r, b);
 
-            Assert.EndsWith(mode + "[!TS!,Blue,Red].txt", tagged);
-            Assert.True(File.Exists(Path.Combine(st.Facets, "Red", entry)));
-            Assert.True(File.Exists(Path.Combine(st.Facets, "Blue", entry)));
-            Assert.Equal(mode != "rbMove", File.Exists(tagged));
-            string listed = mode == "rbDriveLetter" ? tagged : Path.Combine(st.Facets, "Red", name);
-            Assert.Contains(Unix(listed), Selected(false, "Red"));
+            Assert.EndsWith("one[!TS!," + b + "," + r + "].txt", one);
+            Assert.True(File.Exists(Entry(r, "one.txt")));
+            Assert.True(File.Exists(Entry(b, "one.txt")));
+            Assert.Equal(mode != "rbMove", File.Exists(one));
+            string listed = mode == "rbDriveLetter" ? one : Entry(r, "one.txt");
+            Assert.Contains(Unix(listed), Selected(false, r));
             if (mode == "rbMove") return;
 
-            st.Check("Blue");
-            object[] args = { tagged, "", false };
+            st.Check(b);
+            object[] args = { one, "", false };
             st.Call("DeleteSelectedTagsSingle", args);
-            string red = (string)args[1];
-            Assert.EndsWith(mode + "[!TS!,Red].txt", red);
-            Assert.False(File.Exists(Path.Combine(st.Facets, "Blue", entry)));
+            Assert.EndsWith("one[!TS!," + r + "].txt", (string)args[1]);
+            Assert.False(File.Exists(Entry(b, "one.txt")));
+            Assert.True(File.Exists(Entry(r, "one.txt")));
 
-            st.Call("DeleteAllTagsSingle", red, false);
-            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(red), name)));
-            Assert.False(File.Exists(Path.Combine(st.Facets, "Red", entry)));
+            st.Call("DeleteAllTagsSingle", two, false);
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(two), "two.txt")));
+            Assert.False(File.Exists(Entry(r, "two.txt")));
+            Assert.False(File.Exists(Entry(b, "two.txt")));
             Assert.Empty(st.Dialogs);
         }
 
@@ -304,8 +307,8 @@ namespace SetTags.Tests
             MemoryStream tiff = new MemoryStream();
             BinaryWriter w = new BinaryWriter(tiff);
             w.Write(Encoding.ASCII.GetBytes("II*\0")); w.Write(8);
-            w.Write((short)1); w.Write((short)0x8769); w.Write((short)4); w.Write(1); w.Write(26); w.Write(0);
-            w.Write((short)1); w.Write((short)0x9003); w.Write((short)2); w.Write(20); w.Write(44); w.Write(0);
+            w.Write((short)1); w.Write((ushort)0x8769); w.Write((short)4); w.Write(1); w.Write(26); w.Write(0);
+            w.Write((short)1); w.Write((ushort)0x9003); w.Write((short)2); w.Write(20); w.Write(44); w.Write(0);
             w.Write(Encoding.ASCII.GetBytes(taken + "\0"));
             byte[] exif = Encoding.ASCII.GetBytes("Exif\0\0").Concat(tiff.ToArray()).ToArray();
             int len = exif.Length + 2;
