@@ -231,7 +231,8 @@ namespace SetTagsNS
         /// </summary>
         public void ShowCaret()
         {
-            ShowCaret(txtTitle.Handle);
+            // user32 exists only on Windows; elsewhere the text box draws its own caret.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT) ShowCaret(txtTitle.Handle);
         }
 
         /// <summary>
