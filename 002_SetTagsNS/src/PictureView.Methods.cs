@@ -407,7 +407,7 @@ namespace SetTagsNS
                         h > 0 && w > 0 && x + w <= source.Width && y + h <= source.Height)
                         rPicture = new Rectangle(x, y, w, h);
                     picture = new Bitmap(rPicture.Width, rPicture.Height);
-                    picture.SetResolution(source.HorizontalResolution, source.VerticalResolution);
+                    if (source.HorizontalResolution > 0 && source.VerticalResolution > 0) picture.SetResolution(source.HorizontalResolution, source.VerticalResolution);
                     using (Graphics g = Graphics.FromImage(picture))
                         g.DrawImage(source, new Rectangle(0, 0, rPicture.Width, rPicture.Height), rPicture, GraphicsUnit.Pixel);
                 }
@@ -457,7 +457,7 @@ namespace SetTagsNS
                 byte[] jpeg;
                 using (Bitmap canvas = new Bitmap(iCanvasW, iCanvasH))
                 {
-                    canvas.SetResolution(picture.HorizontalResolution, picture.VerticalResolution);
+                    if (picture.HorizontalResolution > 0 && picture.VerticalResolution > 0) canvas.SetResolution(picture.HorizontalResolution, picture.VerticalResolution);
                     using (Graphics g = Graphics.FromImage(canvas))
                     using (Brush brush = new SolidBrush(fore))
                     {
