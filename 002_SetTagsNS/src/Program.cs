@@ -157,7 +157,8 @@ namespace SetTagsNS
             AppNameKey = SoftwareKey.OpenSubKey("SetTags", true);
             if (AppNameKey == null)
             {
-                AppNameKey = SoftwareKey.CreateSubKey("SetTags");
+                // SoftwareKey is read-only when the program starts with arguments.
+                AppNameKey = Registry.CurrentUser.CreateSubKey(@"Software\SetTags");
                 AppNameKey = SoftwareKey.OpenSubKey("SetTags", true);
             }
 
