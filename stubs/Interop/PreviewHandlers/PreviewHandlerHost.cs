@@ -9,7 +9,7 @@ using System.Windows.Forms;
 
 namespace PreviewHandlers
 {
-    public class PreviewHandlerHost : Control
+    public class PreviewHandlerHost : Panel
     {
         private static readonly string[] ImageExtensions = { ".jpg", ".jpeg", ".png", ".bmp", ".gif", ".tif", ".tiff", ".ico" };
         private static readonly string[] TextExtensions = { ".txt", ".csv", ".log", ".xml", ".htm", ".html", ".json", ".ini", ".cs", ".md", ".url" };
