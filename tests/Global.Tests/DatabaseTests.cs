@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using VistaDB.Provider;
+using Xunit;
+
+namespace Global.Tests
+{
+    /// <summary>
+    /// The database jobs: the first run from the template, the schema upgrade, and the SQL that the
+    /// program sends to the embedded database.
+    /// </summary>
+    public class DatabaseTests : CommonTest
+    {
+        private Label lbl = new Label();
+
+        private void Run(string sql)
+        {
+            using (var c = new VistaDBConnection(Common.sEnv))
+            {
+                c.Open();
+                new VistaDBCommand(sql, c).ExecuteNonQuery();
+            }
+        }
+
+        [Fact]
+        public void FirstRunCopiesTheTemplateAndLicensesTheDemo()
+        {
+            // A fresh %AppData% holding what the installer places in it.
+            string appData = Path.Combine(Dir, "config");
+            string programData = Path.Combine(appData, "SetTags");
+            Directory.CreateDirectory(programData);
+            File.Copy(Db, Path.Combine(programData, "FindAlike_Load.vdb5"));
+            File.WriteAllText(Path.Combine(programData, "Restart.bat"), "");
+            string before = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
+            try
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\.jjjjjj", false);
+                string sFile = Path.Combine(programData, "SetTags.vdb5");
+                Assert.False(Common.CreateFindAlikeDB(sFile));
+                Assert.True(File.Exists(sFile));
+
+                Common.sEnv = Common.sEnvNetwork = "Data Source='" + sFile + "'";
+                Common.SetDBConnection2(lbl);
+                var details = new Dictionary<string, string>();
+                Common.IsLicensed(ref lbl, ref details, Common.sEnv);
+                Assert.StartsWith("License OK", lbl.Text);
+                Assert.Equal("3.7", Common.GetConfig(Common.sEnv, "DBVersion"));
+            }
+            finally { Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", before); }
+        }
+
+        [Fact]
+        public void UpgradeFromVersion25RunsEveryStep()
+        {
+            // Take the template back to its 2.5 shape: without what steps 2.5 to 3.7 add.
+            Run("DROP TABLE AddressComponents; DROP TABLE TagNames; DROP VIEW vwFiles2; DROP INDEX IX_Files_Desc ON Files;" +
+                "DROP TABLE SourceIndexes; CREATE TABLE SourceIndexes ([ID] Int, [Index] NVarChar(255), [Use] Bit, [EDRMSCopied] INT NULL, [EDRMSCopyRate] INT NULL);" +
+                "CREATE UNIQUE INDEX PK_SourceIndexes_1 ON SourceIndexes ([ID]); INSERT INTO SourceIndexes VALUES (4, 'Files', True, 0, 0);" +
+                "ALTER TABLE UserLog DROP COLUMN FileSize; DELETE FROM LicenseTypes WHERE ID IN (0, 7, 8);" +
+                "DROP TABLE AutoRuleName; DROP TABLE AutoRuleSearch; DROP TABLE Mail; DROP TABLE MailTags; DROP TABLE URL; DROP TABLE URLTags; DROP TABLE PathDesc;" +
+                "INSERT INTO ConceptNames (ConceptNamesDisplay, [User], DateAdded) VALUES ('Holiday', 'ann', '2020-05-01 10:00:00');" +
+                "UPDATE Configuration SET [Value] = '2.5' WHERE [Name] = 'DBVersion'");
+
+            Assert.Equal("", Dismissing(() => Common.TransformDB(Db, "2.5", Common.DBVersion)));
+
+            Assert.Equal(0, Common.RecordsInTable(Common.sEnv, "Errors"));
+            Assert.Equal("3.7", Common.GetConfig(Common.sEnv, "DBVersion"));
+            Assert.Equal("Cloud", Common.LookupString(Common.sEnv, "LicenseTypes", "ID", "8", "License"));
+            Assert.Equal(10, Common.RecordsInTable(Common.sEnv, "AddressComponents"));
+            // TagNames came from ConceptNames with its numbering (Holiday 1, the eight tags that
+            // step 3.3 to 3.4 seeds 2 to 9); SourceIndexes numbers on from its highest ID.
+            Assert.Equal("", Dismissing(() =>
+            {
+                Common.AddNewTag("Beach", "", false, "TagNames");
+                Run("INSERT INTO SourceIndexes ([Index], [Use]) VALUES ('Mail', 1)");
+            }));
+            Assert.Equal(10, Common.LookupInteger(Common.sEnv, "TagNames", "ConceptNamesDisplay", "Beach", "ID"));
+            Assert.Equal(5, Common.MaxIDFromTable(Common.sEnv, "SourceIndexes", "ID"));
+        }
+
+        [Fact]
+        public void DataSetsLoadWithGeneratedCommands()
+        {
+            // A network database of its own, whose shares in use are loaded.
+            string network = Path.Combine(Dir, "Network.vdb5");
+            File.Copy(Db, network);
+            Common.sEnvNetwork = "Data Source='" + network + "'";
+            Common.NetworkConnectionVDB.ConnectionString = Common.sEnvNetwork;
+            using (var c = new VistaDBConnection(Common.sEnvNetwork))
+            {
+                c.Open();
+                new VistaDBCommand("INSERT INTO LocalShares (ShareName, LocalPath, [Use]) VALUES ('photos', '/srv/photos', 1), ('old', '/srv/old', 0)", c).ExecuteNonQuery();
+            }
+            Common.bDataSetCreated = false;
+            Common.Shares = new DataTable();
+            Assert.False(Common.CreateDataset(Common.sEnv, Common.sEnvNetwork));
+            Assert.Equal("/srv/photos", Assert.Single(Common.Shares.Select())["LocalPath"]);
+            Assert.Equal("ID", Common.TextRegex.Tables["TextRegex"].PrimaryKey[0].ColumnName);
+            Assert.Equal(typeof(int), Common.SourceIndexes.Tables["SourceIndexes"].Columns["ID"].DataType);
+        }
+    }
+}
