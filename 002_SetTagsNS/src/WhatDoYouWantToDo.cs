@@ -7,7 +7,8 @@ namespace SetTagsNS
     /// <summary>
     /// Start dialog of the tag editor. The chosen action goes to Common.SetTagsAction: 1 tag files,
     /// 2 tag a folder and 6 tag a web page (run by tmrLoad once the editor has loaded), 3 and 4 the
-    /// overview and operation videos, 5 exit. Closing the dialog opens the editor with no action.
+    /// overview and operation videos, 5 exit. Open, or closing the dialog, opens the editor with no
+    /// action.
     /// </summary>
     public class WhatDoYouWantToDo : Form
     {
@@ -19,8 +20,9 @@ namespace SetTagsNS
             MaximizeBox = false;
             MinimizeBox = false;
             StartPosition = FormStartPosition.CenterScreen;
-            ClientSize = new Size(300, 290);
+            ClientSize = new Size(300, 335);
             Common.SetTagsAction = 0;
+            AddAction(0, "cmdOpen", "Open Set Tags");
             AddAction(1, "cmdTagFiles", "Tag files");
             AddAction(2, "cmdTagFolder", "Tag a folder");
             AddAction(6, "cmdTagWebPage", "Tag a web page");
