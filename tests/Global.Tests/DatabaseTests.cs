@@ -55,18 +55,24 @@ namespace Global.Tests
         }
 
         [Fact]
-        public void UpgradeFromVersion25RunsEveryStep()
+        public void UpgradeFromVersion10RunsEveryStep()
         {
-            // Take the template back to its 2.5 shape: without what steps 2.5 to 3.7 add.
-            Run("DROP TABLE AddressComponents; DROP TABLE TagNames; DROP VIEW vwFiles2; DROP INDEX IX_Files_Desc ON Files;" +
-                "DROP TABLE SourceIndexes; CREATE TABLE SourceIndexes ([ID] Int, [Index] NVarChar(255), [Use] Bit, [EDRMSCopied] INT NULL, [EDRMSCopyRate] INT NULL);" +
-                "CREATE UNIQUE INDEX PK_SourceIndexes_1 ON SourceIndexes ([ID]); INSERT INTO SourceIndexes VALUES (4, 'Files', True, 0, 0);" +
-                "ALTER TABLE UserLog DROP COLUMN FileSize; DELETE FROM LicenseTypes WHERE ID IN (0, 7, 8);" +
+            // Take the template back to its 1.0 shape: without what steps 1.0 to 3.7 add.
+            Run("DROP INDEX IX_Files_Modified ON Files; DROP INDEX IX_Files_GatherTime_Modified ON Files; DROP INDEX IX_Files_Desc ON Files;" +
+                "DROP VIEW vwFiles; DROP VIEW vwFiles2; ALTER TABLE Files DROP COLUMN AUTHOR; ALTER TABLE Files DROP COLUMN LASTEDITEDBY;" +
+                "ALTER TABLE Files DROP COLUMN TextExtractDuration; CREATE VIEW vwFiles AS SELECT Files.ID, Folders.FolderName FROM Files INNER JOIN Folders ON Files.FolderID = Folders.FolderID;" +
+                "DROP TABLE SourceIndexes; CREATE TABLE SourceIndexes ([ID] Int, [Index] NVarChar(255), [Use] Bit);" +
+                "CREATE UNIQUE INDEX PK_SourceIndexes_1 ON SourceIndexes ([ID]); INSERT INTO SourceIndexes VALUES (4, 'Files', True);" +
+                "DROP TABLE RunLog; CREATE TABLE RunLog ([ID] Int); DROP TABLE MD5Path; DROP TABLE BinaryClasses; DROP TABLE BinaryClassifier;" +
+                "DROP TABLE UserLog; CREATE TABLE UserLog ([ID] Int IDENTITY(1,1) NOT NULL, [UserName] NVarChar(255), [ActionDate] DateTime, [TagPath] NVarChar(MAX), [TagString] NVarChar(MAX), [FileOpened] NVarChar(MAX));" +
+                "ALTER TABLE Errors DROP COLUMN ErrFile; ALTER TABLE Errors DROP COLUMN ErrFolder; ALTER TABLE Errors DROP COLUMN Application;" +
+                "ALTER TABLE Licenses DROP COLUMN Program; ALTER TABLE ConceptNames DROP COLUMN Description; DROP TABLE AddressComponents; DROP TABLE TagNames;" +
+                "DELETE FROM LicenseTypes WHERE ID IN (0, 7, 8); UPDATE LicenseTypes SET License = 'Desktop' WHERE ID = 2;" +
                 "DROP TABLE AutoRuleName; DROP TABLE AutoRuleSearch; DROP TABLE Mail; DROP TABLE MailTags; DROP TABLE URL; DROP TABLE URLTags; DROP TABLE PathDesc;" +
                 "INSERT INTO ConceptNames (ConceptNamesDisplay, [User], DateAdded) VALUES ('Holiday', 'ann', '2020-05-01 10:00:00');" +
-                "UPDATE Configuration SET [Value] = '2.5' WHERE [Name] = 'DBVersion'");
+                "UPDATE Configuration SET [Value] = '1.0' WHERE [Name] = 'DBVersion'");
 
-            Assert.Equal("", Dismissing(() => Common.TransformDB(Db, "2.5", Common.DBVersion)));
+            Assert.Equal("", Dismissing(() => Common.TransformDB(Db, "1.0", Common.DBVersion)));
 
             Assert.Equal(0, Common.RecordsInTable(Common.sEnv, "Errors"));
             Assert.Equal("3.7", Common.GetConfig(Common.sEnv, "DBVersion"));
