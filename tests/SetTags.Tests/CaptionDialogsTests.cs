@@ -64,13 +64,20 @@ namespace SetTags.Tests
             try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
 
+        /// <summary>
+        /// Runs the web-service stand-in in a process of its own, as it runs beside the program
+        /// (in this process MetadataExtractor's code-page provider breaks Mono's HttpListener).
+        /// </summary>
         private static string StartServices()
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
-            WebServices.Program.Start("http://127.0.0.1:" + port + "/");
+            Process service = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WebServices.exe") + "\" " + port)
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            service.StandardOutput.ReadLine();     // written once it listens
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => service.Kill();
             return "http://127.0.0.1:" + port;
         }
 
@@ -127,8 +134,9 @@ namespace SetTags.Tests
 
         private static void Run(string exe, string args)
         {
-            using (Process p = Process.Start(new ProcessStartInfo(exe, args) { UseShellExecute = false }))
+            using (Process p = Process.Start(new ProcessStartInfo(exe, args) { UseShellExecute = false, RedirectStandardError = true }))
             {
+                p.StandardError.ReadToEnd();
                 p.WaitForExit();
                 Assert.Equal(0, p.ExitCode);
             }
@@ -142,7 +150,7 @@ namespace SetTags.Tests
                 Assert.True(Control<RadioButton>(f, "rbCaptionNone").Checked);   // nothing saved yet
                 Control<RadioButton>(f, "rbCaptionLocation").Checked = true;
                 Control<RadioButton>(f, "rbSetCaptions").Checked = true;
-                Control<Button>(f, "cmdCancel").PerformClick();
+                Click(f, "cmdCancel");
             }
             Assert.False(PictureView.bRunBatch);
             Assert.Equal("", Common.GetConfig(Common.sEnv, "rbCaptionLocation"));
@@ -151,7 +159,7 @@ namespace SetTags.Tests
             {
                 Control<RadioButton>(f, "rbCaptionLocation").Checked = true;
                 Control<RadioButton>(f, "rbSubCaptionFile").Checked = true;
-                Control<Button>(f, "cmdOK").PerformClick();
+                Click(f, "cmdOK");
             }
             Assert.True(PictureView.bRunBatch);
             Assert.Equal("True", Common.GetConfig(Common.sEnv, "rbCaptionLocation"));
@@ -170,15 +178,15 @@ namespace SetTags.Tests
             {
                 ListBox lst = Control<ListBox>(f, "lstFiles");
                 lst.SelectedIndex = 2;
-                Control<Button>(f, "cmdUp").PerformClick();
-                Control<Button>(f, "cmdOK").PerformClick();
+                Click(f, "cmdUp");
+                Click(f, "cmdOK");
             }
             Assert.False(PictureView.bPasteDropCancelled);
             Assert.Equal(new[] { "a.jpg", "c.jpg", "b.jpg" }, PictureView.LocalFilesToShow);
             Assert.Same(PictureView.LocalFilesToShow, PictureView.LocalFilesToShowLoaded);
 
             using (PasteDragDrop f = new PasteDragDrop(true))
-                Control<Button>(f, "cmdCancel").PerformClick();
+                Click(f, "cmdCancel");
             Assert.True(PictureView.bPasteDropCancelled);
         }
 
@@ -190,7 +198,7 @@ namespace SetTags.Tests
             {
                 Assert.Equal(1, Control<NumericUpDown>(f, "nudInterval").Value);    // never 0
                 Control<NumericUpDown>(f, "nudInterval").Value = 4;
-                Control<Button>(f, "cmdOK").PerformClick();
+                Click(f, "cmdOK");
             }
             Assert.Equal(4000, Convert.ToInt32(Common.AppNameKey.GetValue("SlideShowInterval")));
         }
@@ -204,6 +212,13 @@ namespace SetTags.Tests
             Assert.Equal(1, img.GetPropertyItem(0x0112).Value[0]);
             Assert.Equal(RotateFlipType.RotateNoneFlipNone, ImageHelper.RotateImageByExifOrientationData(ref img, true));
             img.Dispose();
+        }
+
+        /// <summary>Shows the dialog (a button of a hidden form does not click) and clicks the button.</summary>
+        private static void Click(Form f, string name)
+        {
+            f.Show();
+            Control<Button>(f, name).PerformClick();
         }
 
         private static T Control<T>(Form f, string name) where T : Control
@@ -230,7 +245,7 @@ namespace SetTags.Tests
             w.Write(new byte[] { 0x49, 0x49, 0x2A, 0, 8, 0, 0, 0 });
             w.Write((short)2);                                              // IFD0 at 8
             w.Write((short)0x0112); w.Write((short)3); w.Write(1); w.Write((int)orientation);
-            w.Write((short)0x8825); w.Write((short)4); w.Write(1); w.Write(38);
+            w.Write((ushort)0x8825); w.Write((short)4); w.Write(1); w.Write(38);
             w.Write(0);
             w.Write((short)4);                                              // GPS IFD at 38
             w.Write((short)1); w.Write((short)2); w.Write(2); w.Write(lat < 0 ? 'S' : 'N'); w.Write(new byte[3]);
