@@ -77,7 +77,7 @@ namespace SetTags.Tests
             Process service = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WebServices.exe") + "\" " + port)
             { UseShellExecute = false, RedirectStandardOutput = true });
             service.StandardOutput.ReadLine();     // written once it listens
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => service.Kill();
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => service.Kill();   // the runner unloads the test domain
             return "http://127.0.0.1:" + port;
         }
 
