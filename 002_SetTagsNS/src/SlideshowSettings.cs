@@ -16,8 +16,8 @@ namespace SetTagsNS
         private readonly RadioButton[] rbCaption;
         private readonly RadioButton[] rbSubCaption;
         private readonly RadioButton[] rbAction;
-        private readonly CheckBox chkSequence = new CheckBox { Name = "chkSequence", Text = "Prefix file names with their sequence number", AutoSize = true };
-        private readonly CheckBox chkSetToDateTaken = new CheckBox { Name = "chkSetToDateTaken", Text = "Set modified date to date taken", AutoSize = true };
+        private readonly CheckBox chkSequence = new CheckBox { Name = "chkSequence", Text = "Number file names in order", AutoSize = true };
+        private readonly CheckBox chkSetToDateTaken = new CheckBox { Name = "chkSetToDateTaken", Text = "Set modified to date taken", AutoSize = true };
         private readonly Button cmdOK = new Button { Name = "cmdOK", Text = "OK" };
         private readonly Button cmdCancel = new Button { Name = "cmdCancel", Text = "Cancel" };
 

@@ -1,22 +1,33 @@
 // Local stand-in host for the two web services the program calls with placeholder keys: reverse
 // geocoding (Geocoder.cs, answering the geocode XML request) and image analysis (ImageAnalyzer.cs,
 // answering the vision "analyze" request). It serves both on one 127.0.0.1 address; the program's
-// registry values GeocodeURL and VisionURL point it here.
+// registry values GeocodeURL and VisionURL point it here (set by Main).
 using System;
 using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading;
+using Microsoft.Win32;
 
 namespace WebServices
 {
     public static class Program
     {
-        /// <summary>Usage: WebServices.exe [port] (default 8765). Runs until killed.</summary>
+        /// <summary>
+        /// Usage: WebServices.exe [port] (default 8765). Runs until killed. Points the program's
+        /// settings here: GeocodeURL and VisionURL in the registry keys the caption viewer
+        /// (CaptionPro) and the tag editor (FindAlike) read them from.
+        /// </summary>
         public static void Main(string[] args)
         {
             string prefix = "http://127.0.0.1:" + (args.Length > 0 ? args[0] : "8765") + "/";
             Start(prefix);
+            foreach (string program in new[] { "CaptionPro", "FindAlike" })
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\" + program))
+                {
+                    key.SetValue("GeocodeURL", prefix.TrimEnd('/'));
+                    key.SetValue("VisionURL", prefix + "vision/v1.0");
+                }
             Console.WriteLine("Serving geocode (" + prefix + "maps/api/geocode/xml) and image analysis (" + prefix + "vision/v1.0/analyze)");
             Thread.Sleep(Timeout.Infinite);
         }

@@ -93,6 +93,19 @@ namespace SetTags.Tests
         }
 
         [Fact]
+        public void MetadataOfTheFileShownIsListed()
+        {
+            PictureView.LocalFilesToShow = new[] { MakeJpeg("gps.jpg", Color.Green, 1, 51.5, -0.12) };
+            PictureView.iSeq = 0;
+            using (MetaData f = new MetaData())
+            {
+                ListViewItem lat = Control<ListView>(f, "lvMeta").Items.Cast<ListViewItem>().Single(i => i.SubItems[1].Text == "GPS Latitude");
+                Assert.Equal("GPS", lat.Text);
+                Assert.StartsWith("51", lat.SubItems[2].Text);
+            }
+        }
+
+        [Fact]
         public void AutoCaptionDescribesTheImage()
         {
             Assert.Equal("A wide picture mostly blue", RunDoCaption(MakeJpeg("sky.jpg", Color.RoyalBlue, 1)));
