@@ -35,6 +35,7 @@ namespace SetTags.Tests
         public readonly Queue<DialogResult> Answers = new Queue<DialogResult>();
         private readonly Thread ui;
         private readonly System.Threading.Timer watchdog;
+        private int busy = 1; // dialogs are answered only while the form runs a call of ours
 
         public SetTagsForm()
         {
@@ -71,6 +72,7 @@ namespace SetTags.Tests
             if (!shown.WaitOne(60000)) throw new TimeoutException("the tag editor did not open");
             // timer1 finishes the start (tag list, seat check) and switches itself off.
             for (int i = 0; i < 100 && Run(f => Get<System.Windows.Forms.Timer>("timer1").Enabled); i++) Thread.Sleep(200);
+            busy = 0;
         }
 
         private static string Installed(string name)
@@ -83,6 +85,7 @@ namespace SetTags.Tests
 
         private void Answer()
         {
+            if (busy == 0) return;
             foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
             {
                 if (f == Form || !f.Visible || !f.Modal) continue;
@@ -93,9 +96,14 @@ namespace SetTags.Tests
             }
         }
 
-        public T Run<T>(Func<SetTagsNS.SetTags, T> action) => (T)Form.Invoke(action, Form);
+        public T Run<T>(Func<SetTagsNS.SetTags, T> action)
+        {
+            Interlocked.Increment(ref busy);
+            try { return (T)Form.Invoke(action, Form); }
+            finally { Interlocked.Decrement(ref busy); }
+        }
 
-        public void Run(Action<SetTagsNS.SetTags> action) => Form.Invoke(action, Form);
+        public void Run(Action<SetTagsNS.SetTags> action) => Run<object>(f => { action(f); return null; });
 
         /// <summary>Calls a member of the form on its own thread; ref arguments come back in args.</summary>
         public object Call(string method, params object[] args) =>

@@ -5,6 +5,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -153,25 +154,28 @@ namespace SetTags.Tests
         [Fact]
         public void WebPageTextIsStoredAndItsTagsAreRows()
         {
-            HttpListener server = new HttpListener();
-            int port = new Random().Next(20000, 40000);
-            string url = "http://localhost:" + port + "/page";
-            server.Prefixes.Add("http://localhost:" + port + "/");
+            // A plain socket server: HttpListener's request parsing fails under Mono once a
+            // code-page encoding provider is registered.
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
             server.Start();
-            ThreadPool.QueueUserWorkItem(_ =>
+            string url = "http://localhost:" + ((IPEndPoint)server.LocalEndpoint).Port + "/page";
+            new Thread(() =>
             {
-                while (server.IsListening)
+                try
                 {
-                    try
-                    {
-                        HttpListenerContext c = server.GetContext();
-                        byte[] page = Encoding.UTF8.GetBytes("<html><head><script>var x = 1;</script></head><body><h1>Hello</h1>\n<p>tags &amp; pages</p></body></html>");
-                        c.Response.OutputStream.Write(page, 0, page.Length);
-                        c.Response.Close();
-                    }
-                    catch (Exception) { }
+                    while (true)
+                        using (TcpClient c = server.AcceptTcpClient())
+                        using (NetworkStream ns = c.GetStream())
+                        {
+                            StreamReader r = new StreamReader(ns);
+                            while (r.ReadLine() != "") { }
+                            string body = "<html><head><script>var x = 1;</script></head><body><h1>Hello</h1>\n<p>tags &amp; pages</p></body></html>";
+                            byte[] reply = Encoding.UTF8.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/html\r\nContent-Length: " + body.Length + "\r\n\r\n" + body);
+                            ns.Write(reply, 0, reply.Length);
+                        }
                 }
-            });
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
             try
             {
                 Assert.Equal("Hello tags & pages", SetTagsNS.SetTags.GetURLContent(url, 8000));
