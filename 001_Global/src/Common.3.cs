@@ -191,7 +191,8 @@ namespace Global
                 // dbLogin is appended directly, so sEnv must already end with a separator for the
                 // login keys to parse.
                 SqlConnection LocalConnection = new SqlConnection(sEnv + dbLogin);
-                LocalConnection.Open();
+                try { LocalConnection.Open(); }
+                catch { return; }   // no database to log to (not set up yet, or unreachable)
                 SqlCommand cmd = new SqlCommand();
                 cmd.CommandText = "Insert Into Errors (FileID,RunID,UserName, ErrorDate, ErrorEvent,ErrorText,ErrorType,ExceptionMessage,InnerException,StackTrace,IndexID,ErrFile,ErrFolder,Application) Values (@FileID,@RunID,@UserName,@ErrorDate,@ErrorEvent,@ErrorText,@ErrorType,@ExceptionMessage,@InnerException,@StackTrace,@IndexID,@ErrFile,@ErrFolder,@Application)";
                 if (ID == -1)

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.IO;
 using Xunit;
 
 namespace Global.Tests
@@ -30,6 +31,22 @@ namespace Global.Tests
             DataRow row = Assert.Single(dt.Select());
             Assert.Equal(new object[] { "Copy failed", "Warning", "disk full", "a.jpg", "/photos" }, row.ItemArray);
             Assert.True(Common.MaxIDFromTable(Common.sEnv, "Errors", "ID") > before);
+        }
+
+        [Fact]
+        public void LoggingNeedsNoDatabaseNorTemp()
+        {
+            string temp = Environment.GetEnvironmentVariable("TEMP");
+            Environment.SetEnvironmentVariable("TEMP", null);
+            try
+            {
+                Common.bLocalVista = false;
+                Common.sEnv = "";
+                Common.LogError("Early error", new Exception("before set-up"), "", "Error", false);
+                Common.LogMessageToFile("started");
+                Assert.Contains("started", File.ReadAllText(Common.GetTempPath() + "SetTags Log.txt"));
+            }
+            finally { Environment.SetEnvironmentVariable("TEMP", temp); }
         }
 
         [Fact]
