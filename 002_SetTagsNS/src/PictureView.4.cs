@@ -162,6 +162,7 @@ namespace SetTagsNS
                             // In shortcut modes the file name is rewritten with the remaining
                             // tags, prefixed by the "!TS!" marker.
                             SetTags.AddFileNameTags(sImageFile, "!TS!," + txNewTags, false, ref sFound, ref sRejected, ref strFileToShow);
+                            if (strFileToShow != "") LocalFilesToShow[iSeq] = strFileToShow;
                             break;
                         case "rbMove":
                         // In move and copy modes only the tag folder is touched, so the file keeps

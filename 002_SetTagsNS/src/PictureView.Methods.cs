@@ -130,7 +130,9 @@ namespace SetTagsNS
                 { "lstFonts", "Arial" },
                 { "cboFolderOrder", "File Name" },
                 { "cboTitleProportion", "10" },
-                { "cboCaptionProportion", "15" } };
+                { "cboCaptionProportion", "15" },
+                { "chkPersistCaptions", "False" },
+                { "rbPersistAndApply", "False" } };
             for (int i = 0; i <= defaults.GetUpperBound(0); i++)
                 if (Common.GetConfig(Common.sEnv, defaults[i, 0], false) == "") Common.SetConfig(Common.sEnv, defaults[i, 0], defaults[i, 1], false);
             // Timer intervals in milliseconds; 0 would make Timer.Interval throw.
@@ -384,14 +386,15 @@ namespace SetTagsNS
                 sTitle = Common.NullToEmpty(sTitle).Replace(Environment.NewLine, " ").Trim();
                 sMultiLine = Common.NullToEmpty(sMultiLine).TrimEnd();
                 DateTime dLastWrite = File.GetLastWriteTime(sFile);
-                List<PropertyItem> props;
+                List<PropertyItem> props = ReadJpegProperties(sFile);
                 Bitmap picture;
                 using (MemoryStream ms = new MemoryStream(File.ReadAllBytes(sFile)))
                 using (Image source = Image.FromStream(ms))
                 {
-                    props = source.PropertyItems.ToList();
                     // Turn the picture upright first, so the caption goes under it as it is seen.
                     Image upright = source;
+                    PropertyItem orientation = props.FirstOrDefault(p => p.Id == 0x0112);
+                    if (orientation != null) source.SetPropertyItem(orientation);
                     if (ImageHelper.RotateImageByExifOrientationData(ref upright, false) != RotateFlipType.RotateNoneFlipNone)
                     {
                         props.RemoveAll(p => p.Id == 0x0112);
@@ -778,8 +781,8 @@ namespace SetTagsNS
 
         private static List<PropertyItem> ReadJpegProperties(string sFile)
         {
-            using (MemoryStream ms = new MemoryStream(File.ReadAllBytes(sFile)))
-            using (Image img = Image.FromStream(ms, false, false))
+            // Read from the path: loaded from a stream, libgdiplus may leave out the EXIF.
+            using (Bitmap img = new Bitmap(sFile))
                 return img.PropertyItems.ToList();
         }
 

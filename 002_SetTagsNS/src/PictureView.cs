@@ -391,6 +391,7 @@ namespace SetTagsNS
                 if (Common.IsSetTags())
                 {
                     pictureBox1.Enabled = true;
+                    SetConfigDefaults();
                     ShowImage(false);
                     ShowTagsAll();
                     cmdTranslator.Left = lblZoom.Left - Convert.ToInt32(cmdTranslator.Width * 1.1);

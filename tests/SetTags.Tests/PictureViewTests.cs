@@ -1,0 +1,375 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Global;
+using SetTagsNS;
+using Xunit;
+
+namespace SetTags.Tests
+{
+    [CollectionDefinition(CaptionViewer.Name)]
+    public class CaptionViewerCollection : ICollectionFixture<CaptionViewer> { }
+
+    /// <summary>
+    /// The caption viewer as a user starts it on a folder on a clean machine (first run: database
+    /// from the template, demo licence), with four JPEGs and a video. The subfolder question is
+    /// answered No; other dialogs are closed and recorded.
+    /// </summary>
+    public class CaptionViewer : IDisposable
+    {
+        public const string Name = "Caption viewer";
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "CaptionViewer-" + Guid.NewGuid().ToString("N"));
+        public PictureView Form;
+        public readonly List<string> Dialogs = new List<string>();
+        private readonly Thread ui;
+        private readonly System.Threading.Timer watchdog;
+        private readonly object[] saved = { Common.CallingProgram, Common.bCaptionPro, Common.CallingArgs, Common.bCommandLine, Common.AppNameKey, Common.sEnv, Common.sEnvNetwork };
+
+        public CaptionViewer()
+        {
+            Directory.CreateDirectory(Folder);
+            for (int i = 0; i < 4; i++) MakeJpeg(Path.Combine(Folder, i + ".jpg"), Color.FromArgb(60 * i, 90, 200 - 40 * i));
+            Run("/usr/bin/ffmpeg", "-nostdin -v error -f lavfi -i testsrc=size=160x120:rate=10 -t 1 -pix_fmt yuv420p \"" + Path.Combine(Folder, "4.mp4") + "\"");
+            // The program's own files, as the installer places them.
+            string appData = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CaptionPro");
+            Directory.CreateDirectory(appData);
+            foreach (string f in new[] { "FindAlike_Load.vdb5", "Restart.bat", "ffmpeg.exe" })
+                if (!File.Exists(Path.Combine(appData, f))) File.Copy(Installed(f), Path.Combine(appData, f));
+            if (Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Classes\.llllll") != null)
+                throw new InvalidOperationException("The caption viewer's demo licence was issued to this user before: run the tests with a fresh HOME.");
+
+            // What Program.Main and RunCaptionPro set before the form starts.
+            Common.CallingProgram = "SetTags";
+            Common.bCaptionPro = true;
+            Common.ConfigVDB.Clear();    // settings are cached per process, from the first database read
+            watchdog = new System.Threading.Timer(_ => Answer(), null, 200, 200);
+            ManualResetEvent shown = new ManualResetEvent(false);
+            ui = new Thread(() =>
+            {
+                Form = new PictureView(new[] { Folder });
+                Form.Shown += (s, e) => shown.Set();
+                Application.Run(Form);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            if (!shown.WaitOne(60000)) throw new TimeoutException("the caption viewer did not open");
+        }
+
+        public static string Installed(string name)
+        {
+            for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
+                foreach (string f in new[] { Path.Combine(d.FullName, name), Path.Combine(d.FullName, "001_Global", "Database", name) })
+                    if (File.Exists(f)) return f;
+            throw new FileNotFoundException(name);
+        }
+
+        private void Answer()
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+            {
+                if (f == Form || !f.Visible || !f.Modal) continue;
+                FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                string s = f.Text + ": " + (text?.GetValue(f) ?? "");
+                lock (Dialogs) Dialogs.Add(s);
+                DialogResult r = s.Contains("Include files in sub-folders") ? DialogResult.No : DialogResult.Cancel;
+                f.BeginInvoke(new Action(() => f.DialogResult = r));
+            }
+        }
+
+        public T Run<T>(Func<PictureView, T> action) => (T)Form.Invoke(action, Form);
+
+        /// <summary>Calls a member of the viewer on its own thread; ref arguments come back in args.</summary>
+        public object Call(string method, params object[] args) =>
+            Run(f => typeof(PictureView).GetMethod(method, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(f, args));
+
+        public T Get<T>(string field) =>
+            (T)typeof(PictureView).GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(Form);
+
+        /// <summary>Caption, sub-caption and packed data as the viewer reads them from the file.</summary>
+        public string[] Tags(string file)
+        {
+            object[] args = { file, "", "", "", false };
+            Call("GetJpegTags", args);
+            return new[] { (string)args[1], (string)args[2], (string)args[3] };
+        }
+
+        public static void MakeJpeg(string file, Color colour, int width = 320, int height = 240)
+        {
+            using (Bitmap bmp = new Bitmap(width, height))
+            {
+                using (Graphics g = Graphics.FromImage(bmp)) g.Clear(colour);
+                bmp.Save(file, ImageFormat.Jpeg);
+            }
+        }
+
+        public static Size SizeOf(string file)
+        {
+            using (Image img = Image.FromStream(new MemoryStream(File.ReadAllBytes(file)))) return img.Size;
+        }
+
+        public static void Run(string exe, string args, IDictionary<string, string> env = null)
+        {
+            ProcessStartInfo psi = new ProcessStartInfo(exe, args) { UseShellExecute = false };
+            if (env != null) foreach (var kv in env) psi.EnvironmentVariables[kv.Key] = kv.Value;
+            using (Process p = Process.Start(psi))
+            {
+                Assert.True(p.WaitForExit(120000), exe + " did not finish");
+                Assert.Equal(0, p.ExitCode);
+            }
+        }
+
+        public void Dispose()
+        {
+            watchdog.Dispose();
+            try { Form.Invoke(new Action(Form.Close)); } catch (Exception) { }
+            ui.Join(10000);
+            Common.CallingProgram = (string)saved[0];
+            Common.bCaptionPro = (bool)saved[1];
+            Common.CallingArgs = (string[])saved[2];
+            Common.bCommandLine = (bool)saved[3];
+            Common.AppNameKey = (Microsoft.Win32.RegistryKey)saved[4];
+            Common.sEnv = (string)saved[5];
+            Common.sEnvNetwork = (string)saved[6];
+            Common.ConfigVDB.Clear();
+        }
+    }
+
+    /// <summary>
+    /// The caption viewer's jobs: adding and clearing the caption below a picture, moving with
+    /// skip-uncaptioned, the video caption through ffmpeg; the command-line caption run.
+    /// </summary>
+    [Collection(CaptionViewer.Name)]
+    public class PictureViewTests
+    {
+        private readonly CaptionViewer v;
+
+        public PictureViewTests(CaptionViewer viewer)
+        {
+            v = viewer;
+            v.Run(f =>
+            {
+                PictureView.iSeq = 0;
+                Common.dAspectRatio = 0;
+                return 0;
+            });
+        }
+
+        private string File(int i) => PictureView.LocalFilesToShow[i];
+
+        private void Caption(int i, string title, string multiLine) =>
+            v.Call("AddCaptionBelow", File(i), multiLine, title, false, true);
+
+        [Fact]
+        public void ViewerStartsOnTheFolderLicensed()
+        {
+            Assert.True(v.Get<bool>("bLicenseOK"), v.Run(f => v.Get<Label>("lblStatus").Text) + " | " + string.Join(" | ", v.Dialogs));
+            Assert.Equal("25", v.Get<Dictionary<string, string>>("LicenseDetails")["Max Users"]);
+            Assert.Equal(5, PictureView.LocalFilesToShow.Length);
+        }
+
+        [Fact]
+        public void CaptionAddedToImageIsReadBackWhenShown()
+        {
+            string file = File(0);
+            v.Run(f =>
+            {
+                Common.dTitleProportion = 10;
+                Common.dMultiLineProportion = 20;
+                Common.bMultiLineAlignLeft = true;
+                Common.dAspectRatio = 1.5;
+                v.Get<TextBox>("txtTitle").Text = "Bondi";
+                v.Get<TextBox>("txtMultiLine").Text = "Sunday" + Environment.NewLine + "Low tide";
+                return 0;
+            });
+            v.Call("cmdAddToImage_Click", null, EventArgs.Empty);
+            Size captioned = CaptionViewer.SizeOf(file);
+            Assert.True(captioned.Height > 240);
+            Assert.Equal(1.5, (double)captioned.Width / captioned.Height, 2);
+            Assert.True(PictureView.JpegCaptionTagsPresent(file));
+
+            // Shown again from the file alone: text and format come back.
+            v.Run(f =>
+            {
+                Common.dTitleProportion = Common.dMultiLineProportion = Common.dAspectRatio = 0;
+                Common.bMultiLineAlignLeft = false;
+                v.Get<TextBox>("txtTitle").Text = v.Get<TextBox>("txtMultiLine").Text = "";
+                f.ShowImage(false);
+                return 0;
+            });
+            Assert.Equal("Bondi", v.Run(f => v.Get<TextBox>("txtTitle").Text));
+            Assert.Equal(new[] { "Sunday", "Low tide" }, v.Run(f => v.Get<TextBox>("txtMultiLine").Text).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+            Assert.Equal(new[] { 10d, 20d, 1.5 }, new[] { Common.dTitleProportion, Common.dMultiLineProportion, Common.dAspectRatio });
+            Assert.True(Common.bMultiLineAlignLeft);
+
+            // A new caption replaces the bar instead of adding a second one.
+            Caption(0, "Bondi beach", "Sunday" + Environment.NewLine + "Low tide");
+            Assert.Equal(captioned, CaptionViewer.SizeOf(file));
+        }
+
+        [Fact]
+        public void ClearAllRestoresThePicture()
+        {
+            Caption(1, "Harbour", "");
+            Assert.NotEqual(new Size(320, 240), CaptionViewer.SizeOf(File(1)));
+            v.Run(f => { PictureView.iSeq = 1; return 0; });
+            v.Call("cmdClearAll_Click", null, EventArgs.Empty);
+            Assert.Equal(new Size(320, 240), CaptionViewer.SizeOf(File(1)));
+            Assert.False(PictureView.JpegCaptionTagsPresent(File(1)));
+            Assert.Equal(new[] { "", "", "" }, v.Tags(File(1)));
+        }
+
+        [Fact]
+        public void SkipUncaptionedMovesBetweenCaptionedFilesAndSavesTheEdit()
+        {
+            Caption(1, "One", "");
+            Caption(3, "Three", "");
+            Caption(2, "", "");
+            v.Run(f =>
+            {
+                v.Get<ToolStripMenuItem>("startToolStripMenuItem").Checked = true;
+                v.Get<ToolStripMenuItem>("skipUncaptionedToolStripMenuItem").Checked = true;
+                f.ShowImage(false);
+                return 0;
+            });
+            try
+            {
+                v.Call("SaveAndMove", 1);
+                Assert.Equal(1, PictureView.iSeq);
+                v.Run(f => { v.Get<TextBox>("txtTitle").Text = "One edited"; return 0; });
+                typeof(PictureView).GetField("bCaptionEntered", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(v.Form, true);
+                v.Call("SaveAndMove", 1);
+                Assert.Equal(3, PictureView.iSeq);
+                v.Call("SaveAndMove", -1);
+                Assert.Equal(1, PictureView.iSeq);
+                Assert.Equal("One edited", v.Tags(File(1))[0]);
+            }
+            finally
+            {
+                v.Run(f =>
+                {
+                    v.Get<ToolStripMenuItem>("startToolStripMenuItem").Checked = false;
+                    v.Get<ToolStripMenuItem>("skipUncaptionedToolStripMenuItem").Checked = false;
+                    return 0;
+                });
+            }
+        }
+
+        [Fact]
+        public void VideoCaptionIsWrittenByFfmpegAndReadBack()
+        {
+            v.Run(f => { PictureView.iSeq = 4; return 0; });
+            v.Call("WriteVideoMetadata", File(4), "Harbour", "Line one\r\nLine two", false);
+            string caption = "", subCaption = "";
+            PictureView.GetVideoCaptions(File(4), ref caption, ref subCaption);
+            Assert.Equal("Harbour", caption);
+            Assert.Equal("Line one" + Environment.NewLine + "Line two", subCaption);
+        }
+
+        [Fact]
+        public void DateTakenIsWrittenAndReadBackInverted()
+        {
+            DateTime taken = new DateTime(2019, 7, 14, 10, 30, 0);
+            DateTime modified = System.IO.File.GetLastWriteTime(File(2));
+            v.Call("SetExifModifiedDate", File(2), taken, true);
+            object[] args = { File(2), DateTime.MinValue, false };
+            // false means the date was found (the batch writes it back only then).
+            Assert.False((bool)v.Call("GetModDateFromExif", args));
+            Assert.Equal(taken, (DateTime)args[1]);
+            Assert.Equal(modified, System.IO.File.GetLastWriteTime(File(2)), TimeSpan.FromSeconds(1));
+            Assert.True((bool)v.Call("GetModDateFromExif", File(4), DateTime.MinValue, false));
+        }
+
+        /// <summary>
+        /// SetTags.exe started on JPEG copies with a caption and title, as the web caption service
+        /// calls it (-u user, results to -out/-err files): every file is captioned, the count is
+        /// reported and the process ends. It runs as a first start under its own HOME.
+        /// </summary>
+        [Fact]
+        public void CommandLineCaptionsEveryFileAndReports()
+        {
+            string home = Path.Combine(v.Folder, "cli");
+            string registry = Path.Combine(home, ".mono", "registry", "CurrentUser", "software");
+            Directory.CreateDirectory(Path.Combine(registry, "findalike"));
+            Directory.CreateDirectory(Path.Combine(registry, "captionpro"));
+            System.IO.File.WriteAllText(Path.Combine(registry, "captionpro", "values.xml"), "<values><value name=\"WebApp\" type=\"string\">True</value></values>");
+            string appData = Path.Combine(home, ".config", "CaptionPro");
+            Directory.CreateDirectory(appData);
+            foreach (string f in new[] { "FindAlike_Load.vdb5", "Restart.bat" }) System.IO.File.Copy(CaptionViewer.Installed(f), Path.Combine(appData, f));
+            string[] copies = { Path.Combine(home, "a.jpg"), Path.Combine(home, "b.jpg") };
+            foreach (string c in copies) CaptionViewer.MakeJpeg(c, Color.SeaGreen, 400, 300);
+            string outFile = Path.Combine(home, "out.txt");
+
+            CaptionViewer.Run("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SetTags.exe") + "\" \"" + copies[0] + "\" \"" + copies[1] +
+                "\" -c \"Line one\\r\\nLine two\" -t Harbour -tp 12 -u tester -out \"" + outFile + "\" -err \"" + Path.Combine(home, "err.txt") + "\"",
+                new Dictionary<string, string> { { "HOME", home }, { "XDG_CONFIG_HOME", Path.Combine(home, ".config") } });
+
+            Assert.Contains("2 of License limit  of 25 captions applied.", System.IO.File.ReadAllText(outFile));
+            foreach (string c in copies)
+            {
+                Assert.True(PictureView.JpegCaptionTagsPresent(c));
+                Assert.True(CaptionViewer.SizeOf(c).Height > 300 + 300 * 12 / 100);
+            }
+        }
+    }
+}
+
+namespace SetTags.Tests
+{
+    /// <summary>The viewer opened from the tag editor: its Apply adds and removes the chosen tag.</summary>
+    [Collection(SetTagsForm.Name)]
+    public class PictureViewTagEditorTests
+    {
+        private readonly SetTagsForm st;
+
+        public PictureViewTagEditorTests(SetTagsForm form)
+        {
+            st = form;
+            st.Dialogs.Clear();
+            st.Answers.Clear();
+            Common.AppNameKey.SetValue("ShortcutMode", "rbDriveLetter");
+        }
+
+        [Fact]
+        public void ApplyAddsThenRemovesTheTagOnTheCurrentFile()
+        {
+            string file = st.NewFile("beach.jpg");
+            CaptionViewer.MakeJpeg(file, Color.Khaki);
+            st.Check("Sand");
+            PictureView pv = st.Run(f =>
+            {
+                SetTagsNS.SetTags.FilesToShow = new[] { file };
+                return new PictureView(null);
+            });
+            try
+            {
+                Func<string, Control> c = name => (Control)typeof(PictureView).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pv);
+                Action apply = () => st.Run(f => typeof(PictureView).GetMethod("cmdApply_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pv, new object[] { null, EventArgs.Empty }));
+                st.Run(f => { ((RadioButton)c("rbCurrent")).Checked = true; ((RadioButton)c("rbAdd")).Checked = true; c("cboTag").Text = "Sand"; return 0; });
+                apply();
+                string tagged = PictureView.LocalFilesToShow[0];
+                Assert.True(Path.GetFileName(tagged).Contains("Sand"), tagged + " | " + string.Join(" | ", st.Dialogs));
+                Assert.True(System.IO.File.Exists(tagged));
+                Assert.Single(Directory.GetFiles(Path.Combine(Common.GetFacetFolder(), "Sand"), "*.lnk"));
+
+                st.Run(f => { ((RadioButton)c("rbRemove")).Checked = true; c("cboTag").Text = "Sand"; return 0; });
+                st.Answers.Enqueue(DialogResult.Yes);
+                apply();
+                string untagged = PictureView.LocalFilesToShow[0];
+                Assert.DoesNotContain("Sand", Path.GetFileName(untagged));
+                Assert.True(System.IO.File.Exists(untagged));
+                Assert.False(Directory.Exists(Path.Combine(Common.GetFacetFolder(), "Sand")) && Directory.GetFiles(Path.Combine(Common.GetFacetFolder(), "Sand"), "*.lnk").Length > 0);
+            }
+            finally
+            {
+                st.Run(f => { pv.Dispose(); return 0; });
+            }
+        }
+    }
+}
