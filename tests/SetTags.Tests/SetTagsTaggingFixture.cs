@@ -22,9 +22,8 @@ namespace SetTags.Tests
     /// The tag editor as a user starts it on a clean machine, with no input items: the first run
     /// creates its database from the template (installed into %AppData%\SetTags as the installer
     /// does), issues the demo licence and opens the window. Everything lives under a temporary
-    /// folder named OneDrive, as licence type 8 asks. The registry is the user's, so the process
-    /// needs a fresh HOME (the demo licence is issued once per user). Dialogs that the code opens
-    /// are answered from Answers (else closed) and recorded in Dialogs.
+    /// folder named OneDrive, as licence type 8 asks. Dialogs that the code opens while a call of
+    /// the tests runs are answered from Answers (else closed) and recorded in Dialogs.
     /// </summary>
     public class SetTagsForm : IDisposable
     {
@@ -50,8 +49,10 @@ namespace SetTags.Tests
             Directory.CreateDirectory(appData);
             File.Copy(Installed("FindAlike_Load.vdb5"), Path.Combine(appData, "FindAlike_Load.vdb5"));
             File.Copy(Installed("Restart.bat"), Path.Combine(appData, "Restart.bat"));
-            if (Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Classes\.jjjjjj") != null)
-                throw new InvalidOperationException("The demo licence was issued to this user before: run the tests with a fresh HOME.");
+            // A user profile on which SetTags never ran: no settings and no demo issued yet (the
+            // same profile may hold them from another test run).
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\.jjjjjj", false);
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\SetTags", false);
 
             // What Program.Main and OpenSetTags set before the form starts.
             Common.CallingProgram = "SetTags";
