@@ -776,16 +776,11 @@ namespace Global
                     iPos = sFilenameNoExt.LastIndexOf("(");
                     if (iPos != -1)
                     {
-                        // The length passed here is the whole name length minus 1, not the length
-                        // of the text between the brackets. For any name of this form the start
-                        // plus that length runs past the end, so Substring throws, and the catch
-                        // below returns "".
-                        sNumberBrackets = sFilenameNoExt.Substring(iPos + 1, sFilenameNoExt.Length - 1);
+                        // The text between the brackets; a number there is dropped from the stem.
+                        sNumberBrackets = sFilenameNoExt.Substring(iPos + 1, sFilenameNoExt.Length - iPos - 2);
                         if (int.TryParse(sNumberBrackets, out iMax))
                         {
-                            // Substring(0, iPos - 1) also drops the character just before "(", so
-                            // "Report (2)" would become "Report".
-                            sFilenameNoExt = sFilenameNoExt.Substring(0, iPos - 1);
+                            sFilenameNoExt = sFilenameNoExt.Substring(0, iPos);
                         }
                     }
                 }

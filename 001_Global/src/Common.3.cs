@@ -47,7 +47,7 @@ namespace Global
                 if (status != "OK")
                 {
                     Exception ex = new Exception("Geolocation request failed -  " + status);
-                    Common.LogError("GetLocationfromLatLong", ex, status, "Error", bShowErrors, -1, Path.GetDirectoryName(file), Path.GetFileName(file));
+                    Common.LogError("GetLocationfromLatLong", ex, status, "Error", bShowErrors, -1, Path.GetFileName(file), Path.GetDirectoryName(file));
                     return "";
                 }
 
@@ -60,7 +60,7 @@ namespace Global
             }
             catch (Exception ex)
             {
-                LogError("GetAddressfromLatLong", ex, "", "Error", bShowErrors, -1, Path.GetDirectoryName(file), Path.GetFileName(file));
+                LogError("GetAddressfromLatLong", ex, "", "Error", bShowErrors, -1, Path.GetFileName(file), Path.GetDirectoryName(file));
                 return "";
             }
         }

@@ -130,7 +130,7 @@ namespace Global
                     pr.UseShellExecute = false;
                     System.Diagnostics.Process IFExtractproc = System.Diagnostics.Process.Start(pr);
                     if (ExePath == "")
-                        Convert.ToDouble(GetConfig(sEnv, "IfilterTextExtractorMaxCPU", false));
+                        maxcpusecs = Convert.ToDouble(GetConfig(sEnv, "IfilterTextExtractorMaxCPU", false));
                     while (!IFExtractproc.HasExited)
                     {
                         durationms = durationms + (float)(sleeptime / 1000.0);

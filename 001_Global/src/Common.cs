@@ -523,7 +523,7 @@ namespace Global
         }
         public static bool HasJpegHeader(string filename)
         {
-            using (System.IO.BinaryReader br = new System.IO.BinaryReader(System.IO.File.Open(filename, System.IO.FileMode.Open)))
+            using (System.IO.BinaryReader br = new System.IO.BinaryReader(System.IO.File.Open(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read)))
             {
                 UInt16 soi = br.ReadUInt16();  // Start of Image (SOI) marker (FFD8)
                 UInt16 marker = br.ReadUInt16(); // Next marker 

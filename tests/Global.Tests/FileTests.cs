@@ -33,6 +33,7 @@ namespace Global.Tests
             Make("b(7).txt");
             Assert.Equal(3, Common.GetMaxFileSequenceNumber(Dir, "a*.txt"));
             Assert.Equal(Path.Combine(Dir, "a(2).txt"), Common.getNextFileName(a));
+            Assert.Equal(Path.Combine(Dir, "a(4).txt"), Common.AddFileNameSequenceNumber(Path.Combine(Dir, "a(1).txt")).Replace('\\', '/'));
             Assert.Equal(0, Common.GetMaxFileSequenceNumber(Path.Combine(Dir, "none"), "*.txt"));
         }
 
