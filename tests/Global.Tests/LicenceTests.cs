@@ -41,6 +41,17 @@ namespace Global.Tests
         }
 
         [Fact]
+        public void NearTheDemoLimitTheBuyDialogShowsOnce()
+        {
+            FirstRunDemoKey();
+            for (int i = 0; i < 96; i++) Common.WriteUserLog("/p/f" + i + ".jpg", "!TS!,a", "Add Selected");
+            Common.bBuyLicenseShown = false;
+            Assert.Equal("Buy License\n", Dismissing(() => Common.AddExpiryDate(lbl)));
+            Assert.Contains("96 tags applied", lbl.Text);
+            Assert.Equal("", Dismissing(() => Common.AddExpiryDate(lbl)));
+        }
+
+        [Fact]
         public void WrongKeyIsRefused()
         {
             Common.SetConfig(Common.sEnv, "SetTagsLicenseKey", new string('x', 64));
