@@ -160,9 +160,7 @@ namespace SetTagsNS
             //Operator bit 4: text of text file, cached URL content or mail body text.
             if (bAutoTag && sFolderToTag == "")
             {
-                // Unchecking while iterating CheckedIndices changes that collection during the
-                // loop.
-                foreach (int Index in chkListTags.CheckedIndices)
+                foreach (int Index in chkListTags.CheckedIndices.Cast<int>().ToList())
                 {
                     chkListTags.SetItemCheckState(Index, CheckState.Unchecked);
                 }

@@ -20,9 +20,11 @@ namespace NReco.PdfRenderer
         // Longest side of the image in pixels; 0 keeps pdftoppm's default resolution.
         public int ScaleTo { get; set; }
 
-        // Renders one page of the PDF into the image file.
+        // Renders one page of the PDF into the image file. The program's paths may use Windows
+        // separators, which pdftoppm, a separate process, does not map.
         public void GenerateImage(string pdfFile, int pageNumber, ImageFormat format, string outputFile)
         {
+            if (Path.DirectorySeparatorChar == '/') pdfFile = pdfFile.Replace('\\', '/');
             string outBase = Path.Combine(Path.GetTempPath(), "pdftoppm-" + Guid.NewGuid().ToString("N"));
             string fmt = format == ImageFormat.Jpeg ? "jpeg" : format == ImageFormat.Png ? "png" : "tiff";
             string args = "-f " + pageNumber + " -l " + pageNumber + " -" + fmt + " -singlefile"
