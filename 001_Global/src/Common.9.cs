@@ -61,12 +61,13 @@ namespace Global
                     pr.CreateNoWindow = true;
 
 
-                    pr.FileName = "\"" + sIfilterEXE + "\"";
+                    pr.FileName = sIfilterEXE;      // started as given: Process quotes it where needed
                     // pdftotext takes the source file and the output file, each quoted so paths
                     // with spaces stay single arguments.
                     string spsinfo = "\"" + sFilePath + "\" \"" + sexepath + @"\Out.txt" + "\"";
                     pr.Arguments = spsinfo;
                     pr.UseShellExecute = false;
+                    File.Delete(sexepath + @"\Out.txt");   // no text left over from the file before
                     System.Diagnostics.Process IFExtractproc = System.Diagnostics.Process.Start(pr);
                     // The loop polls every 200 ms until the helper exits or is killed.
                     while (!IFExtractproc.HasExited)
@@ -122,12 +123,13 @@ namespace Global
                     pr.CreateNoWindow = true;
 
 
-                    pr.FileName = "\"" + sIfilterEXE + "\"";
+                    pr.FileName = sIfilterEXE;      // started as given: Process quotes it where needed
                     // IFilterTextExtractor takes a third argument, an error file it writes only
                     // when extraction fails.
                     string spsinfo = "\"" + sFilePath + "\" \"" + sexepath + @"\Out.txt" + "\" \"" + sexepath + @"\Err.txt" + "\"";
                     pr.Arguments = spsinfo;
                     pr.UseShellExecute = false;
+                    File.Delete(sexepath + @"\Out.txt");   // no text left over from the file before
                     System.Diagnostics.Process IFExtractproc = System.Diagnostics.Process.Start(pr);
                     if (ExePath == "")
                         maxcpusecs = Convert.ToDouble(GetConfig(sEnv, "IfilterTextExtractorMaxCPU", false));

@@ -61,6 +61,15 @@ namespace Global.Tests
         }
 
         [Fact]
+        public void TextIsExtractedForTagRules()
+        {
+            // as the tag editor calls it, with the extractors in its program folder
+            string exe = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\SetTags\\";
+            Assert.Equal("invoice for Acme", Common.GetFileContent2(Make("note.txt", "invoice for Acme"), false, exe));
+            Assert.Equal("", Common.GetFileContent2(Make("drawing.vsd"), false, exe));
+        }
+
+        [Fact]
         public void FileStatusChecks()
         {
             string jpg = Make("p.jpg"), png = Make("p.png"), mp4 = Make("v.mp4"), txt = Make("t.txt");
