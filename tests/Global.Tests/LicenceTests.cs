@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Data.SqlClient;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -49,6 +52,21 @@ namespace Global.Tests
             Assert.Equal("Buy License\n", Dismissing(() => Common.AddExpiryDate(lbl)));
             Assert.Contains("96 tags applied", lbl.Text);
             Assert.Equal("", Dismissing(() => Common.AddExpiryDate(lbl)));
+        }
+
+        [Fact]
+        public void ActionLogCountsEachUserOfThePastDayOnce()
+        {
+            string facet = Path.Combine(Dir, "OneDrive", "Facets");
+            Directory.CreateDirectory(facet);
+            Common.SetConfig(Common.sEnv, "txtFacetFolder", facet);
+            // lines as the tag editor appends them to <facet folder>\Actions.txt
+            SimplerAES aes = new SimplerAES();
+            DateTime now = DateTime.Now;
+            File.WriteAllLines(Path.Combine(facet, "Actions.txt"), new[] { Tuple.Create("alice", now), Tuple.Create("bob", now.AddHours(-2)),
+                Tuple.Create("alice", now.AddHours(-1)), Tuple.Create("carol", now.AddDays(-3)) }
+                .Select(u => aes.Encrypt(u.Item1 + "\t" + u.Item2.ToString("dd-MMM-yyyy HH:mm:ss"))));
+            Assert.Equal(2, Common.ConcurrentUsersFromFile());
         }
 
         [Fact]
