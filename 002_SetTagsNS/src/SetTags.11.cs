@@ -784,10 +784,10 @@ namespace SetTagsNS
 
                     if (dgTagged.SelectedRows[0].Cells[5].Value == null)
                     {
-                        sURL = dr.Cells[1].Value.ToString() + "\\" + dr.Cells[2].Value.ToString() + dr.Cells[3].Value.ToString();
-                        // A trailing "\" left by folder rows is trimmed so Directory.Exists
+                        sURL = dr.Cells[1].Value.ToString() + Path.DirectorySeparatorChar + dr.Cells[2].Value.ToString() + dr.Cells[3].Value.ToString();
+                        // A trailing separator left by folder rows is trimmed so Directory.Exists
                         // matches. For a folder, the folder column itself becomes the path to tag.
-                        sURL = sURL.TrimEnd('\\');
+                        sURL = sURL.TrimEnd(Path.DirectorySeparatorChar);
                         if (System.IO.Directory.Exists(sURL))
                             sFolderToTag = sURL;
 
@@ -876,8 +876,8 @@ namespace SetTagsNS
                     // system path. URL and mail rows have no separate handling.
                     foreach (DataGridViewRow dr in dgTagged.SelectedRows)
                     {
-                        string sPath = dr.Cells[1].Value.ToString() + "\\" + dr.Cells[2].Value.ToString() + dr.Cells[3].Value.ToString();
-                        sPath = sPath.TrimEnd('\\');
+                        string sPath = dr.Cells[1].Value.ToString() + Path.DirectorySeparatorChar + dr.Cells[2].Value.ToString() + dr.Cells[3].Value.ToString();
+                        sPath = sPath.TrimEnd(Path.DirectorySeparatorChar);
                         if (System.IO.Directory.Exists(sPath))
                             sFolderToTag = sPath;
                         else

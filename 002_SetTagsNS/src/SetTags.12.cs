@@ -83,7 +83,7 @@ namespace SetTagsNS
                 DataGridViewRow row = dgTagged.SelectedRows[0];
                 // The full path is rebuilt from folder (column 1), name (column 2) and extension
                 // (column 3).
-                string file = row.Cells[1].Value.ToString() + "\\" + row.Cells[2].Value.ToString() + row.Cells[3].Value.ToString();
+                string file = row.Cells[1].Value.ToString() + Path.DirectorySeparatorChar + row.Cells[2].Value.ToString() + row.Cells[3].Value.ToString();
                 if (IsFileOrFolder(file))
                 {
                     if (Directory.Exists(file)) sFolderToTag = file; else sFolderToTag = "";
@@ -139,8 +139,8 @@ namespace SetTagsNS
                 List<string> lFiles = new List<string>();
                 foreach (DataGridViewRow row in dgTagged.SelectedRows) // grid selected files
                 {
-                    string file = row.Cells[1].Value.ToString() + "\\" + row.Cells[2].Value.ToString() + row.Cells[3].Value.ToString();
-                    file = file.TrimEnd('\\');
+                    string file = row.Cells[1].Value.ToString() + Path.DirectorySeparatorChar + row.Cells[2].Value.ToString() + row.Cells[3].Value.ToString();
+                    file = file.TrimEnd(Path.DirectorySeparatorChar);
                     // Any non-folder row sets bFolders and any folder row sets sFolderToTag, so
                     // both being set means the selection mixes folders with other item types.
                     if (Directory.Exists(file)) sFolderToTag = file; else bFolders = true;
