@@ -636,7 +636,7 @@ namespace Global
             catch (Exception e1)
             {
                 LogError("GetUNC2 Error", e1, "", "Error", false);
-                return "";
+                return path;    // no mapping known, as when the lookup finds none
             }
         }
         public static bool RemoteURLExists(string url)
