@@ -552,7 +552,7 @@ namespace SetTagsNS
                 // Line breaks in the sub caption become the X!X!X! marker, so the multi-line text
                 // travels as one album value on a single command line.
                 if (Common.IsObjNullOrEmpty(sSubCaption)) sSubCaption = "";
-                else sSubCaption = sSubCaption.Replace("\r\n", "X!X!X!");
+                else sSubCaption = sSubCaption.Replace("\r\n", "\n").Replace("\n", "X!X!X!");
                 // Remove existing temp file if any
                 if (File.Exists(sTargetTempFile)) File.Delete(sTargetTempFile);
                 Cursor.Current = Cursors.WaitCursor;

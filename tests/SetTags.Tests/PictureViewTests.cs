@@ -265,7 +265,7 @@ namespace SetTags.Tests
         public void VideoCaptionIsWrittenByFfmpegAndReadBack()
         {
             v.Run(f => { PictureView.iSeq = 4; return 0; });
-            v.Call("WriteVideoMetadata", File(4), "Harbour", "Line one\r\nLine two", false);
+            v.Call("WriteVideoMetadata", File(4), "Harbour", "Line one" + Environment.NewLine + "Line two", false);
             string caption = "", subCaption = "";
             PictureView.GetVideoCaptions(File(4), ref caption, ref subCaption);
             Assert.Equal("Harbour", caption);
