@@ -921,7 +921,9 @@ namespace Global
                             {
                                 --retries;
                                 // wait for window (from caption)
-                                IntPtr hWndBrowser = FindWindow(null, _topLevelSearchString);
+                                IntPtr hWndBrowser;
+                                try { hWndBrowser = FindWindow(null, _topLevelSearchString); }
+                                catch (TypeLoadException) { t.Stop(); return; }    // no Windows dialog to scroll here (no such DLL or entry point)
                                 if (hWndBrowser != IntPtr.Zero)
                                 {
                                     // find the tree view (if fails, enable next retry)

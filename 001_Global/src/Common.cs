@@ -270,7 +270,7 @@ namespace Global
             uint length = 0;
             uint ret;
             try { ret = AssocQueryString(AssocF.None, association, extension, null, null, ref length); }
-            catch (DllNotFoundException) { return ""; }     // no shell file associations on this platform
+            catch (TypeLoadException) { return ""; }     // no shell file associations on this platform (no such DLL or entry point)
             if (ret != 1) throw new InvalidOperationException("Could not determine associated string");
             var sb = new StringBuilder((int) length); // (length-1) will probably work too as the marshaller adds null termination
             ret = AssocQueryString(AssocF.None, association, extension, null, sb, ref length);
