@@ -29,6 +29,8 @@ namespace SetTags.Tests
     {
         public const string Name = "SetTags form";
         public readonly string Root, Facets, Input;
+        private readonly string temp;
+        private readonly string[] savedEnv = { Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), Environment.GetEnvironmentVariable("OneDrive") };
         public SetTagsNS.SetTags Form;
         public readonly List<string> Dialogs = new List<string>();
         public readonly Queue<DialogResult> Answers = new Queue<DialogResult>();
@@ -38,7 +40,7 @@ namespace SetTags.Tests
 
         public SetTagsForm()
         {
-            string temp = Path.Combine(Path.GetTempPath(), "SetTagsTests-" + Guid.NewGuid().ToString("N"));
+            temp = Path.Combine(Path.GetTempPath(), "SetTagsTests-" + Guid.NewGuid().ToString("N"));
             Root = Path.Combine(temp, "OneDrive");
             Facets = Path.Combine(Root, "Facets");
             Input = Path.Combine(Root, "Input");
@@ -144,6 +146,9 @@ namespace SetTags.Tests
             watchdog.Dispose();
             try { Form.Invoke(new Action(Form.Close)); } catch (Exception) { }
             ui.Join(10000);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", savedEnv[0]);
+            Environment.SetEnvironmentVariable("OneDrive", savedEnv[1]);
+            try { Directory.Delete(temp, true); } catch (Exception) { }
         }
     }
 }
