@@ -114,10 +114,11 @@ namespace SetTagsNS
                         // File.Exists and Directory.Exists fail.
                         FilesInFolder[0] =  FilesInFolder[0].ToString().TrimEnd(Environment.NewLine.ToCharArray());
                         
-                        // An item with no backslash that is not a URL is taken as a mail message
+                        // An item with no backslash that is not a URL, nor an existing file or
+                        // folder (paths have no backslash on Linux), is taken as a mail message
                         // identifier. The label then shows "Mail Message" instead of the raw
                         // value, and the checks below see that text.
-                        if (FilesInFolder[0].IndexOf(@"\") == -1 &&  !IsURL(FilesInFolder[0])) lblFile.Text = "Mail Message"; else lblFile.Text = FilesInFolder[0];
+                        if (FilesInFolder[0].IndexOf(@"\") == -1 &&  !IsURL(FilesInFolder[0]) && !File.Exists(FilesInFolder[0]) && !Directory.Exists(FilesInFolder[0])) lblFile.Text = "Mail Message"; else lblFile.Text = FilesInFolder[0];
                         // With the "Mail Message" label or a URL, these give a name or directory
                         // built from that text rather than a real file path.
                         sErrFile = Path.GetFileName(lblFile.Text);

@@ -6,7 +6,6 @@
 // a blank line, then the body. The master category list is the file "Categories.txt" there.
 // Only the members that the program calls.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -72,17 +71,14 @@ namespace Microsoft.Office.Interop.Outlook
     {
         internal Store(string path) { FilePath = path; }
         public string FilePath { get; }
-        public string StoreID { get { return Path.GetFileName(FilePath); } }
-        public string DisplayName { get { return StoreID; } }
     }
 
-    public class Stores : IEnumerable
+    public class Stores
     {
         private readonly List<Store> list;
         internal Stores(List<Store> list) { this.list = list; }
         public int Count { get { return list.Count; } }
         public Store this[object Index] { get { return list[(int)Index - 1]; } }
-        public IEnumerator GetEnumerator() { return list.GetEnumerator(); }
     }
 
     public class MAPIFolder
@@ -109,7 +105,7 @@ namespace Microsoft.Office.Interop.Outlook
         internal Folder(string path, string storeID, NameSpace session) : base(path, storeID, session) { }
     }
 
-    public class Folders : IEnumerable
+    public class Folders
     {
         private readonly List<MAPIFolder> list;
         internal Folders(List<MAPIFolder> list, NameSpace session) { this.list = list; Session = session; }
@@ -127,16 +123,14 @@ namespace Microsoft.Office.Interop.Outlook
             }
         }
         public MAPIFolder GetLast() { return list.LastOrDefault(); }
-        public IEnumerator GetEnumerator() { return list.GetEnumerator(); }
     }
 
-    public class Items : IEnumerable
+    public class Items
     {
         private readonly List<string> files;
         internal Items(List<string> files) { this.files = files; }
         public int Count { get { return files.Count; } }
         public dynamic this[object Index] { get { return OutlookItem.Load(files[(int)Index - 1]); } }
-        public IEnumerator GetEnumerator() { return files.Select(OutlookItem.Load).GetEnumerator(); }
     }
 
     /// <summary>An item file: header lines, a blank line, the body.</summary>
@@ -172,10 +166,8 @@ namespace Microsoft.Office.Interop.Outlook
             header.Add(new KeyValuePair<string, string>(name, value ?? ""));
         }
 
-        public string EntryID { get { return System.IO.Path.GetFileNameWithoutExtension(file); } }
         public string Subject { get { return Get("Subject"); } set { Set("Subject", value); } }
         public string Categories { get { return Get("Categories"); } set { Set("Categories", value); } }
-        public string Body { get { return body; } set { body = value ?? ""; } }
         public DateTime LastModificationTime { get { return File.GetLastWriteTime(file); } }
 
         private string Text() { return string.Join(Environment.NewLine, header.Select(h => h.Key + ": " + h.Value)) + Environment.NewLine + Environment.NewLine + body; }
@@ -191,25 +183,19 @@ namespace Microsoft.Office.Interop.Outlook
 
     public class Category
     {
-        internal Category(string name, int color) { Name = name; Color = (OlCategoryColor)color; }
+        internal Category(string name) { Name = name; }
         public string Name { get; }
-        public OlCategoryColor Color { get; }
     }
 
     /// <summary>The master category list, one "name&lt;TAB&gt;colour" line each.</summary>
-    public class Categories : IEnumerable
+    public class Categories
     {
         private readonly string file;
         internal Categories(string file) { this.file = file; }
         private List<Category> List()
         {
             if (!File.Exists(file)) return new List<Category>();
-            return File.ReadAllLines(file).Where(l => l != "").Select(l =>
-            {
-                string[] p = l.Split('\t');
-                int color;
-                return new Category(p[0], p.Length > 1 && int.TryParse(p[1], out color) ? color : -1);
-            }).ToList();
+            return File.ReadAllLines(file).Where(l => l != "").Select(l => new Category(l.Split('\t')[0])).ToList();
         }
         public int Count { get { return List().Count; } }
         public Category this[object Index]
@@ -221,8 +207,7 @@ namespace Microsoft.Office.Interop.Outlook
             if (List().Any(c => c.Name == Name)) throw new COMException("The category " + Name + " already exists.");
             int color = Color == null ? -1 : Convert.ToInt32(Color);
             File.AppendAllText(file, Name + "\t" + color + Environment.NewLine);
-            return new Category(Name, color);
+            return new Category(Name);
         }
-        public IEnumerator GetEnumerator() { return List().GetEnumerator(); }
     }
 }
