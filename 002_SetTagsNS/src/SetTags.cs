@@ -60,7 +60,6 @@ namespace SetTagsNS
                 // Outlook's install folder is read from the App Paths key, first in the native
                 // view and then in the 32-bit Wow6432Node view. If neither key exists,
                 // sOutlookExeLocation keeps its prior value. If the key exists without a "Path"
-                toolStripEdit.DropDownItems.Add("Internal Viewer..", null, cmdImagePlayer_Click);
                 // value, GetValue returns null and ToString throws into the outer catch.
                 var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\Outlook.exe", false);
                 if (key == null) key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\App Paths\Outlook.exe", false);
@@ -68,6 +67,7 @@ namespace SetTagsNS
 
 
                 AllowDrop = true;
+                toolStripEdit.DropDownItems.Add("Internal Viewer..", null, cmdImagePlayer_Click);
 
 
                 chkListTags.DragLeave += new EventHandler(chkListTags_DragLeave);
