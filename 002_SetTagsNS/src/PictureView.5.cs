@@ -392,11 +392,14 @@ namespace SetTagsNS
         /// </summary>
         private void PlayBatch()
         {
-            SlideshowSettings Form1 = new SlideshowSettings(Convert.ToInt32(cmdLargeSmall.Tag))
+            if (!timer1.Enabled)  // a running batch (timer1) keeps the settings chosen at its start
             {
-                Owner = this
-            };
-            if (!timer1.Enabled) Form1.ShowDialog();  // set up required captions; a running batch (timer1) keeps them
+                SlideshowSettings Form1 = new SlideshowSettings(Convert.ToInt32(cmdLargeSmall.Tag))
+                {
+                    Owner = this
+                };
+                Form1.ShowDialog();  // set up required captions
+            }
             // bRunBatch is set by the settings dialog; false means the user cancelled.
             if (!bRunBatch) return;	// selected cancel 
             cmdSlideShow.Enabled = false;

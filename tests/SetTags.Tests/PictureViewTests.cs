@@ -75,6 +75,12 @@ namespace SetTags.Tests
             foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
             {
                 if (f == Form || !f.Visible || !f.Modal) continue;
+                if (f is SlideshowSettings)
+                {
+                    // The batch settings as stored: OK.
+                    f.BeginInvoke(new Action(() => ((Button)f.Controls.Find("cmdOK", true)[0]).PerformClick()));
+                    continue;
+                }
                 FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                 string s = f.Text + ": " + (text?.GetValue(f) ?? "");
                 lock (Dialogs) Dialogs.Add(s);
@@ -258,6 +264,27 @@ namespace SetTags.Tests
                     v.Get<ToolStripMenuItem>("skipUncaptionedToolStripMenuItem").Checked = false;
                     return 0;
                 });
+            }
+        }
+
+        [Fact]
+        public void BatchCaptionsEveryImageWithItsFileName()
+        {
+            string[] settings = { "rbCaptionNone", "False", "rbCaptionFile", "True", "rbSubCaptionNone", "True", "rbSetCaptions", "True", "rbDisplayOnly", "False" };
+            for (int i = 0; i < settings.Length; i += 2) Common.SetConfig(Common.sEnv, settings[i], settings[i + 1]);
+            try
+            {
+                v.Run(f => { f.ShowImage(false); return 0; });
+                // The batch button; its settings dialog is answered OK, then timer1 drives the
+                // files after the first.
+                v.Call("cmdBatch_Click", null, EventArgs.Empty);
+                for (int i = 0; i < 100 && v.Run(f => v.Get<System.Windows.Forms.Timer>("timer1").Enabled); i++) Thread.Sleep(200);
+                Assert.False(v.Run(f => v.Get<System.Windows.Forms.Timer>("timer1").Enabled));
+                Assert.Equal(new[] { "0", "1", "2", "3" }, Enumerable.Range(0, 4).Select(i => v.Tags(File(i))[0]).ToArray());
+            }
+            finally
+            {
+                for (int i = 0; i < settings.Length; i += 2) Common.SetConfig(Common.sEnv, settings[i], settings[i] == "rbCaptionNone" || settings[i] == "rbSubCaptionNone" ? "True" : "False");
             }
         }
 
