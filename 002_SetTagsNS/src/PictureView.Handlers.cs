@@ -118,7 +118,7 @@ namespace SetTagsNS
             }
         }
 
-        // Tag "1" shows the controls below the caption box, "0" hides them.
+        // Tag "0" shows the controls below the caption box, "1" hides them (as a slideshow does).
         private void cmdHideControls_Click(object sender, EventArgs e)
         {
             cmdHideControls.Tag = cmdHideControls.Tag.ToString() == "1" ? "0" : "1";

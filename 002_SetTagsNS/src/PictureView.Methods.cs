@@ -270,6 +270,8 @@ namespace SetTagsNS
             editToolStripMenuItem.Enabled = bEnable;
             licenseToolStripMenuItem.Enabled = bEnable;
             metaDataToolStripMenuItem.Enabled = bEnable && LocalFilesToShow != null;
+            // A batch turns Play off while it runs; the slideshow keeps it on to pause with.
+            if (bEnable) startToolStripMenuItem.Enabled = true;
         }
 
         /// <summary>
@@ -293,7 +295,7 @@ namespace SetTagsNS
         /// <summary>
         /// Sets the splitter so the control area below the picture has the height its mode needs:
         /// none while a slideshow runs (bKeepSplit), ScaleShowControls rows when the controls are
-        /// shown (cmdHideControls Tag "1"), else ScaleHideControls rows; rows double when large.
+        /// shown (cmdHideControls Tag "0"), else ScaleHideControls rows; rows double when large.
         /// bSlideshow is set when a slideshow starts or stops, and the controls are laid out anew.
         /// </summary>
         private void ChangeSplit(bool bSlideshow = false, bool bKeepSplit = false)
@@ -301,7 +303,7 @@ namespace SetTagsNS
             try
             {
                 double dRows = Common.ScaleHideControls;
-                if (!Common.IsSetTags() && cmdHideControls.Tag.ToString() == "1") dRows = Common.ScaleShowControls;
+                if (!Common.IsSetTags() && cmdHideControls.Tag.ToString() == "0") dRows = Common.ScaleShowControls;
                 if (bKeepSplit && (manualToolStripMenuItem1.Checked || startToolStripMenuItem.Checked)) dRows = 0;
                 int iControls = Convert.ToInt32(cmdSize.Height * dRows * (1 + Convert.ToInt32(cmdLargeSmall.Tag)));
                 int iMax = splitContainer1.Height - splitContainer1.SplitterWidth - splitContainer1.Panel2MinSize;
