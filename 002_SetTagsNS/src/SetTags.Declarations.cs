@@ -38,7 +38,8 @@ namespace SetTagsNS
         // Tested for every file under licence type 8, so it stays true unless the user declines.
         public static bool bNoCloudFolderProceed = true;
         public static bool bAutoTag;
-        public static string sLocData;
+        // The location log that GetLocationFromLatLong appends its failures to.
+        public static string sLocData = Global.Common.GetTempPath() + "SetTags LocData.txt";
 
         // The caption of each tag-list menu item starts with the number of its action.
         private string[] sTagsContext = {

@@ -41,6 +41,9 @@ namespace SetTagsNS
             {
 
 
+                // Without a browser (Mono finds no shell opener) the video is skipped and loading goes on.
+                try
+                {
                 switch (Common.SetTagsAction)
                 {
                     case 3:
@@ -52,6 +55,8 @@ namespace SetTagsNS
                        
                         break;
                 }
+                }
+                catch (Exception ex) { Common.LogMessageToFile("Video not opened: " + ex.Message); }
 
                 string sExeFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\SetTags\";
 
