@@ -51,10 +51,8 @@ namespace SetTags.Tests
             Directory.CreateDirectory(appData);
             File.Copy(Installed("FindAlike_Load.vdb5"), Path.Combine(appData, "FindAlike_Load.vdb5"));
             File.Copy(Installed("Restart.bat"), Path.Combine(appData, "Restart.bat"));
-            // A user profile on which SetTags never ran: no settings and no demo issued yet (the
-            // same profile may hold them from another test run).
-            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\.jjjjjj", false);
-            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\SetTags", false);
+            if (Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Classes\.jjjjjj") != null)
+                throw new InvalidOperationException("The tag editor's demo licence was issued to this user before: run the tests with a fresh HOME.");
 
             // What Program.Main and OpenSetTags set before the form starts.
             Common.CallingProgram = "SetTags";
