@@ -783,9 +783,28 @@ namespace SetTagsNS
 
         private static List<PropertyItem> ReadJpegProperties(string sFile)
         {
+            List<PropertyItem> props;
             // Read from the path: loaded from a stream, libgdiplus may leave out the EXIF.
             using (Bitmap img = new Bitmap(sFile))
-                return img.PropertyItems.ToList();
+                props = img.PropertyItems.ToList();
+            // GDI+ gives numbers little-endian; libgdiplus gives them in the file's byte order.
+            if (Type.GetType("Mono.Runtime") != null && ExifIsBigEndian(sFile))
+                foreach (PropertyItem p in props)
+                {
+                    int iSize = p.Type == 5 || p.Type == 10 ? 4 : ExifTypeSize(p.Type);
+                    for (int i = 0; iSize > 1 && i + iSize <= p.Value.Length; i += iSize) Array.Reverse(p.Value, i, iSize);
+                }
+            return props;
+        }
+
+        private static bool ExifIsBigEndian(string sFile)
+        {
+            byte[] head = new byte[65536];
+            int n;
+            using (FileStream fs = File.OpenRead(sFile)) n = fs.Read(head, 0, head.Length);
+            for (int i = 2; i + 12 < n && head[i] == 0xFF; i += 2 + ((head[i + 2] << 8) | head[i + 3]))
+                if (head[i + 1] == 0xE1 && Encoding.ASCII.GetString(head, i + 4, 4) == "Exif") return head[i + 10] == 'M';
+            return false;
         }
 
         /// <summary>

@@ -58,6 +58,7 @@ namespace SetTags.Tests
                 Application.Run(Form);
             });
             ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
             ui.Start();
             if (!shown.WaitOne(60000)) throw new TimeoutException("the caption viewer did not open");
         }
@@ -133,9 +134,9 @@ namespace SetTags.Tests
 
         public void Dispose()
         {
-            watchdog.Dispose();
             try { Form.Invoke(new Action(Form.Close)); } catch (Exception) { }
             ui.Join(10000);
+            watchdog.Dispose();
             Common.CallingProgram = (string)saved[0];
             Common.bCaptionPro = (bool)saved[1];
             Common.CallingArgs = (string[])saved[2];
@@ -217,6 +218,36 @@ namespace SetTags.Tests
             // A new caption replaces the bar instead of adding a second one.
             Caption(0, "Bondi beach", "Sunday" + Environment.NewLine + "Low tide");
             Assert.Equal(captioned, CaptionViewer.SizeOf(file));
+        }
+
+        /// <summary>
+        /// A camera JPEG with big-endian EXIF (taken sideways, 72 dpi): the caption goes under the
+        /// upright picture and the numbers in its EXIF keep their values.
+        /// </summary>
+        [Fact]
+        public void CaptionKeepsTheValuesOfBigEndianExif()
+        {
+            string file = Path.Combine(v.Folder, "camera.jpg");
+            CaptionViewer.MakeJpeg(file, Color.Red, 64, 48);
+            byte[] jpeg = System.IO.File.ReadAllBytes(file);
+            byte[] tiff = { 0x4D, 0x4D, 0, 0x2A, 0, 0, 0, 8, 0, 2,
+                            0x01, 0x12, 0, 3, 0, 0, 0, 1, 0, 6, 0, 0,           // Orientation 6
+                            0x01, 0x1A, 0, 5, 0, 0, 0, 1, 0, 0, 0, 38,          // XResolution at 38
+                            0, 0, 0, 0, 0, 0, 0, 72, 0, 0, 0, 1 };
+            using (FileStream fs = System.IO.File.Create(file))
+            {
+                fs.Write(jpeg, 0, 2);
+                fs.Write(new byte[] { 0xFF, 0xE1, 0, (byte)(tiff.Length + 8), (byte)'E', (byte)'x', (byte)'i', (byte)'f', 0, 0 }, 0, 10);
+                fs.Write(tiff, 0, tiff.Length);
+                fs.Write(jpeg, 2, jpeg.Length - 2);
+            }
+            v.Call("AddCaptionBelow", file, "", "Upright", false, true);
+            Assert.Equal(48, CaptionViewer.SizeOf(file).Width);
+            using (Bitmap img = new Bitmap(file))
+            {
+                Assert.Equal(1, BitConverter.ToInt16(img.GetPropertyItem(0x0112).Value, 0));
+                Assert.Equal(72, BitConverter.ToInt32(img.GetPropertyItem(0x011A).Value, 0));
+            }
         }
 
         [Fact]
