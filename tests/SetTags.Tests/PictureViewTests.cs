@@ -145,6 +145,7 @@ namespace SetTags.Tests
             Common.sEnv = (string)saved[5];
             Common.sEnvNetwork = (string)saved[6];
             Common.ConfigVDB.Clear();
+            try { Directory.Delete(Folder, true); } catch (Exception) { }
         }
     }
 
