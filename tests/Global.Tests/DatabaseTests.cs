@@ -80,6 +80,7 @@ namespace Global.Tests
             Assert.Equal(10, Common.RecordsInTable(Common.sEnv, "AddressComponents"));
             // TagNames came from ConceptNames with its numbering (Holiday 1, the eight tags that
             // step 3.3 to 3.4 seeds 2 to 9); SourceIndexes numbers on from its highest ID.
+            Common.NetworkConnectionVDB.Open();   // as the tag editor's start leaves it
             Assert.Equal("", Dismissing(() =>
             {
                 Common.AddNewTag("Beach", "", false, "TagNames");

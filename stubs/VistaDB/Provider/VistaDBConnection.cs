@@ -1,8 +1,10 @@
 // Stand-in for the embedded database engine's ADO.NET connection (VistaDB.Provider): opens the
 // database file named by "Data Source" as an SQLite file through Mono.Data.Sqlite.
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using System.IO;
 using Mono.Data.Sqlite;
 
@@ -16,9 +18,18 @@ namespace VistaDB.Provider
         public VistaDBConnection() { }
         public VistaDBConnection(string connectionString) { ConnectionString = connectionString; }
 
+        /// <summary>Read back in its plain form, values unquoted ("Data Source=C:\x.vdb5"), which
+        /// the callers compare with their own strings stripped of quotes.</summary>
         public override string ConnectionString
         {
-            get { return connectionString; }
+            get
+            {
+                var b = new DbConnectionStringBuilder();
+                b.ConnectionString = connectionString;
+                var parts = new List<string>();
+                foreach (string key in b.Keys) parts.Add(CultureInfo.InvariantCulture.TextInfo.ToTitleCase(key) + "=" + b[key]);
+                return string.Join(";", parts);
+            }
             set { connectionString = value ?? ""; }
         }
 
