@@ -46,14 +46,6 @@ namespace VistaDB.Provider
             return list.FindAll(s => s.Trim().Length > 0);
         }
 
-        /// <summary>Applies f to the text outside string literals.</summary>
-        private static string OutsideLiterals(string sql, Func<string, string> f)
-        {
-            var parts = Regex.Split(sql, "('(?:[^']|'')*')");
-            for (int i = 0; i < parts.Length; i += 2) parts[i] = f(parts[i]);
-            return string.Concat(parts);
-        }
-
         private static string Words(string s)
         {
             s = Regex.Replace(s, @"\[([^\]]*)\]", "\"$1\"");
@@ -61,7 +53,7 @@ namespace VistaDB.Provider
             s = Regex.Replace(s, @"\bdbo\.", "", IC);
             s = Regex.Replace(s, @"(?<![\w""])True(?![\w""])", "1", IC);
             s = Regex.Replace(s, @"(?<![\w""])False(?![\w""])", "0", IC);
-            s = Regex.Replace(s, @"(?<![\w""])N$", "");
+            s = Regex.Replace(s, "(?<![\\w\"])N(?=\u0001)", "");
             s = Regex.Replace(s, @"\(\s*MAX\s*\)", "", IC);
             s = Regex.Replace(s, @"\b(NON)?CLUSTERED\b", "", IC);
             s = Regex.Replace(s, @"\bTOP\s*\(\s*100\s*\)\s*PERCENT\b", "", IC);
@@ -89,7 +81,11 @@ namespace VistaDB.Provider
         /// from the connection where a table must be rebuilt or created from a query.</summary>
         internal static List<string> Translate(string statement, SqliteConnection connection)
         {
-            string s = Top(OutsideLiterals(statement, Words)).Trim();
+            // String literals are set aside while the statement is rewritten.
+            var literals = new List<string>();
+            string s = Regex.Replace(statement, "'(?:[^']|'')*'", l => { literals.Add(l.Value); return "\u0001" + (literals.Count - 1) + "\u0001"; });
+            Func<string, string> restore = t => Regex.Replace(t, "\u0001(\\d+)\u0001", l => literals[int.Parse(l.Groups[1].Value)]);
+            s = Top(Words(s)).Trim();
             var result = new List<string>();
             Match m;
             if ((m = Regex.Match(s, @"^ALTER\s+VIEW\s+" + Name + @"\s+AS\s+(.*)$", IC)).Success)
@@ -111,12 +107,12 @@ namespace VistaDB.Provider
                 result.AddRange(triggers);
             }
             else if ((m = Regex.Match(s, @"^SELECT\s+(.*?)\s+INTO\s+" + Name + @"\s+(FROM\s.*)$", IC)).Success)
-                result.AddRange(SelectInto(connection, Unquote(m.Groups[2].Value), "SELECT " + m.Groups[1].Value + " " + m.Groups[3].Value));
+                result.AddRange(SelectInto(connection, Unquote(m.Groups[2].Value), restore("SELECT " + m.Groups[1].Value + " " + m.Groups[3].Value)));
             else if ((m = Regex.Match(s, @"^ALTER\s+TABLE\s+" + Name + @"\s+ALTER\s+COLUMN\s+" + Name + @"\s+(.*)$", IC)).Success)
             {
                 string table = Unquote(m.Groups[1].Value), column = Unquote(m.Groups[2].Value);
                 var triggers = new List<string>();
-                string def = Identity(table, "\"" + column + "\" " + m.Groups[3].Value, triggers);
+                string def = Identity(table, "\"" + column + "\" " + restore(m.Groups[3].Value), triggers);
                 result.AddRange(Rebuild(connection, table, defs =>
                 {
                     int i = defs.FindIndex(d => string.Equals(DefName(d), column, StringComparison.OrdinalIgnoreCase));
@@ -141,7 +137,7 @@ namespace VistaDB.Provider
                     result.Add("ALTER TABLE \"" + Unquote(m.Groups[1].Value) + "\" ADD COLUMN " + def);
             }
             else result.Add(s);
-            return result;
+            return result.ConvertAll(r => restore(r));
         }
 
         /// <summary>Splits a list of column definitions at the commas outside parentheses and quotes.</summary>

@@ -64,12 +64,12 @@ namespace VistaDB.Provider
                             if (!group && IsDml(statements[i])) changes += Math.Max(0, n);
                         }
                     }
-                    if (group) Bind("RELEASE vistadb").ExecuteNonQuery();
+                    if (group) Run("RELEASE vistadb");
                 }
                 catch
                 {
                     if (group)
-                        try { Bind("ROLLBACK TO vistadb; RELEASE vistadb").ExecuteNonQuery(); }
+                        try { Run("ROLLBACK TO vistadb; RELEASE vistadb"); }
                         catch (SqliteException) { }
                     throw;
                 }
@@ -81,6 +81,11 @@ namespace VistaDB.Provider
         private static bool IsDml(string statement)
         {
             return Regex.IsMatch(statement, @"^\s*(INSERT|UPDATE|DELETE)\b", RegexOptions.IgnoreCase);
+        }
+
+        private void Run(string statement)
+        {
+            using (SqliteCommand cmd = Bind(statement)) cmd.ExecuteNonQuery();
         }
 
         /// <summary>An SQLite command for one statement, with the parameters that it names.</summary>
