@@ -12,14 +12,18 @@ rm -f "$bin"/test-results-*.xml
 results=()
 for dll in "$bin"/*.Tests/*.Tests.dll; do
   name=$(basename "$dll" .dll)
-  home=$(mktemp -d)
-  # what the build installed in %AppData% (the template database and the helper programs), as an installer would
-  for app in SetTags CaptionPro; do
-    mkdir -p "$home/.config/$app"
-    cp ~/.config/$app/FindAlike_Load.vdb5 ~/.config/$app/Restart.bat ~/.config/$app/*.exe "$home/.config/$app/" 2>/dev/null || true
+  # Mono now and then hangs unloading a test domain after its last test: such a run, with no results, runs once more.
+  for try in 1 2; do
+    [ -f "$bin/test-results-$name.xml" ] && break
+    home=$(mktemp -d)
+    # what the build installed in %AppData% (the template database and the helper programs), as an installer would
+    for app in SetTags CaptionPro; do
+      mkdir -p "$home/.config/$app"
+      cp ~/.config/$app/FindAlike_Load.vdb5 ~/.config/$app/Restart.bat ~/.config/$app/*.exe "$home/.config/$app/" 2>/dev/null || true
+    done
+    HOME=$home timeout 600 xvfb-run -a mono "$runner" "$dll" -noshadow -xml "$bin/test-results-$name.xml" || true
+    rm -rf "$home"
   done
-  HOME=$home timeout 900 xvfb-run -a mono "$runner" "$dll" -noshadow -xml "$bin/test-results-$name.xml" || true
-  rm -rf "$home"
   results+=("$bin/test-results-$name.xml")
 done
 python3 - "${results[@]}" <<'PY'
