@@ -171,7 +171,7 @@ namespace SetTagsNS
 
         private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            new AboutBoxSetTags().ShowDialog();
+            new AboutBoxCaptionPro("SetTags").ShowDialog();
         }
 
         #endregion
