@@ -423,20 +423,30 @@ namespace VistaDB.Web
             using (IVistaDBTable usersTable = AspNetUsers.GetTable(false, database))
             using (IVistaDBTable membersTable = AspNetMembership.GetTable(false, database))
             {
-                IVistaDBRow user;
-                IVistaDBRow member = FetchMember(username, usersTable, membersTable, database, out user);
-
-                if (member == null)
-                    throw new ProviderException("The user was not found.");
-
-                if (AspNetMembership.GetLockedOut(member))
-                    throw new MembershipPasswordException("The user is locked out.");
-
-                if (RequiresQuestionAndAnswer && !CheckAnswer(answer, member, membersTable, database))
-                    throw new MembershipPasswordException("The password answer is wrong.");
+                IVistaDBRow member = FetchAnsweredMember(username, answer, usersTable, membersTable, database);
 
                 return AspNetMembership.GetDecodedPassword(member, DecodePassword);
             }
+        }
+
+        /// <summary>
+        /// The member row of a user who is not locked out and, where answers are required, gave the
+        /// right answer; else the exception that GetPassword and ResetPassword throw.
+        /// </summary>
+        private IVistaDBRow FetchAnsweredMember(string username, string answer, IVistaDBTable usersTable, IVistaDBTable membersTable, IVistaDBDatabase database)
+        {
+            IVistaDBRow user;
+            IVistaDBRow member = FetchMember(username, usersTable, membersTable, database, out user);
+
+            if (member == null)
+                throw new ProviderException("The user was not found.");
+
+            if (AspNetMembership.GetLockedOut(member))
+                throw new MembershipPasswordException("The user is locked out.");
+
+            if (RequiresQuestionAndAnswer && !CheckAnswer(answer, member, membersTable, database))
+                throw new MembershipPasswordException("The password answer is wrong.");
+            return member;
         }
 
         /// <summary>
@@ -452,17 +462,7 @@ namespace VistaDB.Web
             using (IVistaDBTable usersTable = AspNetUsers.GetTable(false, database))
             using (IVistaDBTable membersTable = AspNetMembership.GetTable(false, database))
             {
-                IVistaDBRow user;
-                IVistaDBRow member = FetchMember(username, usersTable, membersTable, database, out user);
-
-                if (member == null)
-                    throw new ProviderException("The user was not found.");
-
-                if (AspNetMembership.GetLockedOut(member))
-                    throw new MembershipPasswordException("The user is locked out.");
-
-                if (RequiresQuestionAndAnswer && !CheckAnswer(answer, member, membersTable, database))
-                    throw new MembershipPasswordException("The password answer is wrong.");
+                IVistaDBRow member = FetchAnsweredMember(username, answer, usersTable, membersTable, database);
 
                 string password = Membership.GeneratePassword(Math.Max(MinRequiredPasswordLength, 14), MinRequiredNonAlphanumericCharacters);
 
