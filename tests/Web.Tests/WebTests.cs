@@ -144,6 +144,8 @@ public class ProfileProviderTests
 
         Assert.Equal(2, provider.DeleteInactiveProfiles(ProfileAuthenticationOption.All, since));
         Assert.Equal(0, provider.GetNumberOfInactiveProfiles(ProfileAuthenticationOption.All, since));
+        Assert.Empty(provider.GetAllInactiveProfiles(ProfileAuthenticationOption.All, since, 0, 10, out total));
+        Assert.Empty(provider.FindInactiveProfilesByUserName(ProfileAuthenticationOption.All, "%", since, 0, 10, out total));
         Assert.Equal("Dark", Read(provider, "new", "Theme"));
         Assert.Equal(0, provider.DeleteInactiveProfiles(ProfileAuthenticationOption.All, since.AddMinutes(-1)));
     }
@@ -164,6 +166,9 @@ public class ProfileProviderTests
         Assert.Equal("", Read(provider, "x", "FullName"));
         Assert.Equal("Plain", Read(provider, "y", "Theme"));
         Assert.Equal("Z", Read(provider, "z", "FullName"));
+        Assert.Equal(new[] { "z" }, Names(provider.FindProfilesByUserName(ProfileAuthenticationOption.All, "%", 0, 10, out total)));
+        Assert.Equal(new[] { "z" }, Names(provider.GetAllProfiles(ProfileAuthenticationOption.All, 0, 10, out total)));
+        Assert.Equal(1, total);
         Assert.Throws<ArgumentNullException>(() => provider.DeleteProfiles((ProfileInfoCollection)null));
         Assert.Throws<ArgumentException>(() => provider.DeleteProfiles(new ProfileInfoCollection()));
     }

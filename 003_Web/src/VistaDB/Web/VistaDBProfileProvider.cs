@@ -283,6 +283,8 @@ namespace VistaDB.Web
                                 if (match)
                                 {
                                     long userId = AspNetUsers.GetId(row);
+                                    if (!AspNetProfile.FindById(userId, profileTable))
+                                        continue;
 
                                     IVistaDBRow pf = AspNetProfile.FilterById(userId, profileTable);
 
@@ -358,6 +360,8 @@ namespace VistaDB.Web
                                 if (match)
                                 {
                                     long userId = AspNetUsers.GetId(row);
+                                    if (!AspNetProfile.FindById(userId, profileTable))
+                                        continue;
 
                                     IVistaDBRow pf = AspNetProfile.FilterById(userId, profileTable);
 
@@ -418,6 +422,8 @@ namespace VistaDB.Web
                                 string user = AspNetUsers.GetUserName(row);
 
                                 long userId = AspNetUsers.GetId(row);
+                                if (!AspNetProfile.FindById(userId, profileTable))
+                                    continue;
 
                                 IVistaDBRow pf = AspNetProfile.FilterById(userId, profileTable);
 
@@ -475,6 +481,8 @@ namespace VistaDB.Web
                                 string user = AspNetUsers.GetUserName(row);
 
                                 long userId = AspNetUsers.GetId(row);
+                                if (!AspNetProfile.FindById(userId, profileTable))
+                                    continue;
 
                                 IVistaDBRow pf = AspNetProfile.FilterById(userId, profileTable);
 
@@ -527,8 +535,7 @@ namespace VistaDB.Web
                             if ((anon_all) || (AspNetUsers.GetAnonymous(row) == anon_yes))
                             {
                                 long userId = AspNetUsers.GetId(row);
-                                // Only users that actually have a profile row are counted, whereas
-                                // the listing methods count every user that passes the filters.
+                                // Only users that actually have a profile row are counted.
                                 if (AspNetProfile.FindById(userId, profileTable))
                                     count++;
                             }
