@@ -138,7 +138,7 @@ public class ProfileProviderTests
 
         int total;
         Assert.Equal(new[] { "old", "oldguest" }, Names(provider.GetAllInactiveProfiles(ProfileAuthenticationOption.All, since, 0, 10, out total)).OrderBy(n => n));
-        Assert.Equal(new[] { "old" }, Names(provider.FindInactiveProfilesByUserName(ProfileAuthenticationOption.Authenticated, "o%", since, 0, 10, out total)));
+        Assert.Equal(new[] { "old" }, Names(provider.FindInactiveProfilesByUserName(ProfileAuthenticationOption.Authenticated, "O%", since, 0, 10, out total)));
         Assert.Equal(1, provider.GetNumberOfInactiveProfiles(ProfileAuthenticationOption.Anonymous, since));
         Assert.Equal(0, provider.GetNumberOfInactiveProfiles(ProfileAuthenticationOption.All, since.AddMinutes(-1)));
 

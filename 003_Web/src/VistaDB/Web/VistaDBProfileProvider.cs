@@ -248,15 +248,16 @@ namespace VistaDB.Web
         {
             bool anon_all = authenticationOption == ProfileAuthenticationOption.All;
             bool anon_yes = authenticationOption == ProfileAuthenticationOption.Anonymous;
-            // Unlike FindProfilesByUserName, the pattern is not lowered here and is matched
-            // against the stored user name, so the two searches may differ in case handling.
-            Regex reg = Utils.BuildRegExFromMatch(usernameToMatch);
 
             ProfileInfoCollection pic = new ProfileInfoCollection();
             totalRecords = 0;
 
             using (IVistaDBDatabase database = Utils.GetDatabaseInstance(connection))
             {
+                // As in FindProfilesByUserName, the lowered pattern is matched against the lowered
+                // user name.
+                Regex reg = Utils.BuildRegExFromMatch(usernameToMatch.ToLower(database.Culture));
+
                 long appId = AspNetApplications.GetId(ApplicationName, database);
 
                 using (IVistaDBTable usersTable = AspNetUsers.GetTable(true, database))
@@ -276,7 +277,7 @@ namespace VistaDB.Web
                         {
                             if ((anon_all) || (AspNetUsers.GetAnonymous(row) == anon_yes))
                             {
-                                string user = AspNetUsers.GetUserName(row);
+                                string user = AspNetUsers.GetLoweredUserName(row);
 
                                 bool match = reg.IsMatch(user);
 
