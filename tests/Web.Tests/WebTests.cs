@@ -245,6 +245,8 @@ public class MembershipProviderTests
 
         Assert.True(provider.UnlockUser("ann"));
         Assert.True(provider.ValidateUser("ann", "pass#word"));
+        Assert.False(provider.ValidateUser("ann", "bad"));
+        Assert.False(provider.GetUser("ann", false).IsLockedOut);
     }
 
     [Fact]

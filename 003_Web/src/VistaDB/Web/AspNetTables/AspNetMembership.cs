@@ -560,9 +560,15 @@ namespace VistaDB.Web.AspNetTables
         /// </summary>
         public static IVistaDBRow UpdateLockout(bool isLockedOut, IVistaDBRow member)
         {
-            // The lockout date is set only when locking; unlocking leaves the last date in place.
+            // The lockout date is set only when locking; unlocking leaves the last date in place
+            // and clears the failure counts and their windows, as for a new entry.
             if(isLockedOut) {
                 member[LAST_LOCKOUT].Value = DateTime.UtcNow;
+            } else {
+                member[FAILED_PWD_COUNT].Value = 0;
+                member[FAILED_PWD_START].Value = null;
+                member[FAILED_ANS_COUNT].Value = 0;
+                member[FAILED_ANS_START].Value = null;
             }
 
             member[LOCKED].Value      = isLockedOut;
