@@ -6,7 +6,7 @@ using Global;
 
 namespace SetTagsNS
 {
-    /// <summary>The logged errors (table Errors of the local database), newest first; Clear empties the table.</summary>
+    /// <summary>The logged errors (table Errors of the local database), newest first.</summary>
     public class ViewErrors : Form
     {
         private readonly DataGridView dgErrors = new DataGridView { Name = "dgErrors", Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.DisplayedCells };
@@ -19,15 +19,8 @@ namespace SetTagsNS
             ClientSize = new Size(800, 400);
             FlowLayoutPanel pnlButtons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 35, FlowDirection = FlowDirection.RightToLeft };
             Button cmdClose = new Button { Name = "cmdClose", Text = "Close" };
-            Button cmdClear = new Button { Name = "cmdClear", Text = "Clear" };
             cmdClose.Click += (s, e) => Close();
-            cmdClear.Click += (s, e) =>
-            {
-                if (MessageBox.Show("Delete all logged errors?", "Clear errors", MessageBoxButtons.YesNo) != DialogResult.Yes) return;
-                Common.RecordDelete(Common.sEnv, "Errors");
-                ShowErrors();
-            };
-            pnlButtons.Controls.AddRange(new Control[] { cmdClose, cmdClear });
+            pnlButtons.Controls.Add(cmdClose);
             Controls.Add(dgErrors);
             Controls.Add(pnlButtons);
             ShowErrors();

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Global;
+using Microsoft.Win32;
 using Xunit;
 
 // Common is one static class: its tests run one at a time.
@@ -20,6 +23,30 @@ namespace Global.Tests
         protected readonly string Dir;
         protected readonly string Db;
 
+        // The tag editor's first run, once for this test assembly on the fresh machine that build.sh gives it:
+        // its database from the template installed in %AppData%\SetTags, and the demo licence that it issues,
+        // whose key the tests that need the demo share.
+        protected static readonly string FirstRunDb = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SetTags", "SetTags.vdb5");
+        protected static readonly bool FirstRunCreateFailed;
+        protected static readonly string FirstRunStatus, DemoKey;
+
+        static CommonTest()
+        {
+            if (Registry.CurrentUser.OpenSubKey(@"Software\Classes\.jjjjjj") != null)
+                throw new InvalidOperationException("The tag editor's demo licence was issued to this user before: run the tests with a fresh HOME.");
+            Common.CallingProgram = "SetTags";
+            Common.bCaptionPro = false;
+            Common.CallingArgs = new string[0];
+            FirstRunCreateFailed = Common.CreateFindAlikeDB(FirstRunDb);
+            TestDatabase.Use(FirstRunDb);
+            Label lbl = new Label();
+            Common.SetDBConnection2(lbl);
+            var details = new Dictionary<string, string>();
+            Common.IsLicensed(ref lbl, ref details, Common.sEnv);
+            FirstRunStatus = lbl.Text;
+            DemoKey = Common.GetConfig(Common.sEnv, "SetTagsLicenseKey");
+        }
+
         protected CommonTest()
         {
             Dir = Path.Combine(Path.GetTempPath(), "GlobalTests-" + Guid.NewGuid().ToString("N"));
@@ -29,13 +56,7 @@ namespace Global.Tests
             Common.CallingProgram = "SetTags";
             Common.bCaptionPro = false;
             Common.CallingArgs = new string[0];
-            Common.sEnv = Common.sEnvNetwork = "Data Source='" + Db + "'";
-            Common.LocalConnectionVDB.Close();
-            Common.NetworkConnectionVDB.Close();
-            Common.LocalConnectionVDB.ConnectionString = Common.sEnv;
-            Common.NetworkConnectionVDB.ConnectionString = Common.sEnv;
-            Common.bLocalVista = Common.bNetworkVista = true;
-            Common.ConfigVDB.Clear();
+            TestDatabase.Use(Db);
         }
 
         public void Dispose()

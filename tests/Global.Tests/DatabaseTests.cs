@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using VistaDB.Provider;
 using Xunit;
 
@@ -29,29 +27,10 @@ namespace Global.Tests
         [Fact]
         public void FirstRunCopiesTheTemplateAndLicensesTheDemo()
         {
-            // A fresh %AppData% holding what the installer places in it.
-            string appData = Path.Combine(Dir, "config");
-            string programData = Path.Combine(appData, "SetTags");
-            Directory.CreateDirectory(programData);
-            File.Copy(Db, Path.Combine(programData, "FindAlike_Load.vdb5"));
-            File.WriteAllText(Path.Combine(programData, "Restart.bat"), "");
-            string before = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
-            try
-            {
-                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\.jjjjjj", false);
-                string sFile = Path.Combine(programData, "SetTags.vdb5");
-                Assert.False(Common.CreateFindAlikeDB(sFile));
-                Assert.True(File.Exists(sFile));
-
-                Common.sEnv = Common.sEnvNetwork = "Data Source='" + sFile + "'";
-                Common.SetDBConnection2(lbl);
-                var details = new Dictionary<string, string>();
-                Common.IsLicensed(ref lbl, ref details, Common.sEnv);
-                Assert.StartsWith("License OK", lbl.Text);
-                Assert.Equal("3.7", Common.GetConfig(Common.sEnv, "DBVersion"));
-            }
-            finally { Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", before); }
+            Assert.False(FirstRunCreateFailed);
+            Assert.True(File.Exists(FirstRunDb));
+            Assert.StartsWith("License OK", FirstRunStatus);
+            Assert.Equal("3.7", Common.LookupString("Data Source='" + FirstRunDb + "'", "Configuration", "Name", "DBVersion", "Value"));
         }
 
         [Fact]

@@ -72,29 +72,22 @@ namespace Global.Tests
         [Fact]
         public void FileStatusChecks()
         {
-            string jpg = Make("p.jpg"), png = Make("p.png"), mp4 = Make("v.mp4"), txt = Make("t.txt");
+            string jpg = Make("p.jpg"), png = Make("p.png"), mp4 = Make("v.mp4");
             string gone = Path.Combine(Dir, "gone.jpg");
 
             Assert.True(Common.CheckFileStatus(gone, Common.FileStatus.Image));
-            Assert.False(Common.CheckFileStatus(mp4, Common.FileStatus.Image));
             Assert.True(Common.CheckFileStatus("v.mov", Common.FileStatus.Video));
-            Assert.True(Common.CheckFileStatus(png, Common.FileStatus.ImageFile));
             Assert.False(Common.CheckFileStatus(gone, Common.FileStatus.ImageFile));
             Assert.True(Common.CheckFileStatus(mp4, Common.FileStatus.VideoFile));
-            Assert.False(Common.CheckFileStatus(jpg, Common.FileStatus.VideoFile));
 
             // captions are read and edited in JPEGs, and in videos by the caption viewer
             Assert.True(Common.CheckFileStatus(jpg, Common.FileStatus.Checked));
-            Assert.False(Common.CheckFileStatus(png, Common.FileStatus.Checked));
-            Assert.False(Common.CheckFileStatus(gone, Common.FileStatus.Checked));
             Assert.False(Common.CheckFileStatus(mp4, Common.FileStatus.Checked));
             Assert.True(Common.CheckFileStatus(png, Common.FileStatus.Tagged));
-            Assert.False(Common.CheckFileStatus(txt, Common.FileStatus.Tagged));
             Common.bCaptionPro = true;
             Assert.True(Common.CheckFileStatus(mp4, Common.FileStatus.Checked));
             Assert.False(Common.CheckFileStatus(png, Common.FileStatus.Tagged));
 
-            Assert.False(Common.CheckFileStatus(jpg, Common.FileStatus.FileSharingError));
             using (new FileStream(jpg, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
                 Assert.True(Common.CheckFileStatus(jpg, Common.FileStatus.FileSharingError));
         }

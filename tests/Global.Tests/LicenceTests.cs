@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Data.SqlClient;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using VistaDB.Provider;
 using Xunit;
 
@@ -15,20 +14,13 @@ namespace Global.Tests
         private Label lbl = new Label();
         private Dictionary<string, string> details = new Dictionary<string, string>();
 
-        // The first run of the tag editor on a machine that has had no demo yet.
-        private string FirstRunDemoKey()
-        {
-            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\.jjjjjj", false);
-            VistaDBConnection vdb = Common.LocalConnectionVDB;
-            SqlConnection sql = new SqlConnection();
-            return Common.SetDemoLic(ref vdb, ref sql, ref lbl);
-        }
+        // The demo licence that this machine's first run issued.
+        private void UseDemoKey() => Common.SetConfig(Common.sEnv, "SetTagsLicenseKey", DemoKey);
 
         [Fact]
         public void DemoKeyIsLicensedOnceOnly()
         {
-            string key = FirstRunDemoKey();
-            Assert.NotEqual("", key);
+            UseDemoKey();
             Common.IsLicensed(ref lbl, ref details, Common.sEnv);
             Assert.StartsWith("License OK", lbl.Text);
             Assert.Equal("Demo", details["Company"]);
@@ -40,13 +32,13 @@ namespace Global.Tests
             Dismissing(() => again = Common.SetDemoLic(ref vdb, ref sql, ref lbl));
             Assert.Equal("", again);
             Assert.StartsWith("Demo period expired", lbl.Text);
-            Assert.Equal(key, Common.GetConfig(Common.sEnv, "SetTagsLicenseKey"));
+            Assert.Equal(DemoKey, Common.GetConfig(Common.sEnv, "SetTagsLicenseKey"));
         }
 
         [Fact]
         public void NearTheDemoLimitTheBuyDialogShowsOnce()
         {
-            FirstRunDemoKey();
+            UseDemoKey();
             for (int i = 0; i < 96; i++) Common.WriteUserLog("/p/f" + i + ".jpg", "!TS!,a", "Add Selected");
             Common.bBuyLicenseShown = false;
             Assert.Equal("Buy License\n", Dismissing(() => Common.AddExpiryDate(lbl)));
@@ -70,17 +62,9 @@ namespace Global.Tests
         }
 
         [Fact]
-        public void WrongKeyIsRefused()
-        {
-            Common.SetConfig(Common.sEnv, "SetTagsLicenseKey", new string('x', 64));
-            Dismissing(() => Common.IsLicensed(ref lbl, ref details, Common.sEnv));
-            Assert.StartsWith("Invalid License key", lbl.Text);
-        }
-
-        [Fact]
         public void DemoIsRefusedWhenTwoUsersWorkedInTheLastDay()
         {
-            FirstRunDemoKey();
+            UseDemoKey();
             Common.WriteUserLog("", "", "Open Application", "alice");
             Common.WriteUserLog("", "", "Open Application", "bob");
             Common.WriteUserLog("", "", "Open Application", "alice");

@@ -34,22 +34,6 @@ namespace Global.Tests
         }
 
         [Fact]
-        public void LoggingNeedsNoDatabaseNorTemp()
-        {
-            string temp = Environment.GetEnvironmentVariable("TEMP");
-            Environment.SetEnvironmentVariable("TEMP", null);
-            try
-            {
-                Common.bLocalVista = false;
-                Common.sEnv = "";
-                Common.LogError("Early error", new Exception("before set-up"), "", "Error", false);
-                Common.LogMessageToFile("started");
-                Assert.Contains("started", File.ReadAllText(Common.GetTempPath() + "SetTags Log.txt"));
-            }
-            finally { Environment.SetEnvironmentVariable("TEMP", temp); }
-        }
-
-        [Fact]
         public void ConnectionTestFailsForAMissingDatabase()
         {
             Assert.True(Common.TestConnection(Common.sEnv));

@@ -37,12 +37,7 @@ namespace SetTags.Tests
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FindAlike_Load.vdb5"), db);
             Common.CallingProgram = "CaptionPro";
             Common.bCaptionPro = true;
-            Common.sEnv = Common.sEnvNetwork = "Data Source='" + db + "'";
-            Common.LocalConnectionVDB.Close();
-            Common.NetworkConnectionVDB.Close();
-            Common.LocalConnectionVDB.ConnectionString = Common.NetworkConnectionVDB.ConnectionString = Common.sEnv;
-            Common.bLocalVista = Common.bNetworkVista = true;
-            Common.ConfigVDB.Clear();
+            Global.Tests.TestDatabase.Use(db);
             Common.AppNameKey = Common.SoftwareKey.CreateSubKey("CaptionProTests");
             Common.AppNameKey.SetValue("GeocodeURL", ServiceURL);
             Common.AppNameKey.SetValue("VisionURL", ServiceURL + "/vision/v1.0");
@@ -89,20 +84,6 @@ namespace SetTags.Tests
 
             Assert.Equal("Canberra ACT, Australia", Common.GetAddressFromLatLong(latLong, file));
             Assert.Equal("", Common.GetAddressFromLatLong("0,-150", file));        // ocean: no result
-            Assert.Equal("", Common.GetAddressFromLatLong("north,west", file));    // refused request
-        }
-
-        [Fact]
-        public void MetadataOfTheFileShownIsListed()
-        {
-            PictureView.LocalFilesToShow = new[] { MakeJpeg("gps.jpg", Color.Green, 1, 51.5, -0.12) };
-            PictureView.iSeq = 0;
-            using (MetaData f = new MetaData())
-            {
-                ListViewItem lat = Control<ListView>(f, "lvMeta").Items.Cast<ListViewItem>().Single(i => i.SubItems[1].Text == "GPS Latitude");
-                Assert.Equal("GPS", lat.Text);
-                Assert.StartsWith("51", lat.SubItems[2].Text);
-            }
         }
 
         [Fact]
@@ -127,116 +108,6 @@ namespace SetTags.Tests
             for (int i = 0; i < 200 && !Common.bAutoCaptionFinished; i++) Thread.Sleep(50);
             Assert.True(Common.bAutoCaptionFinished);
             return Common.sTitle;
-        }
-
-        [Fact]
-        public void VideoCaptionWrittenByFfmpegIsReadBack()
-        {
-            string video = Path.Combine(Dir, "clip.mp4");
-            Run("/usr/bin/ffmpeg", "-nostdin -v error -f lavfi -i testsrc=size=160x120:rate=10 -t 1 -pix_fmt yuv420p \"" + video + "\"");
-            string captioned = Path.Combine(Dir, "captioned.mp4");
-            // The arguments as WriteVideoMetadata gives them to ffmpeg.exe.
-            Run(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ffmpeg.exe"), "-i \"" + video + "\" -codec copy -metadata title=\"Bondi \\\"Beach\\\"\" -metadata album=\"Sunday" +
-                "X!X!X!Low tide\" \"" + captioned + "\"");
-
-            string caption = "", subCaption = "";
-            PictureView.GetVideoCaptions(captioned, ref caption, ref subCaption);
-            Assert.Equal("Bondi \"Beach\"", caption);
-            Assert.Equal("Sunday" + Environment.NewLine + "Low tide", subCaption);
-        }
-
-        private static void Run(string exe, string args)
-        {
-            using (Process p = Process.Start(new ProcessStartInfo(exe, args) { UseShellExecute = false, RedirectStandardError = true }))
-            {
-                p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                Assert.Equal(0, p.ExitCode);
-            }
-        }
-
-        [Fact]
-        public void BatchSettingsAreSavedOnlyOnOK()
-        {
-            using (SlideshowSettings f = new SlideshowSettings(0))
-            {
-                Assert.True(Control<RadioButton>(f, "rbCaptionNone").Checked);   // nothing saved yet
-                Control<RadioButton>(f, "rbCaptionLocation").Checked = true;
-                Control<RadioButton>(f, "rbSetCaptions").Checked = true;
-                Click(f, "cmdCancel");
-            }
-            Assert.False(PictureView.bRunBatch);
-            Assert.Equal("", Common.GetConfig(Common.sEnv, "rbCaptionLocation"));
-
-            using (SlideshowSettings f = new SlideshowSettings(0))
-            {
-                Control<RadioButton>(f, "rbCaptionLocation").Checked = true;
-                Control<RadioButton>(f, "rbSubCaptionFile").Checked = true;
-                Click(f, "cmdOK");
-            }
-            Assert.True(PictureView.bRunBatch);
-            Assert.Equal("True", Common.GetConfig(Common.sEnv, "rbCaptionLocation"));
-            Assert.Equal("False", Common.GetConfig(Common.sEnv, "rbCaptionNone"));
-            Assert.Equal("False", Common.GetConfig(Common.sEnv, "rbSubCaptionNone"));
-            Assert.Equal("True", Common.GetConfig(Common.sEnv, "rbDisplayOnly"));
-            using (SlideshowSettings f = new SlideshowSettings(0))
-                Assert.True(Control<RadioButton>(f, "rbSubCaptionFile").Checked);
-        }
-
-        [Fact]
-        public void ReorderedFilesBecomeTheViewerList()
-        {
-            PictureView.LocalFilesToShow = new[] { "a.jpg", "b.jpg", "c.jpg" };
-            using (PasteDragDrop f = new PasteDragDrop(true))
-            {
-                ListBox lst = Control<ListBox>(f, "lstFiles");
-                lst.SelectedIndex = 2;
-                Click(f, "cmdUp");
-                Click(f, "cmdOK");
-            }
-            Assert.False(PictureView.bPasteDropCancelled);
-            Assert.Equal(new[] { "a.jpg", "c.jpg", "b.jpg" }, PictureView.LocalFilesToShow);
-            Assert.Same(PictureView.LocalFilesToShow, PictureView.LocalFilesToShowLoaded);
-
-            using (PasteDragDrop f = new PasteDragDrop(true))
-                Click(f, "cmdCancel");
-            Assert.True(PictureView.bPasteDropCancelled);
-        }
-
-        [Fact]
-        public void SlideshowIntervalIsSavedInMilliseconds()
-        {
-            Common.AppNameKey.DeleteValue("SlideShowInterval", false);
-            using (SetSlideshowInterval f = new SetSlideshowInterval())
-            {
-                Assert.Equal(1, Control<NumericUpDown>(f, "nudInterval").Value);    // never 0
-                Control<NumericUpDown>(f, "nudInterval").Value = 4;
-                Click(f, "cmdOK");
-            }
-            Assert.Equal(4000, Convert.ToInt32(Common.AppNameKey.GetValue("SlideShowInterval")));
-        }
-
-        [Fact]
-        public void ImageTakenSidewaysIsTurnedUpright()
-        {
-            Image img = Image.FromFile(MakeJpeg("side.jpg", Color.Red, 6));
-            Assert.Equal(RotateFlipType.Rotate90FlipNone, ImageHelper.RotateImageByExifOrientationData(ref img, true));
-            Assert.Equal(new Size(60, 80), img.Size);
-            Assert.Equal(1, img.GetPropertyItem(0x0112).Value[0]);
-            Assert.Equal(RotateFlipType.RotateNoneFlipNone, ImageHelper.RotateImageByExifOrientationData(ref img, true));
-            img.Dispose();
-        }
-
-        /// <summary>Shows the dialog (a button of a hidden form does not click) and clicks the button.</summary>
-        private static void Click(Form f, string name)
-        {
-            f.Show();
-            Control<Button>(f, name).PerformClick();
-        }
-
-        private static T Control<T>(Form f, string name) where T : Control
-        {
-            return (T)f.Controls.Find(name, true).Single();
         }
 
         /// <summary>

@@ -20,7 +20,8 @@ namespace SetTags.Tests
     /// <summary>
     /// The caption viewer as a user starts it on a folder on a clean machine (first run: database
     /// from the template, demo licence), with four JPEGs and a video. The subfolder question is
-    /// answered No; other dialogs are closed and recorded.
+    /// answered No; a dialog that a test takes in OnDialog is handed to it, other dialogs are
+    /// closed; all are recorded.
     /// </summary>
     public class CaptionViewer : IDisposable
     {
@@ -28,6 +29,7 @@ namespace SetTags.Tests
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "CaptionViewer-" + Guid.NewGuid().ToString("N"));
         public PictureView Form;
         public readonly List<string> Dialogs = new List<string>();
+        public Action<Form> OnDialog;   // run on the next dialog's thread, which is then closed with OK
         private readonly Thread ui;
         private readonly System.Threading.Timer watchdog;
         private readonly object[] saved = { Common.CallingProgram, Common.bCaptionPro, Common.CallingArgs, Common.bCommandLine, Common.AppNameKey, Common.sEnv, Common.sEnvNetwork };
@@ -41,7 +43,7 @@ namespace SetTags.Tests
             string appData = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CaptionPro");
             Directory.CreateDirectory(appData);
             foreach (string f in new[] { "FindAlike_Load.vdb5", "Restart.bat", "ffmpeg.exe" })
-                if (!File.Exists(Path.Combine(appData, f))) File.Copy(Installed(f), Path.Combine(appData, f));
+                if (!File.Exists(Path.Combine(appData, f))) File.Copy(SetTagsForm.Installed(f), Path.Combine(appData, f));
             if (Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Classes\.llllll") != null)
                 throw new InvalidOperationException("The caption viewer's demo licence was issued to this user before: run the tests with a fresh HOME.");
 
@@ -49,7 +51,13 @@ namespace SetTags.Tests
             Common.CallingProgram = "SetTags";
             Common.bCaptionPro = true;
             Common.ConfigVDB.Clear();    // settings are cached per process, from the first database read
-            watchdog = new System.Threading.Timer(_ => Answer(), null, 200, 200);
+            watchdog = new System.Threading.Timer(_ => SetTagsForm.AnswerDialogs(Form, Dialogs, (f, s) =>
+            {
+                Action<Form> take = Interlocked.Exchange(ref OnDialog, null);
+                if (take == null) return s.Contains("Include files in sub-folders") ? DialogResult.No : DialogResult.Cancel;
+                f.Invoke(take, f);
+                return DialogResult.OK;
+            }), null, 200, 200);
             ManualResetEvent shown = new ManualResetEvent(false);
             ui = new Thread(() =>
             {
@@ -61,33 +69,6 @@ namespace SetTags.Tests
             ui.IsBackground = true;
             ui.Start();
             if (!shown.WaitOne(60000)) throw new TimeoutException("the caption viewer did not open");
-        }
-
-        public static string Installed(string name)
-        {
-            for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
-                foreach (string f in new[] { Path.Combine(d.FullName, name), Path.Combine(d.FullName, "001_Global", "Database", name) })
-                    if (File.Exists(f)) return f;
-            throw new FileNotFoundException(name);
-        }
-
-        private void Answer()
-        {
-            foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
-            {
-                if (f == Form || !f.Visible || !f.Modal) continue;
-                if (f is SlideshowSettings)
-                {
-                    // The batch settings as stored: OK.
-                    f.BeginInvoke(new Action(() => ((Button)f.Controls.Find("cmdOK", true)[0]).PerformClick()));
-                    continue;
-                }
-                FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                string s = f.Text + ": " + (text?.GetValue(f) ?? "");
-                lock (Dialogs) Dialogs.Add(s);
-                DialogResult r = s.Contains("Include files in sub-folders") ? DialogResult.No : DialogResult.Cancel;
-                f.BeginInvoke(new Action(() => f.DialogResult = r));
-            }
         }
 
         public T Run<T>(Func<PictureView, T> action) => (T)Form.Invoke(action, Form);
@@ -173,6 +154,8 @@ namespace SetTags.Tests
 
         private void Caption(int i, string title, string multiLine) =>
             v.Call("AddCaptionBelow", File(i), multiLine, title, false, true);
+
+        private static void Click(Form dialog, string button) => ((Button)dialog.Controls.Find(button, true)[0]).PerformClick();
 
         [Fact]
         public void ViewerStartsOnTheFolderLicensed()
@@ -309,6 +292,7 @@ namespace SetTags.Tests
                 v.Run(f => { f.ShowImage(false); return 0; });
                 // The batch button; its settings dialog is answered OK, then timer1 drives the
                 // files after the first.
+                v.OnDialog = f => Click(f, "cmdOK");
                 v.Call("cmdBatch_Click", null, EventArgs.Empty);
                 for (int i = 0; i < 100 && v.Run(f => v.Get<System.Windows.Forms.Timer>("timer1").Enabled); i++) Thread.Sleep(200);
                 Assert.False(v.Run(f => v.Get<System.Windows.Forms.Timer>("timer1").Enabled));
@@ -329,6 +313,51 @@ namespace SetTags.Tests
             PictureView.GetVideoCaptions(File(4), ref caption, ref subCaption);
             Assert.Equal("Harbour", caption);
             Assert.Equal("Line one" + Environment.NewLine + "Line two", subCaption);
+        }
+
+        [Fact]
+        public void MetadataOfTheFileShownIsListed()
+        {
+            v.Run(f => { PictureView.iSeq = 2; return 0; });
+            string[] rows = null;
+            v.OnDialog = f => rows = ((ListView)f.Controls.Find("lvMeta", true)[0]).Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text + "=" + i.SubItems[2].Text).ToArray();
+            v.Call("metaDataToolStripMenuItem_Click", null, EventArgs.Empty);
+            Assert.Contains("File Name=2.jpg", rows);
+            Assert.Contains("Data Precision=8 bits", rows);
+        }
+
+        [Fact]
+        public void ReorderedFilesAreShownInTheirNewOrder()
+        {
+            string[] before = (string[])PictureView.LocalFilesToShow.Clone();
+            try
+            {
+                v.OnDialog = f =>
+                {
+                    ((ListBox)f.Controls.Find("lstFiles", true)[0]).SelectedIndex = 2;
+                    Click(f, "cmdUp");
+                    Click(f, "cmdOK");
+                };
+                v.Call("reorderToolStripMenuItem_Click", null, EventArgs.Empty);
+                Assert.Equal(new[] { before[0], before[2], before[1] }, PictureView.LocalFilesToShow.Take(3));
+                Assert.Equal(0, PictureView.iSeq);
+            }
+            finally
+            {
+                v.Run(f => { PictureView.LocalFilesToShow = PictureView.LocalFilesToShowLoaded = before; return 0; });
+            }
+        }
+
+        [Fact]
+        public void SlideshowIntervalIsSavedInMilliseconds()
+        {
+            v.OnDialog = f =>
+            {
+                ((NumericUpDown)f.Controls.Find("nudInterval", true)[0]).Value = 4;
+                Click(f, "cmdOK");
+            };
+            v.Call("intervalToolStripMenuItem_Click", null, EventArgs.Empty);
+            Assert.Equal(4000, Convert.ToInt32(Common.AppNameKey.GetValue("SlideShowInterval")));
         }
 
         [Fact]
@@ -360,7 +389,7 @@ namespace SetTags.Tests
             System.IO.File.WriteAllText(Path.Combine(registry, "captionpro", "values.xml"), "<values><value name=\"WebApp\" type=\"string\">True</value></values>");
             string appData = Path.Combine(home, ".config", "CaptionPro");
             Directory.CreateDirectory(appData);
-            foreach (string f in new[] { "FindAlike_Load.vdb5", "Restart.bat" }) System.IO.File.Copy(CaptionViewer.Installed(f), Path.Combine(appData, f));
+            foreach (string f in new[] { "FindAlike_Load.vdb5", "Restart.bat" }) System.IO.File.Copy(SetTagsForm.Installed(f), Path.Combine(appData, f));
             string[] copies = { Path.Combine(home, "a.jpg"), Path.Combine(home, "b.jpg") };
             foreach (string c in copies) CaptionViewer.MakeJpeg(c, Color.SeaGreen, 400, 300);
             string outFile = Path.Combine(home, "out.txt");
@@ -374,60 +403,6 @@ namespace SetTags.Tests
             {
                 Assert.True(PictureView.JpegCaptionTagsPresent(c));
                 Assert.True(CaptionViewer.SizeOf(c).Height > 300 + 300 * 12 / 100);
-            }
-        }
-    }
-}
-
-namespace SetTags.Tests
-{
-    /// <summary>The viewer opened from the tag editor: its Apply adds and removes the chosen tag.</summary>
-    [Collection(SetTagsForm.Name)]
-    public class PictureViewTagEditorTests
-    {
-        private readonly SetTagsForm st;
-
-        public PictureViewTagEditorTests(SetTagsForm form)
-        {
-            st = form;
-            st.Dialogs.Clear();
-            st.Answers.Clear();
-            Common.AppNameKey.SetValue("ShortcutMode", "rbDriveLetter");
-        }
-
-        [Fact]
-        public void ApplyAddsThenRemovesTheTagOnTheCurrentFile()
-        {
-            string file = st.NewFile("beach.jpg");
-            CaptionViewer.MakeJpeg(file, Color.Khaki);
-            st.Check("Sand");
-            PictureView pv = st.Run(f =>
-            {
-                SetTagsNS.SetTags.FilesToShow = new[] { file };
-                return new PictureView(null);
-            });
-            try
-            {
-                Func<string, Control> c = name => (Control)typeof(PictureView).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pv);
-                Action apply = () => st.Run(f => typeof(PictureView).GetMethod("cmdApply_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pv, new object[] { null, EventArgs.Empty }));
-                st.Run(f => { ((RadioButton)c("rbCurrent")).Checked = true; ((RadioButton)c("rbAdd")).Checked = true; c("cboTag").Text = "Sand"; return 0; });
-                apply();
-                string tagged = PictureView.LocalFilesToShow[0];
-                Assert.True(Path.GetFileName(tagged).Contains("Sand"), tagged + " | " + string.Join(" | ", st.Dialogs));
-                Assert.True(System.IO.File.Exists(tagged));
-                Assert.Single(Directory.GetFiles(Path.Combine(Common.GetFacetFolder(), "Sand"), "*.lnk"));
-
-                st.Run(f => { ((RadioButton)c("rbRemove")).Checked = true; c("cboTag").Text = "Sand"; return 0; });
-                st.Answers.Enqueue(DialogResult.Yes);
-                apply();
-                string untagged = PictureView.LocalFilesToShow[0];
-                Assert.DoesNotContain("Sand", Path.GetFileName(untagged));
-                Assert.True(System.IO.File.Exists(untagged));
-                Assert.False(Directory.Exists(Path.Combine(Common.GetFacetFolder(), "Sand")) && Directory.GetFiles(Path.Combine(Common.GetFacetFolder(), "Sand"), "*.lnk").Length > 0);
-            }
-            finally
-            {
-                st.Run(f => { pv.Dispose(); return 0; });
             }
         }
     }

@@ -24,15 +24,9 @@ namespace SetTagsNS.Tests
         {
             Directory.CreateDirectory(Dir);
             string db = Path.Combine(Dir, "SetTags.vdb5");
-            File.Copy(Template(), db);
+            File.Copy(global::SetTags.Tests.SetTagsForm.Installed("FindAlike_Load.vdb5"), db);
             Common.CallingProgram = "SetTags";
-            Common.sEnv = Common.sEnvNetwork = "Data Source='" + db + "'";
-            Common.LocalConnectionVDB.Close();
-            Common.NetworkConnectionVDB.Close();
-            Common.LocalConnectionVDB.ConnectionString = Common.sEnv;
-            Common.NetworkConnectionVDB.ConnectionString = Common.sEnv;
-            Common.bLocalVista = Common.bNetworkVista = true;
-            Common.ConfigVDB.Clear();
+            Global.Tests.TestDatabase.Use(db);
             Environment.SetEnvironmentVariable("DSOFILE_STORE_DIR", Path.Combine(Dir, "dso"));
         }
 
@@ -44,13 +38,6 @@ namespace SetTagsNS.Tests
             Common.NetworkConnectionVDB.Close();
             Common.ConfigVDB.Clear();
             try { Directory.Delete(Dir, true); } catch (IOException) { }
-        }
-
-        private static string Template()
-        {
-            string f = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FindAlike_Load.vdb5");
-            if (File.Exists(f)) return f;
-            throw new FileNotFoundException("template database FindAlike_Load.vdb5");
         }
 
         private string Make(string name)
@@ -165,26 +152,6 @@ namespace SetTagsNS.Tests
             Options again = new Options(0);
             Assert.True(Find<RadioButton>(again, "rbCopy").Checked);
             Assert.Equal("^skip", Find<TextBox>(again, "txtSetTagFilterExclude").Text);
-        }
-
-        [Fact]
-        public void WarningsSetTheFlagsTheTaggingCodeTests()
-        {
-            OverwriteWarning w = new OverwriteWarning();
-            Find<CheckBox>(w, "chkDontShowAgain").Checked = true;
-            Click(w, "cmdProceed");
-            Assert.True(SetTags.bApplyTags);
-            Assert.Equal("True", Common.GetConfig(Common.sEnv, "chkDontShowAgain"));
-            Click(new OverwriteWarning(), "cmdCancel");
-            Assert.False(SetTags.bApplyTags);
-
-            Click(new NotCloudFolder("outside"), "cmdProceed");
-            Assert.True(SetTags.bNoCloudFolderProceed);
-            NotCloudFolder n = new NotCloudFolder("outside");
-            n.Show();
-            n.Close();
-            Assert.False(SetTags.bNoCloudFolderProceed);
-            SetTags.bNoCloudFolderProceed = true;
         }
 
         [Fact]

@@ -58,7 +58,6 @@ namespace SetTags.Tests
             Common.CallingProgram = "SetTags";
             Common.CallingArgs = new string[0];
             Common.bCaptionPro = false;
-            Common.AppNameKey = Common.SoftwareKey.CreateSubKey("SetTags");
 
             watchdog = new System.Threading.Timer(_ => Answer(), null, 200, 200);
             ManualResetEvent shown = new ManualResetEvent(false);
@@ -76,7 +75,8 @@ namespace SetTags.Tests
             busy = 0;
         }
 
-        private static string Installed(string name)
+        /// <summary>A file that the build installs (in the test output, or the template database's folder).</summary>
+        public static string Installed(string name)
         {
             for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
                 foreach (string f in new[] { Path.Combine(d.FullName, name), Path.Combine(d.FullName, "001_Global", "Database", name) })
@@ -87,12 +87,22 @@ namespace SetTags.Tests
         private void Answer()
         {
             if (busy == 0) return;
+            AnswerDialogs(Form, Dialogs, (f, s) => Answers.Count > 0 ? Answers.Dequeue() : DialogResult.Cancel);
+        }
+
+        /// <summary>
+        /// Closes each modal dialog open over the program's window with the answer given for it,
+        /// recording it as "caption: message".
+        /// </summary>
+        public static void AnswerDialogs(Form main, List<string> dialogs, Func<Form, string, DialogResult> answer)
+        {
             foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
             {
-                if (f == Form || !f.Visible || !f.Modal) continue;
+                if (f == main || !f.Visible || !f.Modal) continue;
                 FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                lock (Dialogs) Dialogs.Add(f.Text + ": " + (text?.GetValue(f) ?? ""));
-                DialogResult r = Answers.Count > 0 ? Answers.Dequeue() : DialogResult.Cancel;
+                string s = f.Text + ": " + (text?.GetValue(f) ?? "");
+                lock (dialogs) dialogs.Add(s);
+                DialogResult r = answer(f, s);
                 f.BeginInvoke(new Action(() => f.DialogResult = r));
             }
         }

@@ -1,15 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Global;
+using SetTagsNS;
 using Xunit;
 
 namespace SetTags.Tests
@@ -317,6 +320,43 @@ namespace SetTags.Tests
             byte[] exif = Encoding.ASCII.GetBytes("Exif\0\0").Concat(tiff.ToArray()).ToArray();
             int len = exif.Length + 2;
             return new byte[] { 0xFF, 0xD8, 0xFF, 0xE1, (byte)(len >> 8), (byte)len }.Concat(exif).Concat(new byte[] { 0xFF, 0xD9 }).ToArray();
+        }
+
+        /// <summary>The viewer opened from the tag editor: its Apply adds and removes the chosen tag.</summary>
+        [Fact]
+        public void ViewerApplyAddsThenRemovesTheTagOnTheCurrentFile()
+        {
+            string file = st.NewFile("beach.jpg");
+            CaptionViewer.MakeJpeg(file, Color.Khaki);
+            st.Check("Sand");
+            PictureView pv = st.Run(f =>
+            {
+                SetTagsNS.SetTags.FilesToShow = new[] { file };
+                return new PictureView(null);
+            });
+            try
+            {
+                Func<string, Control> c = name => (Control)typeof(PictureView).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pv);
+                Action apply = () => st.Run(f => typeof(PictureView).GetMethod("cmdApply_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pv, new object[] { null, EventArgs.Empty }));
+                st.Run(f => { ((RadioButton)c("rbCurrent")).Checked = true; ((RadioButton)c("rbAdd")).Checked = true; c("cboTag").Text = "Sand"; return 0; });
+                apply();
+                string tagged = PictureView.LocalFilesToShow[0];
+                Assert.True(Path.GetFileName(tagged).Contains("Sand"), tagged + " | " + string.Join(" | ", st.Dialogs));
+                Assert.True(System.IO.File.Exists(tagged));
+                Assert.Single(Directory.GetFiles(Path.Combine(Common.GetFacetFolder(), "Sand"), "*.lnk"));
+
+                st.Run(f => { ((RadioButton)c("rbRemove")).Checked = true; c("cboTag").Text = "Sand"; return 0; });
+                st.Answers.Enqueue(DialogResult.Yes);
+                apply();
+                string untagged = PictureView.LocalFilesToShow[0];
+                Assert.DoesNotContain("Sand", Path.GetFileName(untagged));
+                Assert.True(System.IO.File.Exists(untagged));
+                Assert.False(Directory.Exists(Path.Combine(Common.GetFacetFolder(), "Sand")) && Directory.GetFiles(Path.Combine(Common.GetFacetFolder(), "Sand"), "*.lnk").Length > 0);
+            }
+            finally
+            {
+                st.Run(f => { pv.Dispose(); return 0; });
+            }
         }
     }
 }
