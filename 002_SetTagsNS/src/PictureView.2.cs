@@ -351,10 +351,11 @@ namespace SetTagsNS
         //      -1 - back one
         // 9999 - end
         // 0 - Start
+        // -2 - stay on the current file
         private void SaveAndMove(int iMove)
         {
-            // Saves the current file's caption, then moves iSeq: 1 forward, -1 back, any other
-            // value jumps by position, and finally shows the file now at iSeq.
+            // Saves the current file's caption, then moves iSeq: 1 forward, -1 back, -2 not at all,
+            // any other value jumps by position, and finally shows the file now at iSeq.
             try
             {
                 // test for video captions as these are written here
@@ -407,9 +408,9 @@ namespace SetTagsNS
                 }
 
 
-                // Any move other than 1 or -1 ends up at Math.Min(iMove, upper bound): with five
+                // Any move other than 1, -1 or -2 ends up at Math.Min(iMove, upper bound): with five
                 // files, 0 gives 0 and 9999 gives 4.
-                if (Math.Abs(iMove) != 1)
+                if (Math.Abs(iMove) != 1 && iMove != -2)
                 {
                     // move to start
                     iSeq = Math.Max(iMove, 0);

@@ -643,7 +643,7 @@ namespace SetTagsNS
                     SaveAndMove(1);
                 else
                 {
-                    SaveAndMove(0);
+                    SaveAndMove(-2);
                 }
             }
         } // End of title changing

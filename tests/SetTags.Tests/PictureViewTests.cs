@@ -283,6 +283,15 @@ namespace SetTags.Tests
         }
 
         [Fact]
+        public void ReturnInTheCaptionSavesAndStaysOnTheFile()
+        {
+            v.Run(f => { PictureView.iSeq = 2; f.ShowImage(false); v.Get<TextBox>("txtTitle").Text = "Stays"; return 0; });
+            v.Call("txtTitle_KeyDown", null, new KeyEventArgs(Keys.Return));
+            Assert.Equal(2, PictureView.iSeq);
+            Assert.Equal("Stays", v.Tags(File(2))[0]);
+        }
+
+        [Fact]
         public void BatchCaptionsEveryImageWithItsFileName()
         {
             string[] settings = { "rbCaptionNone", "False", "rbCaptionFile", "True", "rbSubCaptionNone", "True", "rbSetCaptions", "True", "rbDisplayOnly", "False" };
