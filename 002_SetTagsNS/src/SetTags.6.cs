@@ -206,7 +206,7 @@ namespace SetTagsNS
 		}
 		/// <summary>
 		/// Returns false on any reply other than Success, on a timeout after 1000 ms, or on a
-		/// PingException.
+		/// PingException or SocketException (Mono raises the latter for a host it cannot resolve).
 		/// </summary>
 		public static bool PingHost(string nameOrAddress)
 		{
@@ -220,7 +220,7 @@ namespace SetTagsNS
 				PingReply reply = pingSender.Send(nameOrAddress, timeout, buffer);
 				pingable = reply.Status == IPStatus.Success;
 			}
-			catch (PingException)
+			catch (Exception ex) when (ex is PingException || ex is System.Net.Sockets.SocketException)
 			{
 				// Discard PingExceptions and return false;
 			}

@@ -291,6 +291,29 @@ namespace SetTags.Tests
             Assert.Equal("Stays", v.Tags(File(2))[0]);
         }
 
+        /// <summary>A batch captioned by GPS address while the geocoding host cannot be resolved.</summary>
+        [Fact]
+        public void BatchByAddressWithoutTheGeocodingHostSaysSo()
+        {
+            Common.SetConfig(Common.sEnv, "rbCaptionNone", "False");
+            Common.SetConfig(Common.sEnv, "rbCaptionLocation", "True");
+            Common.AppNameKey.SetValue("GeocodeURL", "http://geocode.invalid");
+            try
+            {
+                v.Run(f => { f.ShowImage(false); return 0; });
+                v.Call("cmdBatch_Click", null, EventArgs.Empty);
+                Assert.Contains(v.Dialogs, d => d.Contains("Web service for geolocation not available"));
+            }
+            finally
+            {
+                v.Call("cmdBatch_Click", null, EventArgs.Empty);     // Pause, as the user stops it
+                Common.AppNameKey.DeleteValue("GeocodeURL", false);
+                Common.SetConfig(Common.sEnv, "rbCaptionNone", "True");
+                Common.SetConfig(Common.sEnv, "rbCaptionLocation", "False");
+                Common.SetConfig(Common.sEnv, "rbCaptionFolder", "False");
+            }
+        }
+
         [Fact]
         public void BatchCaptionsEveryImageWithItsFileName()
         {
