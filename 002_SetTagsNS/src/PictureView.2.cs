@@ -798,7 +798,7 @@ namespace SetTagsNS
                 string sExt = Path.GetExtension((sImage)).ToLower();
                 if (Common.CheckFileStatus(sImage, Common.FileStatus.Image))
                 {
-                    if (!timer1.Enabled && !axWindowsMediaPlayer1.Enabled)
+                    if (!timer1.Enabled)
                         cmdEdit.Enabled = true;
                     else
                         cmdEdit.Enabled = false;

@@ -195,6 +195,7 @@ namespace SetTags.Tests
                 return 0;
             });
             Assert.Equal("Bondi", v.Run(f => v.Get<TextBox>("txtTitle").Text));
+            Assert.True(v.Run(f => v.Get<Button>("cmdEdit").Enabled));     // Edit.. for a picture
             Assert.Equal(new[] { "Sunday", "Low tide" }, v.Run(f => v.Get<TextBox>("txtMultiLine").Text).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
             Assert.Equal(new[] { 10d, 20d, 1.5 }, new[] { Common.dTitleProportion, Common.dMultiLineProportion, Common.dAspectRatio });
             Assert.True(Common.bMultiLineAlignLeft);
