@@ -302,6 +302,7 @@ namespace SetTags.Tests
             try
             {
                 v.Run(f => { f.ShowImage(false); return 0; });
+                v.OnDialog = f => Click(f, "cmdOK");
                 v.Call("cmdBatch_Click", null, EventArgs.Empty);
                 Assert.Contains(v.Dialogs, d => d.Contains("Web service for geolocation not available"));
             }
