@@ -552,6 +552,7 @@ namespace Global
                         {
                             if (CallingArgs == null) MessageBox.Show("Existing database file has different version (" + sVer + ") from new one (" + DBVersion + "). Database file will be be transformed to new version");
                             TransformDB(sFile, sVer, DBVersion); // possibly multiple transforms
+                            ConfigVDB.Clear();   // the cached settings still hold the old version
                         }
                     }
                 }

@@ -601,6 +601,7 @@ namespace Global
         public static string GetConfig(ref VistaDBConnection connection, string ConfigName)
         {
             string Value = "";
+            if (connection.State == ConnectionState.Closed) connection.Open();
             if (ConfigVDB.Count > 0) 
             {
                 try
@@ -613,7 +614,6 @@ namespace Global
                     return "";
                 };
             }
-            if (connection.State == ConnectionState.Closed) connection.Open();
 
             // Fill config first time through
 

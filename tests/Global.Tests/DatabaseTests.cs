@@ -49,9 +49,12 @@ namespace Global.Tests
                 "DELETE FROM LicenseTypes WHERE ID IN (0, 7, 8); UPDATE LicenseTypes SET License = 'Desktop' WHERE ID = 2;" +
                 "DROP TABLE AutoRuleName; DROP TABLE AutoRuleSearch; DROP TABLE Mail; DROP TABLE MailTags; DROP TABLE URL; DROP TABLE URLTags; DROP TABLE PathDesc;" +
                 "INSERT INTO ConceptNames (ConceptNamesDisplay, [User], DateAdded) VALUES ('Holiday', 'ann', '2020-05-01 10:00:00');" +
-                "UPDATE Configuration SET [Value] = '1.0' WHERE [Name] = 'DBVersion'");
+                "UPDATE Configuration SET [Value] = '1.0' WHERE [Name] = 'DBVersion';" +
+                "INSERT INTO Configuration ([Name], [Value]) VALUES ('SetTagsLicenseKey', 'held')");   // a key is held: no demo is issued
 
-            Assert.Equal("", Dismissing(() => Common.TransformDB(Db, "1.0", Common.DBVersion)));
+            // The first run over it: upgrade, then connect (the chain must not run again).
+            Assert.Equal("", Dismissing(() => { Common.CreateFindAlikeDB(Db); Common.SetDBConnection2(lbl); }));
+            Assert.Equal(ConnectionState.Open, Common.LocalConnectionVDB.State);   // GetConfig leaves open what it reads through
 
             Assert.Equal(0, Common.RecordsInTable(Common.sEnv, "Errors"));
             Assert.Equal("3.7", Common.GetConfig(Common.sEnv, "DBVersion"));
@@ -59,7 +62,6 @@ namespace Global.Tests
             Assert.Equal(10, Common.RecordsInTable(Common.sEnv, "AddressComponents"));
             // TagNames came from ConceptNames with its numbering (Holiday 1, the eight tags that
             // step 3.3 to 3.4 seeds 2 to 9); SourceIndexes numbers on from its highest ID.
-            Common.NetworkConnectionVDB.Open();   // as the tag editor's start leaves it
             Assert.Equal("", Dismissing(() =>
             {
                 Common.AddNewTag("Beach", "", false, "TagNames");
