@@ -114,52 +114,30 @@ namespace Global
         }
 
         /// <summary>
-        /// Number of distinct users in the user log over the past 24 hours; -1 on error.
+        /// Number of distinct users in the user log over the past 24 hours; an error goes to the
+        /// caller (CheckLicense refuses the licence).
         /// </summary>
         public static int GetUserCount(string connection)
         {
-            try
-            {
-                return Convert.ToInt32(ScalarFromDB(connection, "SELECT COUNT(DISTINCT UserName) FROM UserLog WHERE ActionDate >= @Since", "@Since", DateTime.Now.AddDays(-1)));
-            }
-            catch (Exception ex)
-            {
-                LogError("GetUserCount Error", ex, "", "Error", false);
-                return -1;
-            }
+            return Convert.ToInt32(ScalarFromDB(connection, "SELECT COUNT(DISTINCT UserName) FROM UserLog WHERE ActionDate >= @Since", "@Since", DateTime.Now.AddDays(-1)));
         }
 
         /// <summary>
-        /// Number of captions that a user (or a web licence key) has applied; -1 on error.
+        /// Number of captions that a user (or a web licence key) has applied; an error goes to the
+        /// caller.
         /// </summary>
         public static int GetCaptionCount(string connection, string sUser)
         {
-            try
-            {
-                return Convert.ToInt32(ScalarFromDB(connection, "SELECT COUNT(*) FROM UserLog WHERE TagAction = 'Add Caption' AND UserName = @User", "@User", sUser));
-            }
-            catch (Exception ex)
-            {
-                LogError("GetCaptionCount Error", ex, "", "Error", false);
-                return -1;
-            }
+            return Convert.ToInt32(ScalarFromDB(connection, "SELECT COUNT(*) FROM UserLog WHERE TagAction = 'Add Caption' AND UserName = @User", "@User", sUser));
         }
 
         /// <summary>
         /// A web user's licence expiry, one year after the user's first caption (or from now
-        /// when there is none), as en-GB "dd/MM/yyyy HH:mm:ss".
+        /// when there is none), as en-GB "dd/MM/yyyy HH:mm:ss"; an error goes to the caller.
         /// </summary>
         public static string GetCaptionDate(string connection, string sWebUser)
         {
-            object first = null;
-            try
-            {
-                first = ScalarFromDB(connection, "SELECT MIN(ActionDate) FROM UserLog WHERE TagAction = 'Add Caption' AND UserName = @User", "@User", sWebUser);
-            }
-            catch (Exception ex)
-            {
-                LogError("GetCaptionDate Error", ex, "", "Error", false);
-            }
+            object first = ScalarFromDB(connection, "SELECT MIN(ActionDate) FROM UserLog WHERE TagAction = 'Add Caption' AND UserName = @User", "@User", sWebUser);
             DateTime start = IsObjNullOrEmpty(first) ? DateTime.Now : Convert.ToDateTime(first);
             return start.AddYears(1).ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.CreateSpecificCulture("en-GB"));
         }

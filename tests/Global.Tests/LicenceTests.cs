@@ -70,6 +70,11 @@ namespace Global.Tests
             Common.WriteUserLog("", "", "Open Application", "alice");
             Common.IsLicensed(ref lbl, ref details, Common.sEnv);
             Assert.StartsWith("Max users over  past 24 hours (2)", lbl.Text);
+
+            // nor when the users cannot be counted
+            using (VistaDBConnection c = new VistaDBConnection(Common.sEnv)) { c.Open(); new VistaDBCommand("DROP TABLE UserLog", c).ExecuteNonQuery(); }
+            Dismissing(() => Common.IsLicensed(ref lbl, ref details, Common.sEnv));
+            Assert.StartsWith("Invalid License key", lbl.Text);
         }
     }
 }
