@@ -50,7 +50,7 @@ namespace Global.Tests
                 "DROP TABLE AutoRuleName; DROP TABLE AutoRuleSearch; DROP TABLE Mail; DROP TABLE MailTags; DROP TABLE URL; DROP TABLE URLTags; DROP TABLE PathDesc;" +
                 "INSERT INTO ConceptNames (ConceptNamesDisplay, [User], DateAdded) VALUES ('Holiday', 'ann', '2020-05-01 10:00:00');" +
                 "UPDATE Configuration SET [Value] = '1.0' WHERE [Name] = 'DBVersion';" +
-                "INSERT INTO Configuration ([Name], [Value]) VALUES ('SetTagsLicenseKey', 'held')");   // a key is held: no demo is issued
+                "INSERT INTO Configuration ([Name], [Value]) VALUES ('SetTagsLicenseKey', '" + DemoKey + "')");   // a key is held: no demo is issued
 
             // The first run over it: upgrade, then connect (the chain must not run again).
             Assert.Equal("", Dismissing(() => { Common.CreateFindAlikeDB(Db); Common.SetDBConnection2(lbl); }));
