@@ -4,7 +4,8 @@
 // mail store; their subfolders are the mail folders; each item is a text file "<EntryID>.item"
 // of "Name: value" header lines (MessageClass IPM.Note or IPM.Contact, Subject, Categories),
 // a blank line, then the body. The master category list is the file "Categories.txt" there.
-// Only the members that the program calls.
+// A store folder not there yet is created empty, as a new install's. Only the members that the
+// program calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,7 +27,7 @@ namespace Microsoft.Office.Interop.Outlook
             Root = Environment.GetEnvironmentVariable("OUTLOOK_STORE_DIR");
             if (string.IsNullOrEmpty(Root))
                 Root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Outlook");
-            if (!Directory.Exists(Root)) throw new COMException("Outlook is not available: no mail store at " + Root);
+            Directory.CreateDirectory(Root);
         }
 
         public NameSpace Session { get { return session ?? (session = new NameSpace(this)); } }
