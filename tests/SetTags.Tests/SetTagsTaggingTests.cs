@@ -246,6 +246,35 @@ namespace SetTags.Tests
         }
 
         [Fact]
+        public void ShortcutsFollowARenamedFileAndRefreshDropsThoseOfADeletedFile()
+        {
+            string[] files = { Tag(st.NewFile("s1.txt"), "Lime", "Navy"), Tag(st.NewFile("s2.txt"), "Lime", "Navy"), Tag(st.NewFile("s3.txt"), "Lime", "Navy") };
+            st.Check("Navy");
+            object[] args = { files[0], "", false };
+            st.Call("DeleteSelectedTagsSingle", args);
+            files[0] = (string)args[1];
+            Assert.EndsWith("s1[!TS!,Lime].txt", files[0]);
+
+            // Show Tagged, then Refresh after a tagged file is deleted (a clean machine has no mail store yet).
+            st.Check("Lime");
+            st.Call("ShowTaggedInGrid");
+            Assert.Contains(Path.GetFileNameWithoutExtension(files[0]), st.Run(f => st.Get<DataGridView>("dgTagged").Rows.Cast<DataGridViewRow>().Select(r => r.Cells[2].Value).ToArray()));
+            File.Delete(files[2]);
+            st.Answers.Enqueue(DialogResult.Yes); // "Do you really want to update targets ..."
+            st.Call("cmdRefreshGrid_Click", null, EventArgs.Empty);
+            Assert.False(File.Exists(Path.Combine(st.Facets, "Lime", "s3.txt.lnk")));
+            Assert.DoesNotContain(st.Dialogs, d => d.StartsWith("Error"));
+
+            Input(files[0], files[1]);
+            st.Answers.Enqueue(DialogResult.Yes); // "Input Data"
+            st.Call("DeleteAllTagsMaster");
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(files[0]), "s1.txt")));
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(files[1]), "s2.txt")));
+            Assert.Empty(Directory.GetFiles(Path.Combine(st.Facets, "Lime")));
+            Assert.Empty(Directory.GetFiles(Path.Combine(st.Facets, "Navy")));
+        }
+
+        [Fact]
         public void LicenceTypeEightRefusesAFacetFolderOutsideTheCloud()
         {
             string file = st.NewFile("local.txt");

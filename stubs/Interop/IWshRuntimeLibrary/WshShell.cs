@@ -1,10 +1,13 @@
 // Stand-in for IWshRuntimeLibrary (Windows Script Host's WshShell COM object), which this platform
 // lacks. CreateShortcut opens a shortcut file; Save writes it as a small text file of
-// "Name=value" lines under a "[Shortcut]" header. The Shell32 stand-in reads the same file back
-// (ShortcutFile). Only the members that the program calls.
+// "Name=value" lines under a "[Shortcut]" header, with the target's identity (its inode, which a
+// rename or move keeps) as the shell records it for link tracking. The Shell32 stand-in reads the
+// same file back (ShortcutFile) and resolves a moved target by that identity. Only the members
+// that the program calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Mono.Unix;
 
 namespace IWshRuntimeLibrary
 {
@@ -67,8 +70,20 @@ namespace IWshRuntimeLibrary
             set { fields["WindowStyle"] = value.ToString(); }
         }
 
+        internal string TargetInode { get { return Get("TargetInode"); } }
+
+        // The inode of an existing file or folder, else "". The native call takes "/" only
+        // (MONO_IOMAP does not reach it).
+        internal static string Inode(string path)
+        {
+            try { return UnixFileSystemInfo.GetFileSystemEntry(path.Replace('\\', '/')).Inode.ToString(); }
+            catch (Exception) { return ""; }
+        }
+
         public void Save()
         {
+            string inode = Inode(TargetPath);
+            if (inode != "") fields["TargetInode"] = inode;
             List<string> lines = new List<string> { Header };
             foreach (KeyValuePair<string, string> f in fields)
                 lines.Add(f.Key + "=" + (f.Value ?? "").Replace("\r", " ").Replace("\n", " "));

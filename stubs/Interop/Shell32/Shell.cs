@@ -1,11 +1,13 @@
 // Stand-in for Shell32 (the Shell.Application COM object), which this platform lacks. Folders and
 // their items come from the file system; a .lnk item's GetLink reads the shortcut file that the
-// IWshRuntimeLibrary stand-in writes. GetDetailsOf gives a few columns (Name, Size, Item type,
-// Date modified, Title; Title from the DSOFile stand-in's summary properties). Only the members
-// that the program calls.
+// IWshRuntimeLibrary stand-in writes, and Resolve finds a renamed or moved target by the identity
+// recorded there, as the shell's link tracking does. GetDetailsOf gives a few columns (Name, Size,
+// Item type, Date modified, Title; Title from the DSOFile stand-in's summary properties). Only the
+// members that the program calls.
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using IWshRuntimeLibrary;
 
 namespace Shell32
@@ -77,16 +79,17 @@ namespace Shell32
         public string Path { get { return link.TargetPath; } set { link.TargetPath = value; } }
         public string Description { get { return link.Description; } set { link.Description = value; } }
 
-        // Finds a target that has gone: the first file of the same name under the target's old
-        // folder. With SLR_UPDATE (4) a changed link is saved.
+        // Finds a target that has gone: the file or folder under the target's old folder with the
+        // inode that the shortcut recorded; throws, as the shell does, when there is none. With
+        // SLR_UPDATE (4) a changed link is saved.
         public void Resolve(object fFlags)
         {
             string target = Path;
             if (target == "" || File.Exists(target) || Directory.Exists(target)) return;
             string dir = System.IO.Path.GetDirectoryName(target);
-            if (!Directory.Exists(dir)) return;
-            string found = Directory.EnumerateFiles(dir, System.IO.Path.GetFileName(target), SearchOption.AllDirectories).FirstOrDefault();
-            if (found == null) return;
+            string found = link.TargetInode == "" || !Directory.Exists(dir) ? null
+                : Directory.EnumerateFileSystemEntries(dir, "*", SearchOption.AllDirectories).FirstOrDefault(f => ShortcutFile.Inode(f) == link.TargetInode);
+            if (found == null) throw new COMException("The target " + target + " of the shortcut " + link.FullName + " cannot be found.");
             Path = found;
             if ((Convert.ToInt32(fFlags) & 4) != 0) link.Save();
         }
