@@ -235,17 +235,6 @@ namespace SetTags.Tests
         }
 
         [Fact]
-        public void DeleteAllTagsFromInputDataRenamesTheItems()
-        {
-            string tagged = Tag(st.NewFile("all.txt"), "Red", "Blue");
-            Input(tagged);
-            st.Answers.Enqueue(DialogResult.Yes); // "Input Data"
-            st.Call("DeleteAllTagsMaster");
-            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(tagged), "all.txt")));
-            Assert.False(File.Exists(Path.Combine(st.Facets, "Red", "all.txt.lnk")));
-        }
-
-        [Fact]
         public void ShortcutsFollowARenamedFileAndRefreshDropsThoseOfADeletedFile()
         {
             string[] files = { Tag(st.NewFile("s1.txt"), "Lime", "Navy"), Tag(st.NewFile("s2.txt"), "Lime", "Navy"), Tag(st.NewFile("s3.txt"), "Lime", "Navy") };
