@@ -143,7 +143,6 @@ namespace SetTagsNS
 
                             InputFiles = FilesInFolder;
                             gDisplay = GridDisplay.Input_Data;
-                            SetDGTagged(FilesInFolder, true);
                         }
                         else
                         {
@@ -151,7 +150,6 @@ namespace SetTagsNS
                             {
                                 txtTags.Text = "";
                                 bFolder = true;
-                                AddFolderContentToGrid(lblFile.Text);
 
 
                             }
@@ -482,6 +480,11 @@ namespace SetTagsNS
                 toolTip1.SetToolTip(this.cmdApply, "Add selected tags to selected items and folder content.");
 
 
+
+                // Files and a folder given at start reach the grid once the database is connected,
+                // as mails and URLs do below.
+                if (bFolder) AddFolderContentToGrid(FilesInFolder[0]);
+                else if (FilesInFolder.Length > 0 && !bMailMessage && !bURL) SetDGTagged(FilesInFolder, true);
 
                 if (bMailMessage)
                 {
