@@ -927,6 +927,8 @@ namespace SetTagsNS
             if (FilesInFolder != null)
             {
                 gDisplay = GridDisplay.Input_Data;
+                InputFiles = FilesInFolder;
+                bFolder = false;
                 // A URL the user chooses not to replace is skipped for storage but still stays in
                 // FilesInFolder and shows in the grid.
                 foreach (string file in FilesInFolder) // in case multiple URLs have been concatenated into one
