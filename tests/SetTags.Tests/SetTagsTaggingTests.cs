@@ -185,6 +185,8 @@ namespace SetTags.Tests
                 Assert.Equal("Hello", SetTagsNS.SetTags.GetURLContent(url, 5));
                 // As a URL passed at start or through Tag Web Page is stored.
                 Common.RecordInsert3(Common.sEnvNetwork, "URL", "URL", url, "DateLoaded", DateTime.Now, "Text", SetTagsNS.SetTags.GetURLContent(url, 8000));
+                st.Call("SetDGTagged", new[] { url }, true, false);
+                Assert.Equal(1, st.Run(f => st.Get<DataGridView>("dgTagged").Rows.Count));
 
                 Tag(url, "Red");
                 Assert.Equal("!TS!,Red", st.Call("GetURLTags", url));

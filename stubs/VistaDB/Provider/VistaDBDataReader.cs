@@ -3,9 +3,12 @@
 // gives Int64, so those come back as Int32 here, BigInt columns excepted.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
 namespace VistaDB.Provider
@@ -55,8 +58,15 @@ namespace VistaDB.Provider
         {
             DataTable t = inner.GetSchemaTable();
             if (t == null) return null;
+            // A column of a table on the outer side of a LEFT JOIN is nullable in the result,
+            // whatever its table says.
+            var outer = new HashSet<string>(Regex.Matches(command.CommandText, @"\bLEFT\s+(?:OUTER\s+)?JOIN\s+""?(\w+)", RegexOptions.IgnoreCase)
+                .Cast<Match>().Select(m => m.Groups[1].Value), StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i < t.Rows.Count && i < FieldCount; i++)
+            {
                 if (AsInt32(i)) t.Rows[i]["DataType"] = typeof(int);
+                if (outer.Contains(Convert.ToString(t.Rows[i]["BaseTableName"]))) t.Rows[i]["AllowDBNull"] = true;
+            }
             return t;
         }
 
