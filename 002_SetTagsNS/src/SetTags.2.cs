@@ -394,6 +394,9 @@ namespace SetTagsNS
                                 l.Add(sIn);
                             }
                         }
+
+                        // A URL or mail EntryID is tagged in the database, as a single item is.
+                        if (!IsFileOrFolder(sIn)) l.Add(sIn);
                     }
 
 
@@ -881,7 +884,8 @@ namespace SetTagsNS
                     return;
                 }
 
-                bool bProcess = ProcessFile(file, false);
+                // The attribute and name filters apply to files and folders only.
+                bool bProcess = !IsFileOrFolder(file) || ProcessFile(file, false);
                 if (bProcess)
                 {
                     lblFile.Text = file;
@@ -892,6 +896,7 @@ namespace SetTagsNS
                     string s = "";
                     AddTagSingle(file, ref s, false);
                     if (s != "") lProcessedFiles.Add(s);
+                    else if (!IsFileOrFolder(file)) lProcessedFiles.Add(file);
                 }
                 else iSkipCount += 1;
 

@@ -213,6 +213,8 @@ namespace SetTags.Tests
                 cmd.Parameters.AddWithValue("@D", new DateTime(2024, 1, 2));
                 cmd.Parameters.AddWithValue("@B", "Body");
                 cmd.ExecuteNonQuery();
+                cmd.Parameters["@E"].Value = "ENTRY2";
+                cmd.ExecuteNonQuery();
             }
 
             st.Call("AddMailMessagesToGrid", new object[] { new[] { "ENTRY1" } });
@@ -221,6 +223,15 @@ namespace SetTags.Tests
             Tag("ENTRY1", "Red");
             Assert.Equal("!TS!,Red", st.Call("GetMailTags", "ENTRY1"));
             Assert.Contains("ENTRY1", Selected(false, "Red"));
+
+            // Several at once (the per-item cloud notice answered "Don't show again" before).
+            st.Check("Blue");
+            Input("ENTRY1", "ENTRY2");
+            Common.SetConfig(Common.sEnv, "chkDontShowAgain", "True");
+            Common.SetConfig(Common.sEnvNetwork, "chkNotCloudFolder", "True", true);
+            st.Call("AddTagsMaster");
+            Assert.Equal("!TS!,Blue", st.Call("GetMailTags", "ENTRY1"));
+            Assert.Equal("!TS!,Blue", st.Call("GetMailTags", "ENTRY2"));
         }
 
         [Fact]
