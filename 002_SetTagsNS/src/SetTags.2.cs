@@ -133,11 +133,9 @@ namespace SetTagsNS
                         // the only way to ask again.
                         if (bSearchOptionSet == false)
                         {
-                            // Subtracting one and clamping at zero means an empty folder shows 0,
-                            // not -1, and a folder with 5 files shows 4; the same figure becomes
-                            // iTotFiles for the progress label.
-                            int iAllFolderFiles = Math.Max(Directory.GetFiles(sFolder, "*.*", SearchOption.AllDirectories).Length - 1, 0);
-                            int iTopFolderFiles = Math.Max(Directory.GetFiles(sFolder, "*.*", SearchOption.TopDirectoryOnly).Length - 1, 0);
+                            // The same figure becomes iTotFiles for the progress label.
+                            int iAllFolderFiles = Math.Max(Directory.GetFiles(sFolder, "*.*", SearchOption.AllDirectories).Length, 0);
+                            int iTopFolderFiles = Math.Max(Directory.GetFiles(sFolder, "*.*", SearchOption.TopDirectoryOnly).Length, 0);
 
                             Cursor.Current = Cursors.Default;
 
@@ -487,8 +485,6 @@ namespace SetTagsNS
 
                        Cursor.Current = Cursors.WaitCursor;
 
-                        // Unlike the tagging count, this count is not reduced by one, so the
-                        // dialog shows the full number of files.
                         int iAllFolderFiles = Math.Max(Directory.GetFiles(sFolder, "*.*", SearchOption.AllDirectories).Length, 0);
                         int iTopFolderFiles = Math.Max(Directory.GetFiles(sFolder, "*.*", SearchOption.TopDirectoryOnly).Length, 0);
 

@@ -312,6 +312,11 @@ namespace SetTags.Tests
             Assert.True(st.Get<bool>("bFolder"));
             Assert.Equal(new[] { Path.Combine(d1, "f1.txt") }, SetTagsNS.SetTags.InputFiles);
             Assert.Equal(d1, Common.AppNameKey.GetValue("LastTagFolder"));
+
+            st.Check("Red");
+            Common.SetConfig(Common.sEnv, "chkDontShowAgain", "True");
+            st.Call("AddTagsMaster");   // the question answered Cancel
+            Assert.Contains(st.Dialogs, d => d.Contains("Tag 1 files in selected folder and sub-folders (Yes) or 1 in selected folder only"));
         }
 
         [Fact]
