@@ -733,16 +733,9 @@ namespace SetTagsNS
                     break;
 
             }
-            if (sLocName == "")
-            {
-                if (sTags != "!TS!," && sTags.Substring(sTags.Length - 1) == ",") sTags = sTags.Substring(0, sTags.Length - 1);  //Get rid of last comma
-            }
-            else
-            {
-                // The name is added only if no existing tag is a substring of it. sTags is
-                // expected to end in a comma, so the name becomes its last entry.
-                if (!ExistingTags.Any(sLocName.Contains)) sTags += sLocName;
-            }
+            // A name found is added, with its comma as every tag, only if no existing tag is a
+            // substring of it.
+            if (sLocName != "" && !ExistingTags.Any(sLocName.Contains)) sTags += sLocName + ",";
         }
 
         private void SetAutoTime(ref DateTime modDate, ref string sTags, List<string> ExistingTags, bool bShowErrors)
@@ -758,7 +751,7 @@ namespace SetTagsNS
             }
             else
             {
-                if (!ExistingTags.Any(sTime.Contains)) sTags += sTime;
+                if (!ExistingTags.Any(sTime.Contains)) sTags += sTime + ",";
             }
             Common.AddNewTag(sTime, sTime + " - automatically added", false, "TagNames");    //Always add new tag
         }

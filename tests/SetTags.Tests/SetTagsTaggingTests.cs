@@ -342,6 +342,9 @@ namespace SetTags.Tests
             Input(jpg);
             st.Call("SetDates", "Images");
             Assert.Equal(new DateTime(2001, 2, 3, 4, 5, 6), File.GetLastWriteTime(jpg));
+
+            // The month tag from the date taken, and a tag listed after it, as two tags.
+            Assert.EndsWith("photo[!TS!,2001-02 (Feb),beach].jpg", Tag(jpg, Common.AutoTimeTag, "beach"));
         }
 
         /// <summary>A JPEG holding only an EXIF block with DateTimeOriginal.</summary>
