@@ -210,32 +210,11 @@ namespace SetTagsNS
                     //Get other text
                     if ((operatorByte & 4) != 0)
                     {
-                        // A URL or mail EntryID is not an existing file, so the URL cache branch
-                        // inside this block is reached only when File.Exists is true.
+                        // Of the files, only text files have content text.
                         if (File.Exists(sFile))
                         {
                             if (Common.IsTextFile(sFile))
                                 sFileToops = Common.GetFileContent2(sFile, false, Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\SetTags\\");
-                            else
-                            {
-                                //Text already cached in URL table
-                                if (IsURL(sFile))
-                                {
-                                    sFileToops = GetUrlContentFromDb(sFile);
-                                }
-                                else
-                                {
-                                    //BodyText
-                                    string sSQL = "Select BodyText from Mail where OutlookEntryID = '" + sFile.Replace("'", "''") + "'";
-                                    string sErrText = "";
-                                    DataTable dt = Common.GetFromDB(Common.sEnv, sSQL, ref sErrText);
-                                    if (sErrText != "") Common.ShowUserError("Error getting BodyText from Mail with EntryID = " + sFile, "");
-                                    if (dt.Rows.Count == 0) Common.ShowUserMessage("No record with EntryID " + sFile + " found in Mail table", "");
-                                    if (dt.Rows.Count > 1) Common.ShowUserMessage("Multiple records with EntryID " + sFile + " found in Mail table", "");
-                                    sFileToops = dt.Rows[0].Field<string>(0);
-                                    dt.Dispose();
-                                }
-                            }
                         }
                         else
                         {
@@ -243,6 +222,11 @@ namespace SetTagsNS
                             // plain-text rule only matches if its text is "".
                             if (Directory.Exists(sFile))
                             {
+                            }
+                            else if (IsURL(sFile))
+                            {
+                                //Text already cached in URL table
+                                sFileToops = GetUrlContentFromDb(sFile);
                             }
                             else
                             { 

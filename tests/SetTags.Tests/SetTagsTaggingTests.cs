@@ -347,6 +347,29 @@ namespace SetTags.Tests
             Assert.EndsWith("photo[!TS!,2001-02 (Feb),beach].jpg", Tag(jpg, Common.AutoTimeTag, "beach"));
         }
 
+        [Fact]
+        public void ContentRuleTagsMatchingPageTextAndSkipsOtherFiles()
+        {
+            string url = "http://127.0.0.1:9/invoices", jpg = st.NewFile("invoice.jpg");
+            File.WriteAllBytes(jpg, ExifJpeg("2001:02:03 04:05:06"));
+            Common.RecordInsert3(Common.sEnvNetwork, "URL", "URL", url, "DateLoaded", DateTime.Now, "Text", "two invoices due");
+            st.Check("Invoices");
+            // A content rule as the tag list's auto-tag item loads it.
+            DataTable rules = new DataTable();
+            foreach (Type t in new[] { typeof(int), typeof(string), typeof(string), typeof(bool) }) rules.Columns.Add("", t);
+            rules.Rows.Add(4, "Invoices", "invoices", false);
+            st.Set("dtAuto", rules);
+            Input(url, jpg);
+            Common.SetConfig(Common.sEnv, "chkDontShowAgain", "True");
+            Common.SetConfig(Common.sEnvNetwork, "chkNotCloudFolder", "True", true);
+            SetTagsNS.SetTags.bAutoTag = true;
+            try { st.Call("AddTagsMaster"); }
+            finally { SetTagsNS.SetTags.bAutoTag = false; }
+            Assert.Equal("!TS!,Invoices", st.Call("GetURLTags", url));
+            Assert.True(File.Exists(jpg));
+            Assert.Empty(st.Dialogs);
+        }
+
         /// <summary>A JPEG holding only an EXIF block with DateTimeOriginal.</summary>
         private static byte[] ExifJpeg(string taken)
         {
