@@ -75,7 +75,7 @@ namespace Global
             try
             {
                 //Check the tag doesn't already exist and that its legal
-                if (sTagName==null )
+                if (string.IsNullOrEmpty(sTagName))
                 {
                     Exception ex = new Exception("No text for new tag entered");
                     LogError("Validate Tag", ex, "", "Error", bShowErrors);

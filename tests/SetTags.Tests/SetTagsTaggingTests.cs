@@ -327,11 +327,16 @@ namespace SetTags.Tests
             Assert.Contains("Red\t", File.ReadAllText(list));
             Assert.Equal(File.GetLastWriteTime(list).ToString(), Common.AppNameKey.GetValue("TagNameDescDate"));
 
+            // Edit Tag List's Add with no name
+            st.Run(f => Common.AddNewTag("", "", true, "TagNames"));
+            Assert.Contains(st.Dialogs, d => d.Contains("No text for new tag entered"));
+
             File.AppendAllText(list, Environment.NewLine + "Purple\tA colour");
             st.Call("LoadNameDescFile", list, false);
             string sErr = "";
             DataTable dt = Common.GetFromDB(Common.sEnvNetwork, "Select Description from TagNames where ConceptNamesDisplay = 'Purple'", ref sErr);
             Assert.Equal("A colour", dt.Rows[0][0]);
+            Assert.Empty(Common.GetFromDB(Common.sEnvNetwork, "Select Description from TagNames where ConceptNamesDisplay = ''", ref sErr).Rows);
         }
 
         [Fact]
