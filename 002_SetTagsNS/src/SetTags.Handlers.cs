@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
@@ -104,7 +105,10 @@ namespace SetTagsNS
         {
             Form l = new LicenseEntry.License(false);
             l.ShowDialog();
-            lblStatus.Text = l.Controls["lblStatus"].Text;
+            // The dialog shows the last key tried; a refused one is not stored, so the editor
+            // runs on whatever licence is stored now.
+            Dictionary<string, string> p = new Dictionary<string, string>();
+            Common.IsLicensed(ref lblStatus, ref p, Common.sEnv);
             SetLicense(lblStatus.Text.IndexOf("License OK") != -1);
         }
 

@@ -75,6 +75,32 @@ namespace SetTags.Tests
             Assert.Equal(Unix(st.Facets), Unix(Common.GetFacetFolder()));
             Assert.Equal("Modified Date", Common.GetConfig(Common.sEnv, "cboFolderOrder"));
             Assert.True(st.Run(f => st.Get<GroupBox>("gpTags").Enabled));
+
+            // A wrong key tried under License is refused; the editor goes on under the demo key.
+            // The timer types the key and closes the boxes (the fixture answers none here).
+            st.Form.Invoke(new Action(() =>
+            {
+                bool tried = false;
+                using (System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 })
+                {
+                    t.Tick += (s, e) =>
+                    {
+                        foreach (Form m in Application.OpenForms.Cast<Form>().Where(m => m.Modal && m != st.Form).ToArray())
+                            if (!(m is LicenseEntry.License)) m.Close();
+                            else if (!tried)
+                            {
+                                // Apply opens message boxes, which this timer closes on its next ticks.
+                                tried = true;
+                                m.Controls["txtLicenseKey"].Text = new string('x', 64);
+                                m.BeginInvoke(new Action(() => { ((Button)m.Controls["cmdApply"]).PerformClick(); m.Close(); }));
+                            }
+                    };
+                    t.Start();
+                    st.Get<ToolStripMenuItem>("licenseToolStripMenuItem").PerformClick();
+                }
+            }));
+            Assert.Contains("License OK", st.Run(f => st.Get<Label>("lblStatus").Text));
+            Assert.True(st.Run(f => st.Get<GroupBox>("gpTags").Enabled));
         }
 
         [Theory]
