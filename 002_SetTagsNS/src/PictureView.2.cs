@@ -268,8 +268,6 @@ namespace SetTagsNS
             {
                 string sOrderBy = "";
 
-                // A missing cboTagOrder value throws here and is caught below, so the combo is
-                // left as it was.
                 string sType = Common.AppNameKey.GetValue("cboTagOrder").ToString();
                 switch (sType)
                 {

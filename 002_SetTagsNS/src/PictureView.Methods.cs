@@ -138,6 +138,7 @@ namespace SetTagsNS
             // Timer intervals in milliseconds; 0 would make Timer.Interval throw.
             if (Common.AppNameKey.GetValue("SlideShowInterval") == null) Common.AppNameKey.SetValue("SlideShowInterval", 3000);
             if (Common.AppNameKey.GetValue("VideoPauseInterval") == null) Common.AppNameKey.SetValue("VideoPauseInterval", 500);
+            if (Common.AppNameKey.GetValue("cboTagOrder") == null) Common.AppNameKey.SetValue("cboTagOrder", "Tag Name");
         }
 
         /// <summary>

@@ -430,6 +430,7 @@ namespace SetTags.Tests
             try
             {
                 Func<string, Control> c = name => (Control)typeof(PictureView).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pv);
+                Assert.Contains("Sand", st.Run(f => ((ComboBox)c("cboTag")).Items.Cast<string>().ToArray()));
                 Action apply = () => st.Run(f => typeof(PictureView).GetMethod("cmdApply_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pv, new object[] { null, EventArgs.Empty }));
                 st.Run(f => { ((RadioButton)c("rbCurrent")).Checked = true; ((RadioButton)c("rbAdd")).Checked = true; c("cboTag").Text = "Sand"; return 0; });
                 apply();
