@@ -795,6 +795,7 @@ namespace SetTagsNS
                     {
                         AddTagsMaster();
                         Common.AddExpiryDate(lblStatus);
+                        bAutoTag = false;   // Add Tag(s) goes back to the checked tags
                     }
                     ShowTags();
 
