@@ -51,13 +51,8 @@ namespace SetTags.Tests
             Common.CallingProgram = "SetTags";
             Common.bCaptionPro = true;
             Common.ConfigVDB.Clear();    // settings are cached per process, from the first database read
-            watchdog = new System.Threading.Timer(_ => SetTagsForm.AnswerDialogs(Form, Dialogs, (f, s) =>
-            {
-                Action<Form> take = Interlocked.Exchange(ref OnDialog, null);
-                if (take == null) return s.Contains("Include files in sub-folders") ? DialogResult.No : DialogResult.Cancel;
-                f.Invoke(take, f);
-                return DialogResult.OK;
-            }), null, 200, 200);
+            watchdog = new System.Threading.Timer(_ => SetTagsForm.AnswerDialogs(Form, Dialogs, ref OnDialog,
+                s => s.Contains("Include files in sub-folders") ? DialogResult.No : DialogResult.Cancel), null, 200, 200);
             ManualResetEvent shown = new ManualResetEvent(false);
             ui = new Thread(() =>
             {
@@ -154,8 +149,6 @@ namespace SetTags.Tests
 
         private void Caption(int i, string title, string multiLine) =>
             v.Call("AddCaptionBelow", File(i), multiLine, title, false, true);
-
-        private static void Click(Form dialog, string button) => ((Button)dialog.Controls.Find(button, true)[0]).PerformClick();
 
         [Fact]
         public void ViewerStartsOnTheFolderLicensed()
@@ -302,7 +295,7 @@ namespace SetTags.Tests
             try
             {
                 v.Run(f => { f.ShowImage(false); return 0; });
-                v.OnDialog = f => Click(f, "cmdOK");
+                v.OnDialog = f => SetTagsForm.Click(f, "cmdOK");
                 v.Call("cmdBatch_Click", null, EventArgs.Empty);
                 Assert.Contains(v.Dialogs, d => d.Contains("Web service for geolocation not available"));
             }
@@ -326,7 +319,7 @@ namespace SetTags.Tests
                 v.Run(f => { f.ShowImage(false); return 0; });
                 // The batch button; its settings dialog is answered OK, then timer1 drives the
                 // files after the first.
-                v.OnDialog = f => Click(f, "cmdOK");
+                v.OnDialog = f => SetTagsForm.Click(f, "cmdOK");
                 v.Call("cmdBatch_Click", null, EventArgs.Empty);
                 for (int i = 0; i < 100 && v.Run(f => v.Get<System.Windows.Forms.Timer>("timer1").Enabled); i++) Thread.Sleep(200);
                 Assert.False(v.Run(f => v.Get<System.Windows.Forms.Timer>("timer1").Enabled));
@@ -369,8 +362,8 @@ namespace SetTags.Tests
                 v.OnDialog = f =>
                 {
                     ((ListBox)f.Controls.Find("lstFiles", true)[0]).SelectedIndex = 2;
-                    Click(f, "cmdUp");
-                    Click(f, "cmdOK");
+                    SetTagsForm.Click(f, "cmdUp");
+                    SetTagsForm.Click(f, "cmdOK");
                 };
                 v.Call("reorderToolStripMenuItem_Click", null, EventArgs.Empty);
                 Assert.Equal(new[] { before[0], before[2], before[1] }, PictureView.LocalFilesToShow.Take(3));
@@ -388,7 +381,7 @@ namespace SetTags.Tests
             v.OnDialog = f =>
             {
                 ((NumericUpDown)f.Controls.Find("nudInterval", true)[0]).Value = 4;
-                Click(f, "cmdOK");
+                SetTagsForm.Click(f, "cmdOK");
             };
             v.Call("intervalToolStripMenuItem_Click", null, EventArgs.Empty);
             Assert.Equal(4000, Convert.ToInt32(Common.AppNameKey.GetValue("SlideShowInterval")));

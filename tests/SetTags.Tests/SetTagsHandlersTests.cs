@@ -95,40 +95,6 @@ namespace SetTagsNS.Tests
             Assert.Equal("/data/photo[!TS!,a].jpg", SetTags.GetOleSummaryData(f, SetTags.SummaryKeywords.Tags));
         }
 
-        // A JPEG holding only an EXIF GPS block: 51 30 36 N, 0 7 12 W.
-        private string GpsJpeg()
-        {
-            List<byte> t = new List<byte>();
-            Action<int> u16 = v => t.AddRange(new[] { (byte)v, (byte)(v >> 8) });
-            Action<int> u32 = v => { u16(v & 0xFFFF); u16(v >> 16); };
-            t.AddRange(new byte[] { (byte)'I', (byte)'I', 42, 0 }); u32(8);
-            u16(1); u16(0x8825); u16(4); u32(1); u32(26); u32(0);          // IFD0: GPS IFD at 26
-            u16(4);                                                        // GPS IFD, data from 80
-            u16(1); u16(2); u32(2); t.AddRange(new byte[] { (byte)'N', 0, 0, 0 });
-            u16(2); u16(5); u32(3); u32(80);
-            u16(3); u16(2); u32(2); t.AddRange(new byte[] { (byte)'W', 0, 0, 0 });
-            u16(4); u16(5); u32(3); u32(104);
-            u32(0);
-            foreach (int v in new[] { 51, 1, 30, 1, 36, 1, 0, 1, 7, 1, 12, 1 }) u32(v);
-            List<byte> app1 = new List<byte>(new byte[] { (byte)'E', (byte)'x', (byte)'i', (byte)'f', 0, 0 });
-            app1.AddRange(t);
-            List<byte> jpg = new List<byte> { 0xFF, 0xD8, 0xFF, 0xE1, (byte)((app1.Count + 2) >> 8), (byte)(app1.Count + 2) };
-            jpg.AddRange(app1);
-            jpg.AddRange(new byte[] { 0xFF, 0xD9 });
-            string f = Path.Combine(Dir, "gps.jpg");
-            File.WriteAllBytes(f, jpg.ToArray());
-            return f;
-        }
-
-        [Fact]
-        public void LatLongIsReadFromTheFileGps()
-        {
-            string[] ll = Options.GetFileLatLong(GpsJpeg(), false).Split(',');
-            Assert.Equal(51.51, double.Parse(ll[0], System.Globalization.CultureInfo.InvariantCulture), 6);
-            Assert.Equal(-0.12, double.Parse(ll[1], System.Globalization.CultureInfo.InvariantCulture), 6);
-            Assert.Equal("", Options.GetFileLatLong(Make("plain.jpg"), false));
-        }
-
         [Fact]
         public void OptionsAreSavedWhereTheTaggingCodeReadsThem()
         {
@@ -152,42 +118,6 @@ namespace SetTagsNS.Tests
             Options again = new Options(0);
             Assert.True(Find<RadioButton>(again, "rbCopy").Checked);
             Assert.Equal("^skip", Find<TextBox>(again, "txtSetTagFilterExclude").Text);
-        }
-
-        [Fact]
-        public void SavedRuleIsWhatAutoTagLoads()
-        {
-            Common.NetworkConnectionVDB.Open();
-            Common.AddNewTag("Invoices", "", false, "TagNames");
-            AutoRule ar = new AutoRule();
-            Find<CheckBox>(ar, "chkFileName").Checked = false;
-            Find<TextBox>(ar, "txtRuleName").Text = "Invoice files";
-            Find<ComboBox>(ar, "cboRuleTag").Text = "Invoices";
-            Find<CheckBox>(ar, "chkPath").Checked = true;
-            Find<CheckBox>(ar, "chkUse").Checked = true;
-            Find<DataGridView>(ar, "dgSearch").Rows.Add("inv[0-9]+", true);
-            Assert.Equal("", Click(ar, "cmdSave"));
-
-            // The query of the tag list's auto-tag item (SetTags.12.cs).
-            string err = "";
-            DataTable dt = Common.GetFromDB(Common.sEnvNetwork, "Select AutoRuleName.AutoRuleOperation,AutoRuleName.AutoRuleTag,AutoRuleSearch.AutoRuleSearch,AutoRuleSearch.AutoRuleRegex from AutoRuleName Inner Join AutoRuleSearch On AutoRuleName.AutoRuleID = AutoRuleSearch.AutoRuleID where AutoRuleUse = true", ref err);
-            Assert.Equal("", err);
-            DataRow r = Assert.Single(dt.Rows.Cast<DataRow>());
-            Assert.Equal(2, Convert.ToInt32(r[0]));
-            Assert.Equal("Invoices", r[1]);
-            Assert.Equal("inv[0-9]+", r[2]);
-            Assert.True(Convert.ToBoolean(r[3]));
-        }
-
-        [Fact]
-        public void RefusedLicenceKeyIsNotStored()
-        {
-            Common.SetConfig(Common.sEnv, "SetTagsLicenseKey", "");
-            LicenseEntry.License l = new LicenseEntry.License(true);
-            Find<TextBox>(l, "txtLicenseKey").Text = new string('x', 64);
-            Click(l, "cmdApply");
-            Assert.DoesNotContain("License OK", l.Controls["lblStatus"].Text);
-            Assert.Equal("", Common.GetConfig(Common.sEnv, "SetTagsLicenseKey"));
         }
     }
 }

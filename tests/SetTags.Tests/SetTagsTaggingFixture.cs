@@ -23,7 +23,8 @@ namespace SetTags.Tests
     /// creates its database from the template (installed into %AppData%\SetTags as the installer
     /// does), issues the demo licence and opens the window. Everything lives under a temporary
     /// folder named OneDrive, as licence type 8 asks. Dialogs that the code opens while a call of
-    /// the tests runs are answered from Answers (else closed) and recorded in Dialogs.
+    /// the tests runs are handed to OnDialog or answered from Answers (else closed), and recorded
+    /// in Dialogs.
     /// </summary>
     public class SetTagsForm : IDisposable
     {
@@ -34,6 +35,7 @@ namespace SetTags.Tests
         public SetTagsNS.SetTags Form;
         public readonly List<string> Dialogs = new List<string>();
         public readonly Queue<DialogResult> Answers = new Queue<DialogResult>();
+        public Action<Form> OnDialog;   // run on the next dialog's thread, which is then closed with OK
         private readonly Thread ui;
         private readonly System.Threading.Timer watchdog;
         private int busy = 1; // dialogs are answered only while the form runs a call of ours
@@ -87,14 +89,15 @@ namespace SetTags.Tests
         private void Answer()
         {
             if (busy == 0) return;
-            AnswerDialogs(Form, Dialogs, (f, s) => Answers.Count > 0 ? Answers.Dequeue() : DialogResult.Cancel);
+            AnswerDialogs(Form, Dialogs, ref OnDialog, s => Answers.Count > 0 ? Answers.Dequeue() : DialogResult.Cancel);
         }
 
         /// <summary>
-        /// Closes each modal dialog open over the program's window with the answer given for it,
-        /// recording it as "caption: message".
+        /// Closes each modal dialog open over the program's window, recording it as "caption: message":
+        /// the next one is handed to onDialog when a test set it (on the dialog's thread, then closed
+        /// with OK), the others get the answer given for their text.
         /// </summary>
-        public static void AnswerDialogs(Form main, List<string> dialogs, Func<Form, string, DialogResult> answer)
+        public static void AnswerDialogs(Form main, List<string> dialogs, ref Action<Form> onDialog, Func<string, DialogResult> answer)
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
             {
@@ -102,10 +105,15 @@ namespace SetTags.Tests
                 FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                 string s = f.Text + ": " + (text?.GetValue(f) ?? "");
                 lock (dialogs) dialogs.Add(s);
-                DialogResult r = answer(f, s);
+                Action<Form> take = Interlocked.Exchange(ref onDialog, null);
+                if (take != null) f.Invoke(take, f);
+                DialogResult r = take != null ? DialogResult.OK : answer(s);
                 f.BeginInvoke(new Action(() => f.DialogResult = r));
             }
         }
+
+        /// <summary>Clicks the named button of a dialog.</summary>
+        public static void Click(Form dialog, string button) => ((Button)dialog.Controls.Find(button, true)[0]).PerformClick();
 
         public T Run<T>(Func<SetTagsNS.SetTags, T> action)
         {

@@ -76,29 +76,17 @@ namespace SetTags.Tests
             Assert.Equal("Modified Date", Common.GetConfig(Common.sEnv, "cboFolderOrder"));
             Assert.True(st.Run(f => st.Get<GroupBox>("gpTags").Enabled));
 
-            // A wrong key tried under License is refused; the editor goes on under the demo key.
-            // The timer types the key and closes the boxes (the fixture answers none here).
-            st.Form.Invoke(new Action(() =>
+            // A wrong key tried under License is refused and not stored; the editor goes on under
+            // the demo key. (Apply's message boxes are answered while it runs.)
+            string key = Common.GetConfig(Common.sEnv, "SetTagsLicenseKey");
+            st.OnDialog = f =>
             {
-                bool tried = false;
-                using (System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 })
-                {
-                    t.Tick += (s, e) =>
-                    {
-                        foreach (Form m in Application.OpenForms.Cast<Form>().Where(m => m.Modal && m != st.Form).ToArray())
-                            if (!(m is LicenseEntry.License)) m.Close();
-                            else if (!tried)
-                            {
-                                // Apply opens message boxes, which this timer closes on its next ticks.
-                                tried = true;
-                                m.Controls["txtLicenseKey"].Text = new string('x', 64);
-                                m.BeginInvoke(new Action(() => { ((Button)m.Controls["cmdApply"]).PerformClick(); m.Close(); }));
-                            }
-                    };
-                    t.Start();
-                    st.Get<ToolStripMenuItem>("licenseToolStripMenuItem").PerformClick();
-                }
-            }));
+                f.Controls["txtLicenseKey"].Text = new string('x', 64);
+                f.BeginInvoke(new Action(((Button)f.Controls["cmdApply"]).PerformClick));
+            };
+            st.Run(f => st.Get<ToolStripMenuItem>("licenseToolStripMenuItem").PerformClick());
+            Assert.Contains(st.Dialogs, d => d.Contains("decoding license key"));
+            Assert.Equal(key, Common.GetConfig(Common.sEnv, "SetTagsLicenseKey"));
             Assert.Contains("License OK", st.Run(f => st.Get<Label>("lblStatus").Text));
             Assert.True(st.Run(f => st.Get<GroupBox>("gpTags").Enabled));
         }
@@ -385,20 +373,33 @@ namespace SetTags.Tests
             File.WriteAllBytes(jpg, ExifJpeg("2001:02:03 04:05:06"));
             Common.RecordInsert3(Common.sEnvNetwork, "URL", "URL", url, "DateLoaded", DateTime.Now, "Text", "two invoices due");
             st.Check("Invoices");
-            // A content rule as the tag list's auto-tag item loads it.
-            DataTable rules = new DataTable();
-            foreach (Type t in new[] { typeof(int), typeof(string), typeof(string), typeof(bool) }) rules.Columns.Add("", t);
-            rules.Rows.Add(4, "Invoices", "invoices", false);
-            st.Set("dtAuto", rules);
+            // The rule as Auto Rule.. saves it; then the tag list's auto-tag item, applied.
+            st.OnDialog = f =>
+            {
+                f.Controls.Find("txtRuleName", true)[0].Text = "Invoice text";
+                f.Controls.Find("cboRuleTag", true)[0].Text = "Invoices";
+                ((CheckBox)f.Controls.Find("chkFileName", true)[0]).Checked = false;
+                ((CheckBox)f.Controls.Find("chkContent", true)[0]).Checked = true;
+                ((CheckBox)f.Controls.Find("chkUse", true)[0]).Checked = true;
+                ((DataGridView)f.Controls.Find("dgSearch", true)[0]).Rows.Add("invoices", false);
+                SetTagsForm.Click(f, "cmdSave");
+            };
+            st.Call("autoRuleToolStripMenuItem_Click", null, EventArgs.Empty);
             Input(url, jpg);
             Common.SetConfig(Common.sEnv, "chkDontShowAgain", "True");
             Common.SetConfig(Common.sEnvNetwork, "chkNotCloudFolder", "True", true);
-            SetTagsNS.SetTags.bAutoTag = true;
-            try { st.Call("AddTagsMaster"); }
-            finally { SetTagsNS.SetTags.bAutoTag = false; }
+            st.Dialogs.Clear();
+            st.OnDialog = f => SetTagsForm.Click(f, "cmdApply");
+            st.Call("cmListTags_ItemClicked", null, new ToolStripItemClickedEventArgs(st.Get<ContextMenuStrip>("cmListTags").Items[5]));
             Assert.Equal("!TS!,Invoices", st.Call("GetURLTags", url));
             Assert.True(File.Exists(jpg));
-            Assert.Empty(st.Dialogs);
+            Assert.Equal(1, st.Dialogs.Count);   // the Apply Auto Tag dialog only
+
+            // Add Tag(s) afterwards tags with the checked tags again.
+            st.Check("Red");
+            Input(url);
+            st.Call("AddTagsMaster");
+            Assert.Contains("Red", (string)st.Call("GetURLTags", url));
         }
 
         /// <summary>A JPEG holding only an EXIF block with DateTimeOriginal.</summary>
