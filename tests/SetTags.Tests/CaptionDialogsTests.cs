@@ -24,7 +24,7 @@ namespace SetTags.Tests
     /// </summary>
     public class CaptionDialogsTests : IDisposable
     {
-        private static readonly string ServiceURL = StartServices();
+        internal static readonly string ServiceURL = StartServices();
         private readonly string Dir = Path.Combine(Path.GetTempPath(), "CaptionDialogs-" + Guid.NewGuid().ToString("N"));
 
         // The shared state of Common these tests change, put back afterwards for the other tests.
@@ -77,19 +77,9 @@ namespace SetTags.Tests
         }
 
         [Fact]
-        public void GpsPhotoGetsTheAddressOfItsPlace()
-        {
-            string file = MakeJpeg("canberra.jpg", Color.Green, 1, -35.2809, 149.13);
-            string latLong = Options.GetFileLatLong(file, false);
-
-            Assert.Equal("Canberra ACT, Australia", Common.GetAddressFromLatLong(latLong, file));
-            Assert.Equal("", Common.GetAddressFromLatLong("0,-150", file));        // ocean: no result
-        }
-
-        [Fact]
         public void AutoCaptionDescribesTheImage()
         {
-            Assert.Equal("A wide picture mostly blue", RunDoCaption(MakeJpeg("sky.jpg", Color.RoyalBlue, 1)));
+            Assert.Equal("A wide picture mostly blue", RunDoCaption(MakeJpeg(Path.Combine(Dir, "sky.jpg"), Color.RoyalBlue, 1)));
             Assert.Equal("", Common.sAutoCaptionErrMessage);
 
             string notImage = Path.Combine(Dir, "notes.jpg");
@@ -111,13 +101,13 @@ namespace SetTags.Tests
         }
 
         /// <summary>
-        /// An 80x60 JPEG of one colour with an EXIF block holding its orientation and, when given,
+        /// A 320x240 JPEG of one colour with an EXIF block holding its orientation and, when given,
         /// a GPS position.
         /// </summary>
-        private string MakeJpeg(string name, Color colour, short orientation, double lat = double.NaN, double lng = double.NaN)
+        internal static string MakeJpeg(string file, Color colour, short orientation, double lat = double.NaN, double lng = double.NaN)
         {
             byte[] jpeg;
-            using (Bitmap bmp = new Bitmap(80, 60))
+            using (Bitmap bmp = new Bitmap(320, 240))
             using (MemoryStream ms = new MemoryStream())
             {
                 using (Graphics g = Graphics.FromImage(bmp)) g.Clear(colour);
@@ -146,7 +136,6 @@ namespace SetTags.Tests
             }
             if (double.IsNaN(lat)) { tiff.SetLength(38); tiff.Position = 8; w.Write((short)1); tiff.Position = 22; w.Write(0); }
             byte[] exif = tiff.ToArray();
-            string file = Path.Combine(Dir, name);
             using (FileStream fs = File.Create(file))
             {
                 int len = 2 + 6 + exif.Length;

@@ -285,26 +285,43 @@ namespace SetTags.Tests
             Assert.Equal("Stays", v.Tags(File(2))[0]);
         }
 
-        /// <summary>A batch captioned by GPS address while the geocoding host cannot be resolved.</summary>
+        /// <summary>
+        /// A batch captioned by the GPS address, through the geocoding service: each picture gets
+        /// the address of its place (none for a place without one). Without the geocoding host the
+        /// program says so.
+        /// </summary>
         [Fact]
-        public void BatchByAddressWithoutTheGeocodingHostSaysSo()
+        public void BatchCaptionsByTheAddressOfTheGpsPosition()
         {
-            Common.SetConfig(Common.sEnv, "rbCaptionNone", "False");
-            Common.SetConfig(Common.sEnv, "rbCaptionLocation", "True");
-            Common.AppNameKey.SetValue("GeocodeURL", "http://geocode.invalid");
-            try
+            string[] before = PictureView.LocalFilesToShow;
+            string[] gps = { CaptionDialogsTests.MakeJpeg(Path.Combine(v.Folder, "canberra.jpg"), Color.Green, 1, -35.2809, 149.13),
+                             CaptionDialogsTests.MakeJpeg(Path.Combine(v.Folder, "ocean.jpg"), Color.Blue, 1, 0, -150) };
+            string[] settings = { "rbCaptionNone", "False", "rbCaptionLocation", "True", "rbSubCaptionNone", "True", "rbSetCaptions", "True", "rbDisplayOnly", "False" };
+            for (int i = 0; i < settings.Length; i += 2) Common.SetConfig(Common.sEnv, settings[i], settings[i + 1]);
+            Action batch = () =>
             {
                 v.Run(f => { f.ShowImage(false); return 0; });
                 v.OnDialog = f => SetTagsForm.Click(f, "cmdOK");
                 v.Call("cmdBatch_Click", null, EventArgs.Empty);
+                for (int i = 0; i < 100 && v.Run(f => v.Get<System.Windows.Forms.Timer>("timer1").Enabled); i++) Thread.Sleep(200);
+            };
+            try
+            {
+                v.Run(f => { PictureView.LocalFilesToShow = PictureView.LocalFilesToShowLoaded = gps; return 0; });
+                Common.AppNameKey.SetValue("GeocodeURL", CaptionDialogsTests.ServiceURL);
+                batch();
+                Assert.Equal(new[] { "Canberra ACT, Australia", "" }, gps.Select(g => v.Tags(g)[0]).ToArray());
+
+                Common.AppNameKey.SetValue("GeocodeURL", "http://geocode.invalid");
+                batch();
                 Assert.Contains(v.Dialogs, d => d.Contains("Web service for geolocation not available"));
+                v.Call("cmdBatch_Click", null, EventArgs.Empty);     // Pause, as the user stops it
             }
             finally
             {
-                v.Call("cmdBatch_Click", null, EventArgs.Empty);     // Pause, as the user stops it
+                v.Run(f => { PictureView.LocalFilesToShow = PictureView.LocalFilesToShowLoaded = before; return 0; });
                 Common.AppNameKey.DeleteValue("GeocodeURL", false);
-                Common.SetConfig(Common.sEnv, "rbCaptionNone", "True");
-                Common.SetConfig(Common.sEnv, "rbCaptionLocation", "False");
+                for (int i = 0; i < settings.Length; i += 2) Common.SetConfig(Common.sEnv, settings[i], settings[i] == "rbCaptionNone" || settings[i] == "rbSubCaptionNone" ? "True" : "False");
                 Common.SetConfig(Common.sEnv, "rbCaptionFolder", "False");
             }
         }
