@@ -936,6 +936,8 @@ namespace SetTagsNS
                         // test for size of image and do not allow it to be captioned if below the minimum height
                         if(Image.Height < Common.MinHeight  && Common.AppNameKey.GetValue("NoMinHeight") == null)
                         {
+                            // The box lets go of the image disposed above before the message paints over it.
+                            pictureBox1.Image = null;
                             if (!timer1.Enabled)
                             {
                                 MessageBox.Show("Image height less than " + Common.MinHeight.ToString() + " pixels. Images below this height cannot be successfully captioned", "Image too small to caption");
@@ -950,7 +952,6 @@ namespace SetTagsNS
                             // Flag read elsewhere to block captioning of this file; cleared below
                             // once a tall enough image loads.
                             Common.BadImageSize = true;
-                            pictureBox1.Image = null;
                             pictureBox1.Visible = false;
                             return;
                         }
