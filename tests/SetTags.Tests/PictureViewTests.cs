@@ -307,7 +307,8 @@ namespace SetTags.Tests
             };
             try
             {
-                v.Run(f => { PictureView.LocalFilesToShow = PictureView.LocalFilesToShowLoaded = gps; return 0; });
+                // from the first picture, as the slider cannot stand beyond the shorter list
+                v.Run(f => { v.Get<ScrollBar>("hScrollSlide").Value = 0; PictureView.LocalFilesToShow = PictureView.LocalFilesToShowLoaded = gps; return 0; });
                 Common.AppNameKey.SetValue("GeocodeURL", CaptionDialogsTests.ServiceURL);
                 batch();
                 Assert.Equal(new[] { "Canberra ACT, Australia", "" }, gps.Select(g => v.Tags(g)[0]).ToArray());
@@ -323,6 +324,25 @@ namespace SetTags.Tests
                 Common.AppNameKey.DeleteValue("GeocodeURL", false);
                 for (int i = 0; i < settings.Length; i += 2) Common.SetConfig(Common.sEnv, settings[i], settings[i] == "rbCaptionNone" || settings[i] == "rbSubCaptionNone" ? "True" : "False");
                 Common.SetConfig(Common.sEnv, "rbCaptionFolder", "False");
+            }
+        }
+
+        [Fact]
+        public void PictureTooSmallToCaptionGetsTheProgramsMessage()
+        {
+            string small = Path.Combine(v.Folder, "small.jpg");
+            CaptionViewer.MakeJpeg(small, Color.Yellow, 80, 60);
+            string[] before = PictureView.LocalFilesToShow;
+            try
+            {
+                // shown after a picture of captionable size, as when moving through a folder
+                v.Run(f => { f.ShowImage(false); PictureView.LocalFilesToShow = PictureView.LocalFilesToShowLoaded = new[] { small }; f.ShowImage(false); return 0; });
+                Assert.Contains(v.Dialogs, d => d.Contains("Image height less than 200 pixels"));
+                Assert.True(Common.BadImageSize);
+            }
+            finally
+            {
+                v.Run(f => { PictureView.LocalFilesToShow = PictureView.LocalFilesToShowLoaded = before; f.ShowImage(false); return 0; });
             }
         }
 
