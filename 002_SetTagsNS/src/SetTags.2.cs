@@ -134,8 +134,8 @@ namespace SetTagsNS
                         if (bSearchOptionSet == false)
                         {
                             // The same figure becomes iTotFiles for the progress label.
-                            int iAllFolderFiles = Math.Max(Directory.GetFiles(sFolder, "*.*", SearchOption.AllDirectories).Length, 0);
-                            int iTopFolderFiles = Math.Max(Directory.GetFiles(sFolder, "*.*", SearchOption.TopDirectoryOnly).Length, 0);
+                            int iAllFolderFiles = Directory.GetFiles(sFolder, "*.*", SearchOption.AllDirectories).Length;
+                            int iTopFolderFiles = Directory.GetFiles(sFolder, "*.*", SearchOption.TopDirectoryOnly).Length;
 
                             Cursor.Current = Cursors.Default;
 
