@@ -2,11 +2,13 @@ using System;
 using System.Collections.Specialized;
 using System.Configuration;
 using System.Configuration.Provider;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Web.Configuration;
 using System.Web.Profile;
 using System.Web.Security;
+using VistaDB.DDA;
 using Xunit;
 
 // The providers as App.config (a copy of the example host's) configures them, each test in an application of its own.
@@ -247,6 +249,46 @@ public class MembershipProviderTests
         Assert.True(provider.ValidateUser("ann", "pass#word"));
         Assert.False(provider.ValidateUser("ann", "bad"));
         Assert.False(provider.GetUser("ann", false).IsLockedOut);
+    }
+
+    /// <summary>Moves every stored failure window start back past the 10 minute window, in the database file.</summary>
+    private static void ExpireFailureWindows()
+    {
+        using (IVistaDBDatabase db = VistaDBDatabase.Open(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WebTests.vdb5")))
+        using (IVistaDBTable table = db.OpenTable("aspnet_Membership", false, false))
+            for (table.First(); !table.EndOfTable; table.Next())
+                foreach (string start in new[] { "FailedPasswordAttemptWindowStart", "FailedPasswordAnswerAttemptWindowStart" })
+                    if (!table.CurrentRow[start].IsNull)
+                    {
+                        table.PutDateTime(start, DateTime.UtcNow.AddMinutes(-11));
+                        table.Post();
+                    }
+    }
+
+    [Fact]
+    public void ARightPasswordOrAnswerClearsTheFailuresAndAnExpiredWindowStartsANewOne()
+    {
+        foreach (bool answers in new[] { false, true })
+        {
+            string user = "w" + Guid.NewGuid().ToString("N");
+            MembershipCreateStatus status;
+            MembershipUser member = Membership.CreateUser(user, "pass#word", user + "@example.org", "Pet?", "Rex", true, out status);
+            Action fail = answers ? (Action)(() => Assert.Throws<MembershipPasswordException>(() => member.ResetPassword("Cat")))
+                                  : () => Assert.False(Membership.ValidateUser(user, "bad"));
+            fail();
+            fail();
+            Assert.True(answers ? member.ResetPassword("Rex") != null : Membership.ValidateUser(user, "pass#word"));
+            for (int i = 0; i < Membership.MaxInvalidPasswordAttempts; i++)
+                fail();
+            Assert.False(Membership.GetUser(user, false).IsLockedOut);
+
+            ExpireFailureWindows();
+            for (int i = 0; i < Membership.MaxInvalidPasswordAttempts; i++)
+                fail();
+            Assert.False(Membership.GetUser(user, false).IsLockedOut);
+            fail();
+            Assert.True(Membership.GetUser(user, false).IsLockedOut);
+        }
     }
 
     [Fact]

@@ -638,6 +638,9 @@ namespace VistaDB.Web.AspNetTables
                 return false;
             }
 
+            // A right password before the lock sets the counter back to zero, as for a new entry.
+            member[FAILED_PWD_COUNT].Value = 0;
+            member[FAILED_PWD_START].Value = null;
             return true;
         }
 
@@ -660,6 +663,8 @@ namespace VistaDB.Web.AspNetTables
                 return false;
             }
 
+            member[FAILED_ANS_COUNT].Value = 0;
+            member[FAILED_ANS_START].Value = null;
             return true;
         }
 
@@ -681,9 +686,11 @@ namespace VistaDB.Web.AspNetTables
 
             // The count grows only while the window start is within windowMinutes of now. With a
             // 10 minute window and a start 7 minutes ago, the stored count rises by one; with a
-            // start 11 minutes ago, the count becomes 1.
+            // start 11 minutes ago, the count becomes 1 and a new window starts now.
             if(attemptStart.CompareTo(DateTime.UtcNow.AddMinutes(-windowMinutes)) >= 0)
                 attempts                      = (int)member[FAILED_ANS_COUNT].Value + 1;
+            else
+                attemptStart                  = DateTime.UtcNow;
 
             member[FAILED_ANS_START].Value    = attemptStart;
             member[FAILED_ANS_COUNT].Value    = attempts;
@@ -709,6 +716,8 @@ namespace VistaDB.Web.AspNetTables
 
             if(attemptStart.CompareTo(DateTime.UtcNow.AddMinutes(-windowMinutes)) >= 0)
                 attempts                      = (int)member[FAILED_PWD_COUNT].Value + 1;
+            else
+                attemptStart                  = DateTime.UtcNow;
 
             member[FAILED_PWD_START].Value    = attemptStart;
             member[FAILED_PWD_COUNT].Value    = attempts;
