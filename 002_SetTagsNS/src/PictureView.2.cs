@@ -376,7 +376,7 @@ namespace SetTagsNS
                 {
 
                     // save caption only if one has been entered
-                    if ((Common.NullToEmpty(txtTitle.Text) != "" || Common.NullToEmpty(txtMultiLine.Text) != "") & bCaptionEntered)
+                    if ((Common.NullToEmpty(txtTitle.Text) != "" || Common.NullToEmpty(txtMultiLine.Text) != "") & bCaptionEntered && !Common.BadImageSize)
                     {
                             SetFileMetadata(LocalFilesToShow[iSeq], Common.NullToEmpty(txtTitle.Text), Common.NullToEmpty(txtMultiLine.Text));
                                 AddCaptionBelow(LocalFilesToShow[iSeq], Common.NullToEmpty(txtMultiLine.Text), Common.NullToEmpty(txtTitle.Text), false, true);

@@ -338,7 +338,13 @@ namespace SetTags.Tests
                 // shown after a picture of captionable size, as when moving through a folder
                 v.Run(f => { f.ShowImage(false); PictureView.LocalFilesToShow = PictureView.LocalFilesToShowLoaded = new[] { small }; f.ShowImage(false); return 0; });
                 Assert.Contains(v.Dialogs, d => d.Contains("Image height less than 200 pixels"));
-                Assert.True(Common.BadImageSize);
+
+                // A caption typed on it is not burned in, on Return nor on moving on.
+                v.Run(f => { v.Get<TextBox>("txtTitle").Text = "Small"; return 0; });
+                v.Call("txtTitle_KeyDown", null, new KeyEventArgs(Keys.Return));
+                v.Run(f => { v.Get<TextBox>("txtTitle").Text = "Small"; return 0; });
+                v.Call("cmdForward_Click", null, EventArgs.Empty);
+                Assert.Equal(new Size(80, 60), CaptionViewer.SizeOf(small));
             }
             finally
             {
