@@ -920,6 +920,7 @@ namespace SetTagsNS
 
         private void tagWebPageToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            string[] sLoaded = FilesInFolder;
             FilesInFolder = null;           
             Form sLoadPage = new LoadWebPage();
            
@@ -954,6 +955,7 @@ namespace SetTagsNS
                     lblFile.Text = "Multiple URLs";
                 SetDGTagged(FilesInFolder, true,false);
             }
+            else FilesInFolder = sLoaded;   // Cancel: the input loaded before stays the input
         }
 
         private void gpInput_Enter(object sender, EventArgs e)

@@ -834,7 +834,7 @@ namespace SetTagsNS
                 // For files along with a folder to be tagged ask if only files
                 // to be tagged 
 
-                if (Common.LicenseCode == 8 && !bFinishWithoutCloudFolderProceed)
+                if (Common.LicenseCode == 8 && !bFinishWithoutCloudFolderProceed && IsFileOrFolder(file))
                 {
                     if (Common.LicenseCode == 8)
                     {

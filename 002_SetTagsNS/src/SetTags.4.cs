@@ -291,13 +291,12 @@ namespace SetTagsNS
                     else
                     {
                         // In non-replace mode sTags is reset to the current text on each loop
-                        // pass. The ",tag," append then accumulates on that text, which can leave
-                        // doubled commas.
+                        // pass, and each new tag goes after it with one comma between.
                         if (txtTags.Text != "") sTags = txtTags.Text;
                         if (!ExistingTags.Contains(sTag))
                         {
-                            sTags += "," + sTag + ",";
-                            txtTags.Text += "," + sTag;
+                            sTags = sTags.TrimEnd(',') + "," + sTag + ",";
+                            txtTags.Text = sTags;
                         }
                     }
                 }
@@ -475,7 +474,7 @@ namespace SetTagsNS
             if (!AddFileNameTags(sFile, sTags, bShowErrors, ref sTags2, ref sMessage, ref sNewFileName))
             {
                 //If an input file, swap it as that was renamed. Replace old file name with new tagged one.
-                for (int i = 0; i < InputFiles.Length; i++)
+                for (int i = 0; InputFiles != null && i < InputFiles.Length; i++)
                 {
                     if (InputFiles[i] == sFile) InputFiles[i] = sNewFileName;
                 }

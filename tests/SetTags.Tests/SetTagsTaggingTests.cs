@@ -139,6 +139,48 @@ namespace SetTags.Tests
             List<string> tagged = (List<string>)args[0];
             Assert.Equal(2, tagged.Count);
             Assert.All(tagged, t => Assert.True(File.Exists(t) && t.EndsWith("[!TS!,Green].txt")));
+
+            // Append: after the tags an item has, and alone on an item with none.
+            st.Check("Red");
+            Input(tagged[0], st.NewFile("m3.txt"));
+            st.Set("bAppend", true);
+            args = new object[] { SetTagsNS.SetTags.FilesInFolder.ToList() };
+            st.Call("AddTagsMultiple", args);
+            st.Set("bAppend", false);
+            tagged = (List<string>)args[0];
+            Assert.EndsWith("m1[!TS!,Green,Red].txt", tagged[0]);
+            Assert.EndsWith("m3[!TS!,Red].txt", tagged[1]);
+        }
+
+        [Fact]
+        public void CancelledWebPageDialogLeavesTheInputLoadedBefore()
+        {
+            string file = st.NewFile("kept.txt");
+            Input(file);
+            st.Call("tagWebPageToolStripMenuItem_Click", null, EventArgs.Empty);   // the dialog, cancelled
+            st.Check("Red");
+            Common.SetConfig(Common.sEnv, "chkDontShowAgain", "True");
+            st.Call("AddTagsMaster");
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(file), "kept[!TS!,Red].txt")));
+        }
+
+        [Fact]
+        public void RowsOfAllTaggedAreTaggedWithNoInputLoaded()
+        {
+            string[] names = { Path.GetFileNameWithoutExtension(Tag(st.NewFile("all1.txt"), "Olive")), Path.GetFileNameWithoutExtension(Tag(st.NewFile("all2.txt"), "Olive")) };
+            st.Run(f => { SetTagsNS.SetTags.InputFiles = null; SetTagsNS.SetTags.FilesInFolder = new string[0]; });
+            st.Answers.Enqueue(DialogResult.Yes);   // all tagged items
+            st.Call("cmListTags_ItemClicked", null, new ToolStripItemClickedEventArgs(st.Get<ContextMenuStrip>("cmListTags").Items[1]));
+            st.Check("Plum");
+            st.Run(f =>
+            {
+                foreach (DataGridViewRow row in st.Get<DataGridView>("dgTagged").Rows) row.Selected = names.Contains(row.Cells[2].Value);
+            });
+            st.Answers.Enqueue(DialogResult.Yes);   // add to the 2 items selected
+            st.Answers.Enqueue(DialogResult.No);    // Append
+            st.Call("AddTagToSelected");
+            Assert.True(File.Exists(Path.Combine(st.Facets, "Plum", "all1.txt.lnk")));
+            Assert.True(File.Exists(Path.Combine(st.Facets, "Plum", "all2.txt.lnk")));
         }
 
         [Fact]
@@ -238,12 +280,12 @@ namespace SetTags.Tests
             Assert.Equal("!TS!,Red", st.Call("GetMailTags", "ENTRY1"));
             Assert.Contains("ENTRY1", Selected(false, "Red"));
 
-            // Several at once (the per-item cloud notice answered "Don't show again" before).
+            // Several at once, with no cloud folder notice, as mails lie in no folder.
             st.Check("Blue");
             Input("ENTRY1", "ENTRY2");
             Common.SetConfig(Common.sEnv, "chkDontShowAgain", "True");
-            Common.SetConfig(Common.sEnvNetwork, "chkNotCloudFolder", "True", true);
             st.Call("AddTagsMaster");
+            Assert.DoesNotContain(st.Dialogs, d => d.StartsWith("Not in a cloud folder"));
             Assert.Equal("!TS!,Blue", st.Call("GetMailTags", "ENTRY1"));
             Assert.Equal("!TS!,Blue", st.Call("GetMailTags", "ENTRY2"));
         }
@@ -387,7 +429,6 @@ namespace SetTags.Tests
             st.Call("autoRuleToolStripMenuItem_Click", null, EventArgs.Empty);
             Input(url, jpg);
             Common.SetConfig(Common.sEnv, "chkDontShowAgain", "True");
-            Common.SetConfig(Common.sEnvNetwork, "chkNotCloudFolder", "True", true);
             st.Dialogs.Clear();
             st.OnDialog = f => SetTagsForm.Click(f, "cmdApply");
             st.Call("cmListTags_ItemClicked", null, new ToolStripItemClickedEventArgs(st.Get<ContextMenuStrip>("cmListTags").Items[5]));
