@@ -834,7 +834,9 @@ namespace SetTagsNS
                 // For files along with a folder to be tagged ask if only files
                 // to be tagged 
 
-                if (Common.LicenseCode == 8 && !bFinishWithoutCloudFolderProceed && IsFileOrFolder(file))
+                // URLs and mail EntryIDs are neither, and lie in no folder.
+                bool bFileOrFolder = IsFileOrFolder(file);
+                if (Common.LicenseCode == 8 && !bFinishWithoutCloudFolderProceed && bFileOrFolder)
                 {
                     if (Common.LicenseCode == 8)
                     {
@@ -881,7 +883,7 @@ namespace SetTagsNS
                 }
 
                 // The attribute and name filters apply to files and folders only.
-                bool bProcess = !IsFileOrFolder(file) || ProcessFile(file, false);
+                bool bProcess = !bFileOrFolder || ProcessFile(file, false);
                 if (bProcess)
                 {
                     lblFile.Text = file;
@@ -892,7 +894,7 @@ namespace SetTagsNS
                     string s = "";
                     AddTagSingle(file, ref s, false);
                     if (s != "") lProcessedFiles.Add(s);
-                    else if (!IsFileOrFolder(file)) lProcessedFiles.Add(file);
+                    else if (!bFileOrFolder) lProcessedFiles.Add(file);
                 }
                 else iSkipCount += 1;
 
