@@ -26,12 +26,12 @@ namespace Global
                 // change to one branch should be mirrored in the other.
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand tCommand = new VistaDBCommand())
                     {
                         // The path is wrapped in single quotes to form the embedded-database
                         // connection string; for SQL Server the argument is used as the full
                         // connection string instead.
-                        VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -62,9 +62,9 @@ namespace Global
                 {
                     // The SQL Server branch opens its own connection from the same string; the
                     // variable name does not reflect the engine.
+                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        SqlConnection vistaDBConn = new SqlConnection(sFile);
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -108,9 +108,9 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand tCommand = new VistaDBCommand())
                     {
-                        VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -135,9 +135,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        SqlConnection vistaDBConn = new SqlConnection(sFile);
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -177,9 +177,9 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand tCommand = new VistaDBCommand())
                     {
-                        VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -195,9 +195,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        SqlConnection vistaDBConn = new SqlConnection(sFile);
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -228,9 +228,9 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand tCommand = new VistaDBCommand())
                     {
-                        VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -249,9 +249,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        SqlConnection vistaDBConn = new SqlConnection(sFile);
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -288,9 +288,9 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand tCommand = new VistaDBCommand())
                     {
-                        VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -311,9 +311,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        SqlConnection vistaDBConn = new SqlConnection(sFile);
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -348,9 +348,9 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand tCommand = new VistaDBCommand())
                     {
-                        VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
                         //Add Table BinaryClasses
@@ -378,9 +378,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        SqlConnection vistaDBConn = new SqlConnection(sFile);
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -422,9 +422,9 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand tCommand = new VistaDBCommand())
                     {
-                        VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -442,9 +442,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        SqlConnection vistaDBConn = new SqlConnection(sFile);
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -479,9 +479,9 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand tCommand = new VistaDBCommand())
                     {
-                        VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -499,9 +499,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        SqlConnection vistaDBConn = new SqlConnection(sFile);
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -535,9 +535,9 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand tCommand = new VistaDBCommand())
                     {
-                        VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -558,9 +558,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        SqlConnection vistaDBConn = new SqlConnection(sFile);
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -596,9 +596,9 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand tCommand = new VistaDBCommand())
                     {
-                        VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -622,9 +622,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        SqlConnection vistaDBConn = new SqlConnection(sFile);
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -664,9 +664,9 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand tCommand = new VistaDBCommand())
                     {
-                        VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -685,9 +685,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        SqlConnection vistaDBConn = new SqlConnection(sFile);
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -722,9 +722,9 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand tCommand = new VistaDBCommand())
                     {
-                        VistaDBConnection vistaDBConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
@@ -742,9 +742,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        SqlConnection vistaDBConn = new SqlConnection(sFile);
                         vistaDBConn.Open();
                         tCommand.Connection = vistaDBConn;
 
