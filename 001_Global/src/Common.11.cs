@@ -38,12 +38,11 @@ namespace Global
 
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand oCmd=new VistaDBCommand())
                     {
-                        // The connection is created outside the using block, so only the explicit
-                        // Dispose below closes it. If any statement throws, that line is skipped
-                        // and the connection stays open until it is collected.
-                        VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'");
+                        // The connection is held by a using block, so it is closed even if a
+                        // statement throws.
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -61,9 +60,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection oConn = new SqlConnection(sFile))
                     using (SqlCommand oCmd = new SqlCommand())
                     {
-                        SqlConnection oConn = new SqlConnection(sFile);
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -101,9 +100,9 @@ namespace Global
 
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand oCmd = new VistaDBCommand())
                     {
-                        VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -118,9 +117,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection oConn = new SqlConnection(sFile))
                     using (SqlCommand oCmd = new SqlCommand())
                     {
-                        SqlConnection oConn = new SqlConnection(sFile);
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -186,9 +185,9 @@ namespace Global
                 //Run SQL
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand oCmd = new VistaDBCommand())
                     {
-                        VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -201,9 +200,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection oConn = new SqlConnection(sFile))
                     using (SqlCommand oCmd = new SqlCommand())
                     {
-                        SqlConnection oConn = new SqlConnection(sFile);
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -232,9 +231,9 @@ namespace Global
                 string sSQL = "ALTER TABLE [UserLog] ALTER COLUMN [UserName] NVARCHAR(255) NOT NULL;";
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand oCmd = new VistaDBCommand())
                     {
-                        VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -247,9 +246,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection oConn = new SqlConnection(sFile))
                     using (SqlCommand oCmd = new SqlCommand())
                     {
-                        SqlConnection oConn = new SqlConnection(sFile);
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -288,9 +287,9 @@ namespace Global
 
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand oCmd = new VistaDBCommand())
                     {
-                        VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -303,9 +302,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection oConn = new SqlConnection(sFile))
                     using (SqlCommand oCmd = new SqlCommand())
                     {
-                        SqlConnection oConn = new SqlConnection(sFile);
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -334,9 +333,9 @@ namespace Global
                 string sSQL = "ALTER TABLE [UserLog] ADD [FileSize] Float NULL";
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand oCmd = new VistaDBCommand())
                     {
-                        VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -349,9 +348,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection oConn = new SqlConnection(sFile))
                     using (SqlCommand oCmd = new SqlCommand())
                     {
-                        SqlConnection oConn = new SqlConnection(sFile);
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -380,9 +379,9 @@ namespace Global
                 string sSQL = "Insert into LicenseTypes ([ID],License) Values (0,'Command Line')";
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand oCmd = new VistaDBCommand())
                     {
-                        VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -395,9 +394,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection oConn = new SqlConnection(sFile))
                     using (SqlCommand oCmd = new SqlCommand())
                     {
-                        SqlConnection oConn = new SqlConnection(sFile);
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -425,11 +424,11 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand oCmd = new VistaDBCommand())
                     {
                         // The local engine sets the default by altering the column itself.
                         string sSQL = "ALTER TABLE TagNames Alter Column FileCount INT DEFAULT 0;";
-                        VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -444,9 +443,9 @@ namespace Global
                 {
                     //Just set, SQL Server will sort itself out.
                     string sSQL = "ALTER TABLE TagNames ADD CONSTRAINT DF_FileCount DEFAULT 0 FOR FileCount;";
+                    using (SqlConnection oConn = new SqlConnection(sFile))
                     using (SqlCommand oCmd = new SqlCommand())
                     {
-                        SqlConnection oConn = new SqlConnection(sFile);
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -502,9 +501,9 @@ namespace Global
                 
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand oCmd = new VistaDBCommand())
                     {
-                        VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -517,9 +516,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection oConn = new SqlConnection(sFile))
                     using (SqlCommand oCmd = new SqlCommand())
                     {
-                        SqlConnection oConn = new SqlConnection(sFile);
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -563,9 +562,9 @@ namespace Global
               
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand oCmd = new VistaDBCommand())
                     {
-                        VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -578,9 +577,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection oConn = new SqlConnection(sFile))
                     using (SqlCommand oCmd = new SqlCommand())
                     {
-                        SqlConnection oConn = new SqlConnection(sFile);
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -627,9 +626,9 @@ namespace Global
               
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand oCmd = new VistaDBCommand())
                     {
-                        VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -642,9 +641,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection oConn = new SqlConnection(sFile))
                     using (SqlCommand oCmd = new SqlCommand())
                     {
-                        SqlConnection oConn = new SqlConnection(sFile);
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -687,9 +686,9 @@ namespace Global
               
                 if (IsVistaConnection(sFile))
                 {
+                    using (VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand oCmd = new VistaDBCommand())
                     {
-                        VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -702,9 +701,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection oConn = new SqlConnection(sFile))
                     using (SqlCommand oCmd = new SqlCommand())
                     {
-                        SqlConnection oConn = new SqlConnection(sFile);
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = sSQL;
@@ -734,9 +733,9 @@ namespace Global
                 // by inspecting sFile.
                 if (bLocalVista)
                 {
+                    using (VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'"))
                     using (VistaDBCommand oCmd = new VistaDBCommand())
                     {
-                        VistaDBConnection oConn = new VistaDBConnection("Data Source='" + sFile + "'");
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = "Create Table [MD5Path] ([MD5] nvarchar(50) Not Null,[Path] nvarchar(500) Not Null)";
@@ -755,9 +754,9 @@ namespace Global
                 }
                 else
                 {
+                    using (SqlConnection oConn = new SqlConnection(sFile))
                     using(SqlCommand oCmd=new SqlCommand())
                     {
-                        SqlConnection oConn = new SqlConnection(sFile);
                         oConn.Open();
                         oCmd.Connection = oConn;
                         oCmd.CommandText = "Create Table dbo.[MD5Path] ([MD5] nvarchar(50) Not Null,[Path] nvarchar(500) Not Null)";
