@@ -106,7 +106,7 @@ namespace Global
                 }
                 
                 string sErr = "";
-                DataTable dtTags = GetFromDB(sEnvNetwork + dbLogin, "Select ConceptNamesDisplay from " + sTable + " where ConceptNamesDisplay = '" + sTagName.Replace("'", "''") + "' and Description = '" + sDesc.Replace("'", "''") + "'", ref sErr);
+                DataTable dtTags = GetFromDB(sEnvNetwork + dbLogin, "Select ConceptNamesDisplay from " + sTable + " where ConceptNamesDisplay = '" + sTagName.Replace("'", "''") + "' and Description = '" + NullToEmpty(sDesc).Replace("'", "''") + "'", ref sErr);
                 if (sErr != "")
                 {
                     Exception ex = new Exception(sErr);
@@ -338,7 +338,7 @@ namespace Global
             Exception ex = new Exception();
             string sSel = "Select IndexID,ID,KeywordsText from Files Order By ID";
             DataTable dtFiles = GetFromDB(ref VDBConnection,sSel, ref sErr);
-            if (sErr != "") LogError("Error getting data from Files table", ex, sErr,"Error", true);
+            if (sErr != "") { LogError("Error getting data from Files table", ex, sErr,"Error", true); return; }
             VistaDBCommand cmd = new VistaDB.Provider.VistaDBCommand();
             cmd.CommandText = "Delete from FileKeywords";
             cmd.Connection = LocalConnectionVDB;
@@ -367,7 +367,7 @@ namespace Global
             Exception ex = new Exception();
             string sSel = "Select IndexID,ID,KeywordsText from Files Order By ID";
             DataTable dtFiles = GetFromDB(ref SQLConnection, sSel, ref sErr);
-            if (sErr != "") LogError("Error getting data from Files table", ex, sErr, "Error", true);
+            if (sErr != "") { LogError("Error getting data from Files table", ex, sErr, "Error", true); return; }
             SqlCommand cmd = new SqlCommand();
             cmd.CommandText = "Delete from FileKeywords";
             cmd.Connection = LocalConnection;
@@ -701,7 +701,7 @@ namespace Global
         {
             string propertyValue = string.Empty;
 
-            using (WordprocessingDocument wdDoc = WordprocessingDocument.Open(docName, true))
+            using (WordprocessingDocument wdDoc = WordprocessingDocument.Open(docName, false))
             {
                 CoreFilePropertiesPart cp = wdDoc.CoreFilePropertiesPart;
 
