@@ -43,7 +43,7 @@ namespace Global
                         Console.WriteLine(MailItem + " " + StartFolder.Items[MailItem].Subject);
 
                     }
-                    if (StartFolder.Items[MailItem].Subject.IndexOf("Special") != -1)
+                    if (Debugger.IsAttached && (StartFolder.Items[MailItem].Subject ?? "").IndexOf("Special") != -1)
                         Debugger.Break();
                     if (StartFolder.Items[MailItem] is Outlook.MailItem)
                     {
@@ -51,7 +51,7 @@ namespace Global
                         // The subject length is capped at 250 minus the folder path length,
                         // leaving room for the separator and ".msg" under the usual 260-character
                         // path limit.
-                        string sMsg = MakeLegalFileName(Temp.Subject, 250 - strPath.Length);
+                        string sMsg = MakeLegalFileName(Temp.Subject ?? "", 250 - strPath.Length);
                         String emailFilepath = strPath + "\\" + sMsg + ".msg";
                         // A second message with the same cleaned subject gets its 1-based position
                         // appended, e.g. "Report_7.msg".
@@ -100,7 +100,7 @@ namespace Global
                         continue;           // Ignore directories
                     }
                     String entryFileName = zipEntry.Name;
-                    string sExt = Path.GetExtension(zipEntry.Name);
+                    string sExt = Path.GetExtension(zipEntry.Name).ToLowerInvariant();
                     // Only the last three characters are compared, so ".msg", ".zip" and ".pst"
                     // become "msg", "zip" and "pst"; a longer extension such as ".pstx" is cut to
                     // "stx" and does not match.
@@ -295,7 +295,9 @@ namespace Global
                 tKey.SetValue("MaxKeywords", "10");
                 tKey.SetValue("Mismatches", "0");
                 tKey.SetValue("UseFirst", "True");
+                tKey.Close();
             }
+            tolkey?.Close();
             tolkey = AppNameKey.OpenSubKey("Tolerance3");
             if (tolkey == null)
             {
@@ -305,7 +307,9 @@ namespace Global
                 tKey.SetValue("MaxKeywords", "8");
                 tKey.SetValue("Mismatches", "0");
                 tKey.SetValue("UseFirst", "True");
+                tKey.Close();
             }
+            tolkey?.Close();
             tolkey = AppNameKey.OpenSubKey("Tolerance2");
             if (tolkey == null)
             {
@@ -315,7 +319,9 @@ namespace Global
                 tKey.SetValue("MaxKeywords", "7");
                 tKey.SetValue("Mismatches", "1");
                 tKey.SetValue("UseFirst", "False");
+                tKey.Close();
             }
+            tolkey?.Close();
             tolkey = AppNameKey.OpenSubKey("Tolerance1");
             if (tolkey == null)
             {
@@ -325,7 +331,9 @@ namespace Global
                 tKey.SetValue("MaxKeywords", "5");
                 tKey.SetValue("Mismatches", "1");
                 tKey.SetValue("UseFirst", "False");
+                tKey.Close();
             }
+            tolkey?.Close();
         }
 
         public static Boolean IsFormLoadedAlready(string FormText, string FormName = "")
@@ -698,7 +706,7 @@ namespace Global
             {
                 if (i == 0)
                 {
-                    fileName = fileName.Replace(extension, "(" + ++i + ")" + extension);
+                    fileName = extension == "" ? fileName + "(" + ++i + ")" : fileName.Replace(extension, "(" + ++i + ")" + extension);
                 }
                 else
                 {
