@@ -83,8 +83,10 @@ namespace Global
                     if (sOutFile != "")
                     {
                         StreamWriter wr = new StreamWriter(sOutFile, true);
+                        TextWriter oldOut = Console.Out;
                         Console.SetOut(wr);
                         Console.Write(sMsg);
+                        Console.SetOut(oldOut);
                         wr.Close();
                     }
                     else
@@ -142,10 +144,13 @@ namespace Global
             }
             if (bLocalVista)
             {
-                // With no local database file the method returns without logging. This return also
-                // skips the FatalError exit at the end.
+                // With no local database file the method returns without logging. A FatalError
+                // still ends the process before this return.
                 if (File.Exists(GetDbFromConnection(sEnv)) == false)
+                {
+                    if (ErrorType == "FatalError") Environment.Exit(1);
                     return;
+                }
 
                 VistaDBConnection LocalConnection = new VistaDBConnection(sEnv);
                 LocalConnection.Open();
@@ -192,7 +197,7 @@ namespace Global
                 // login keys to parse.
                 SqlConnection LocalConnection = new SqlConnection(sEnv + dbLogin);
                 try { LocalConnection.Open(); }
-                catch { return; }   // no database to log to (not set up yet, or unreachable)
+                catch { if (ErrorType == "FatalError") Environment.Exit(1); return; }   // no database to log to (not set up yet, or unreachable)
                 SqlCommand cmd = new SqlCommand();
                 cmd.CommandText = "Insert Into Errors (FileID,RunID,UserName, ErrorDate, ErrorEvent,ErrorText,ErrorType,ExceptionMessage,InnerException,StackTrace,IndexID,ErrFile,ErrFolder,Application) Values (@FileID,@RunID,@UserName,@ErrorDate,@ErrorEvent,@ErrorText,@ErrorType,@ExceptionMessage,@InnerException,@StackTrace,@IndexID,@ErrFile,@ErrFolder,@Application)";
                 if (ID == -1)
@@ -539,13 +544,13 @@ namespace Global
                         }
                         catch
                         {
+                            if (bNewConnection) NewConnection.Dispose();
                             return ""; ;
                         }
                     }
                 }
 
                 // SQL Server always uses a connection of its own, built from the string as given.
-                // That connection is disposed only after a successful read.
                 SqlConnection NewConnectionSQL = new SqlConnection();
 
                 try
@@ -567,6 +572,7 @@ namespace Global
                     DataTable dt1 = GetFromDB(sConnectionString, "Select [Name],[Value] from Configuration",
                         ref exception);
 
+                    if (dt1 != null)
                     foreach (DataRow dr in dt1.Rows)
                     {
                         ConfigSQL.Add(dr[0].ToString(), dr[1].ToString());
@@ -583,6 +589,7 @@ namespace Global
                     }
                     catch
                     {
+                        NewConnectionSQL.Dispose();
                         return "";
                     }
                 }
@@ -782,7 +789,7 @@ namespace Global
                         using (VistaDBCommand command = new VistaDBCommand(queryString,
                             LocalConnectionVDB))
                         {
-                            command.Connection.Open();
+                            if (command.Connection.State == ConnectionState.Closed) command.Connection.Open();
                             command.CommandTimeout = Common.GetTimeout();
                             using (VistaDBDataReader reader = command.ExecuteReader()) 
                             {
@@ -797,7 +804,7 @@ namespace Global
                         using (VistaDBCommand command = new VistaDBCommand(queryString,
                             NetworkConnectionVDB))
                         {
-                            command.Connection.Open();
+                            if (command.Connection.State == ConnectionState.Closed) command.Connection.Open();
                             command.CommandTimeout = Common.GetTimeout();
                             command.ExecuteNonQuery();
                             using (VistaDBDataReader reader = command.ExecuteReader())
