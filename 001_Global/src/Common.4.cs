@@ -274,7 +274,7 @@ namespace Global
 				for (int l = 0; l < sIn.Length; l++)
 				{
 					int ll = (UInt16)(sIn[l]);
-					string lss = ll.ToString("X");
+					string lss = ll.ToString("X4");
 					sOut = sOut + lss.Substring(2, 2);
 				}
 			}
@@ -291,9 +291,11 @@ namespace Global
 		/// </summary>
 		public static void SetConfig(ref VistaDBConnection VDBconnection, string ConfigName, string ConfigValue, bool bNetwork = false)
 		{
+			IDisposable conn = null;
 			try
 			{
 				VistaDBConnection vdb = new VistaDBConnection(VDBconnection.ConnectionString);
+				conn = vdb;
 				vdb.Open();
 
 				int iNet;
@@ -328,11 +330,13 @@ namespace Global
 				{
 					ConfigVDB.Add(dr[0].ToString(), dr[1].ToString());
 				}
+				vdb.Dispose();
 
 			}
 			catch (Exception ex)
 			{
 				LogError("SetConfig Error", ex);
+				if (conn != null) conn.Dispose();
 			}
 		}
 
@@ -341,9 +345,11 @@ namespace Global
 		/// </summary>
 		public static void SetConfig(ref SqlConnection SQLconnection, string ConfigName, string ConfigValue, bool bNetwork = false)
 		{
+			IDisposable conn = null;
 			try
 			{
 				SqlConnection vdb = new SqlConnection(SQLconnection.ConnectionString);
+				conn = vdb;
 				vdb.Open();
 
 				int iNet;
@@ -377,10 +383,12 @@ namespace Global
 				{
 					ConfigSQL.Add(dr[0].ToString(), dr[1].ToString());
 				}
+				vdb.Dispose();
 			}
 			catch (Exception ex)
 			{
 				LogError("SetConfig Error", ex);
+				if (conn != null) conn.Dispose();
 			}
 		}
 
@@ -390,6 +398,7 @@ namespace Global
 		public static void SetConfig(string sConnectionString, string ConfigName, string ConfigValue, bool bNetwork = false)
 		{
 			int iNet;
+			IDisposable conn = null;
 			try
 			{
 				if (IsVistaConnection(sConnectionString))
@@ -406,6 +415,7 @@ namespace Global
 						}
 					}
 					VistaDBConnection vdb = new VistaDBConnection();
+					conn = vdb;
 					vdb.ConnectionString = sConnectionString;
 					vdb.Open();
 
@@ -455,6 +465,7 @@ namespace Global
 						}
 					}
 					SqlConnection vdb = new SqlConnection();
+					conn = vdb;
 					vdb.ConnectionString = sConnectionString;
 					vdb.Open();
 
@@ -494,6 +505,7 @@ namespace Global
 			catch (Exception ex)
 			{
 				LogError("SetConfig Error", ex);
+				if (conn != null) conn.Dispose();
 			}
 		}
 
@@ -542,7 +554,7 @@ namespace Global
 
 			if (sWhere != "")
 			{
-				if (sWhere.Substring(0, 5) != " AND ")
+				if (!sWhere.StartsWith(" AND ", StringComparison.Ordinal))
 				{
 					sWhere = " AND " + sWhere;
 				}
@@ -589,7 +601,7 @@ namespace Global
 
 			if (sWhere != "")
 			{
-				if (sWhere.Substring(0, 5) != " AND ")
+				if (!sWhere.StartsWith(" AND ", StringComparison.Ordinal))
 				{
 					sWhere = " AND " + sWhere;
 				}
@@ -623,7 +635,7 @@ namespace Global
 			{
 				LogError("RecordExists Error", ex, command.CommandText, "Error", bShowErrScreen);
 				logger.Debug("RecordExists End Error");
-				return true;
+				return false;
 			}
 		}
 
@@ -637,7 +649,7 @@ namespace Global
 
 				if (sWhere != "")
 				{
-					if (sWhere.Substring(0, 5) != " AND ")
+					if (!sWhere.StartsWith(" AND ", StringComparison.Ordinal))
 					{
 						sWhere = " AND " + sWhere;
 					}
@@ -673,6 +685,7 @@ namespace Global
 				{
 					LogError("RecordExists Error", ex, command.CommandText, "Error", bShowErrScreen);
 					logger.Debug("RecordExists End Error");
+					sqlConnection.Dispose();
 					return true;
 				}
 			}
@@ -683,7 +696,7 @@ namespace Global
 
 				if (sWhere != "")
 				{
-					if (sWhere.Substring(0, 5) != " AND ")
+					if (!sWhere.StartsWith(" AND ", StringComparison.Ordinal))
 					{
 						sWhere = " AND " + sWhere;
 					}
@@ -703,6 +716,7 @@ namespace Global
 				}
 				try
 				{
+					command.CommandTimeout = 600;        // set command timeout
 					int count = (int)command.ExecuteScalar();
 					sqlConnection.Close();
 					sqlConnection.Dispose();
@@ -718,6 +732,7 @@ namespace Global
 				catch (Exception ex)
 				{
 					LogError("RecordExists Error", ex, command.CommandText, "Error", bShowErrScreen);
+					sqlConnection.Dispose();
                     return true;
 				}
 			}
@@ -843,6 +858,7 @@ namespace Global
 
 			if (sField == "")
 			{
+				if (SQLConnection.State == ConnectionState.Closed) SQLConnection.Open();
 				command = new SqlCommand("Delete from " + sTable, SQLConnection);
 			}
 			else
