@@ -405,7 +405,8 @@ namespace Global
         logger.Debug("LookupInteger Begin");
         if (IsVistaConnection(sqlConnectionString))
         {
-          VistaDBConnection conn = new VistaDBConnection(sqlConnectionString);
+          using (VistaDBConnection conn = new VistaDBConnection(sqlConnectionString))
+          {
           conn.Open();
 
           // Get the specified product field
@@ -425,10 +426,12 @@ namespace Global
           conn.Dispose();
           logger.Debug("LookupInteger End");
           return Output;
+          }
         }
         else
         {
-          SqlConnection conn = new SqlConnection(sqlConnectionString);
+          using (SqlConnection conn = new SqlConnection(sqlConnectionString))
+          {
           conn.Open();
 
           // Get the specified product field
@@ -448,6 +451,7 @@ namespace Global
           logger.Debug("LookupInteger End");
           conn.Dispose();
           return Output;
+          }
         }
       }
       catch (Exception ex)
@@ -469,7 +473,8 @@ namespace Global
       {
         try
         {
-          VistaDBConnection conn = new VistaDBConnection(sqlConnectionString);
+          using (VistaDBConnection conn = new VistaDBConnection(sqlConnectionString))
+          {
           conn.Open();
 
           // Get the specified product field
@@ -489,6 +494,7 @@ namespace Global
           conn.Dispose();
           logger.Debug("LookupString End");
           return Output;
+          }
         }
         catch (Exception ex)
         {
@@ -508,7 +514,8 @@ namespace Global
       {
         try
         {
-          SqlConnection conn = new SqlConnection(sqlConnectionString);
+          using (SqlConnection conn = new SqlConnection(sqlConnectionString))
+          {
           conn.Open();
 
           // Get the specified product field
@@ -528,6 +535,7 @@ namespace Global
           conn.Dispose();
           logger.Debug("LookupString End");
           return Output;
+          }
         }
         catch (Exception ex)
         {
@@ -709,6 +717,8 @@ namespace Global
               cmd2.CommandTimeout = Common.GetTimeout();
               int x = Convert.ToInt32(cmd2.ExecuteScalar());
               cmd.Dispose();
+              cmd2.Dispose();
+              sqlConn.Dispose();
               logger.Debug("RecordsInTable End");
               return x;
             }
@@ -812,7 +822,7 @@ namespace Global
                 {
                   iMaxId = Convert.ToInt32(dt_command.ExecuteScalar());                 
                 }
-                catch
+                catch (InvalidCastException)
                 {
 
                 }
@@ -843,7 +853,7 @@ namespace Global
               {
                 iMaxId= Convert.ToInt32(dt_command.ExecuteScalar());               
               }
-              catch
+              catch (InvalidCastException)
               {
 
               }
