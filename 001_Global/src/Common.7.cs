@@ -92,9 +92,8 @@ namespace Global
                 AdvancedSearchQuery = Query2;
                 // When the list is already full, the oldest entry (the last one) is dropped before
                 // a new one is inserted at the front, which keeps the count at NumFiles at most.
-                // This also runs when the query is already in the list, so a repeat search can
-                // still drop the last entry.
-                if (FileInfos.Count == NumFiles && FileInfos.Count != 0)
+                // This is skipped when the query is already in the list.
+                if (!bFound && FileInfos.Count == NumFiles && FileInfos.Count != 0)
                 {
                     RemoveFile(FileInfos[FileInfos.Count - 1].Item, cbo, FileInfos, ApplicationName, NumFiles);
                 }
@@ -192,9 +191,9 @@ namespace Global
                 string s2 = s1[0];
                 if (s2 != "")
                 {
-                    // The first source's dates are read as en-GB (day before month), while the
-                    // second source below uses the current culture.
-                    DateTime dt1 = DateTime.Parse(s1[1], new CultureInfo("en-GB"), System.Globalization.DateTimeStyles.None);
+                    // The first source's dates are read with the current culture, the same as
+                    // the second source below.
+                    DateTime dt1 = DateTime.Parse(s1[1]);
                     try
                     {
                         // Dictionary.Add throws on a duplicate key; the empty catch keeps the
@@ -234,10 +233,8 @@ namespace Global
                 {
                     try
                     {
-                        // The DateTime is turned back into text and parsed again: first as
-                        // dd/MM/yyyy HH:mm:ss in the current culture, and if that throws, as
-                        // en-GB.
-                        FileInfos.Add(new QueryItem(item.Key.ToString(), DateTime.ParseExact(item.Value.ToString(), "dd/MM/yyyy HH:mm:ss", CultureInfo.CurrentCulture)));
+                        // The DateTime is used as it is.
+                        FileInfos.Add(new QueryItem(item.Key.ToString(), item.Value));
 
                     }
                     catch
@@ -531,9 +528,8 @@ namespace Global
         }
         /// <summary>
         /// Removes repeated tags from a comma list while keeping the first occurrence and the
-        /// original order. The check looks for ",tag", so the first tag in the result has no
-        /// leading comma and a repeat of it is not caught; a tag can also match the prefix of a
-        /// longer one.
+        /// original order. The check looks for ",tag," in the list with a leading comma added, so
+        /// only whole tags match.
         /// </summary>
         static public string RemoveDupTags(string sTags)
         {
@@ -541,7 +537,7 @@ namespace Global
             string[] tags = sTags.Split(',');
             foreach (string sTag in tags)
             {
-                if (CountStringOccurrences(sNewTags, "," + sTag) == 0)
+                if (CountStringOccurrences("," + sNewTags, "," + sTag + ",") == 0)
                     sNewTags += sTag + ",";
             }
             // This drops the trailing comma. The result always has at least one tag, since Split
@@ -593,7 +589,8 @@ namespace Global
             double dRatio = 3;
             try
             {
-                dRatio = Convert.ToDouble(AppNameKey.GetValue("ReadRatio"));
+                object oRatio = AppNameKey.GetValue("ReadRatio");
+                if (oRatio != null) dRatio = Convert.ToDouble(oRatio);
             }
             catch
             {
@@ -659,8 +656,8 @@ namespace Global
 
 
         /// <summary>
-        /// Returns 1 when there is no space. Otherwise it returns the upper bound of the split
-        /// array, which is one less than the number of pieces, e.g. "a b c" gives 2.
+        /// Returns 1 when there is no space. Otherwise it returns the number of pieces of the
+        /// split array, e.g. "a b c" gives 3.
         /// </summary>
         static public int GetWordCount(string sIn)
         {
@@ -670,7 +667,7 @@ namespace Global
                 return 1;
             }
             string[] words = sIn.Split(' ');
-            return words.GetUpperBound(0);
+            return words.Length;
         }
 
         /// <summary>
@@ -690,9 +687,8 @@ namespace Global
                         try
                         {
                             string rep = row["Replace"].ToString();
-                            // String.Replace returns a new string, so this result is discarded and
-                            // rep keeps any \s unchanged.
-                            rep.Replace(@"\s", " ");
+                            // Any \s in the replacement text becomes a space.
+                            rep = rep.Replace(@"\s", " ");
                             s = System.Text.RegularExpressions.Regex.Replace(s, row["Find"].ToString(), rep, RegexOptions.IgnoreCase);
                         }
                         catch (Exception ex26)
@@ -739,10 +735,10 @@ namespace Global
                     if (n == 0 || i == input.Length - 1)
                     {
                         WordList.Add(sWord.ToLower());
-                        // Substring(0, i) leaves out the character at i, so the returned text is
-                        // one character short of what was scanned. Empty input skips the loop and
+                        // Substring(0, i + 1) includes the character at i, so the returned text is
+                        // all that was scanned. Empty input skips the loop and
                         // returns an empty string.
-                        return input.Substring(0, i).ToLower();
+                        return input.Substring(0, i + 1).ToLower();
                     }
                 }
             }
