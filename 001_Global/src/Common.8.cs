@@ -269,7 +269,7 @@ namespace Global
                                 {
                                         // Set Network Connection to the Local one if it is not already set
                                         string sCaption = "License OK. Using default  local database at " + oLocal;
-                                        object oNetwork = AppNameKey.GetValue("NetworkConnectionVDB");
+                                        object oNetwork = AppNameKey.GetValue("NetworkConnection");
                                         if (IsObjNullOrEmpty(oNetwork))     // Set Network Connection to the Local one if it is not already set
                                         {
                                                 oNetwork = "Data Source='" + dbName + "'";
@@ -280,6 +280,7 @@ namespace Global
                                                 NetworkConnectionVDB.Open();
                                                 sCaption = "Using default database at " + oLocal + " for local and network connections.";
                                         }
+                                        else sEnvNetwork = oNetwork.ToString();
                                         if (IsVistaConnection(oNetwork.ToString())) bNetworkVista = true;
                                         MessageBox.Show(sCaption, "Using default database connection(s). ");
                                 }
@@ -877,7 +878,8 @@ namespace Global
                                 TagPath = TagPath.Substring(0, Math.Min(TagPath.Length, 260));
                                 if (bNetworkVista)
                                 {
-                                        VistaDBConnection rCon = new VistaDBConnection();
+                                        using (VistaDBConnection rCon = new VistaDBConnection())
+                                        {
                                         rCon.ConnectionString = Global.Common.NetworkConnectionVDB.ConnectionString;
                                         rCon.Open();
                                         if (UserName == "") UserName = Environment.UserName;
@@ -891,10 +893,12 @@ namespace Global
                                         cmd.Parameters.AddWithValue("@FileSize", FileSize);
                                         object result = cmd.ExecuteScalar();
                                         rCon.Dispose();
+                                        }
                                 }
                                 else
                                 {
-                                        SqlConnection rCon = new SqlConnection();
+                                        using (SqlConnection rCon = new SqlConnection())
+                                        {
                                         rCon.ConnectionString = sEnvNetwork;
                                         rCon.Open();
                                         SqlCommand cmd = new SqlCommand("Insert Into  UserLog([UserName],[ActionDate],[TagPath],[TagString]) Values (@UserName,@ActionDate,@TagPath,@TagString);", rCon);
@@ -904,6 +908,7 @@ namespace Global
                                         cmd.Parameters.AddWithValue("@TagString", TagString);
                                         object result = cmd.ExecuteScalar();
                                         rCon.Dispose();
+                                        }
                                 }
                         }
                         catch (Exception ex)
