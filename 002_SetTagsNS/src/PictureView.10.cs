@@ -45,7 +45,8 @@ namespace SetTagsNS
                 // The finished flag is cleared before any await so a caller polling it waits until
                 // one of the branches below sets it true again.
                 Global.Common.bAutoCaptionFinished = false;
-                var client = new HttpClient();
+                using (var client = new HttpClient())
+                {
                 client.DefaultRequestHeaders.Add("Ocp-Apim-Subscription-Key", subscriptionKey);
                 string requestParameters = "visualFeatures=Description&language=en";
                 // The registry value VisionURL, when set, stands in for the service's base address.
@@ -63,7 +64,11 @@ namespace SetTagsNS
                     response = await client.PostAsync(uri, content);
 
                     // Get the JSON response.
-                    string contentString = await response.Content.ReadAsStringAsync();
+                    string contentString;
+                    using (response)
+                    {
+                        contentString = await response.Content.ReadAsStringAsync();
+                    }
                     // IndexOf returns -1 when the caption marker is absent, so adding its
                     // 9-character length gives 8; that value is the signal that the response held
                     // no caption text.
@@ -96,6 +101,7 @@ namespace SetTagsNS
                     }
                 }     
 
+                }
             }
             catch (Exception ex)
             {
