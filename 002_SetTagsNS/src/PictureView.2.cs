@@ -55,10 +55,10 @@ namespace SetTagsNS
                         {
                             Cursor.Current = Cursors.Default;
 
-                            // The bytes are decoded as UTF-8 and trailing or leading null
+                            // The bytes are decoded as UTF-16 and trailing or leading null
                             // characters are trimmed, so padding stored with the value does not
                             // reach the caption.
-                            string sTagValue = Encoding.UTF8.GetString(prop.Value);
+                            string sTagValue = Encoding.Unicode.GetString(prop.Value);
 
                             sTagValue = sTagValue.Trim('\0');
                            // Disposed before returning so the file is unlocked for a later save of
@@ -76,7 +76,7 @@ namespace SetTagsNS
                         {
                             Cursor.Current = Cursors.Default;
 
-                            string sTagValue = Encoding.UTF8.GetString(prop.Value);
+                            string sTagValue = Encoding.Unicode.GetString(prop.Value);
 
                             sTagValue = sTagValue.Trim('\0');
                             myimage.Dispose();
@@ -93,7 +93,7 @@ namespace SetTagsNS
                             Cursor.Current = Cursors.Default;
 
 
-                            string sTagValue = Encoding.UTF8.GetString(prop.Value);
+                            string sTagValue = Encoding.Unicode.GetString(prop.Value);
 
                             sTagValue = sTagValue.Trim('\0');
                             myimage.Dispose();
@@ -388,10 +388,13 @@ namespace SetTagsNS
                     //
                     // increment iSeq, however this is an array and so must not go beyond the range of the array
                     //
+                    int iFrom = iSeq;
                     iSeq = Math.Min(iSeq + 1, LocalFilesToShow.GetUpperBound(0));
                     // and move to next captioned if startToolStripMenuItem is still running
                     if ((startToolStripMenuItem.Checked ||
                         manualToolStripMenuItem1.Checked) && skipUncaptionedToolStripMenuItem.Checked) NextCaptioned(ref iSeq);
+                    // no captioned file further on: stay on the current one
+                    if (iSeq == -1) iSeq = iFrom;
                 }
 
                 if (iMove == -1)
@@ -415,12 +418,16 @@ namespace SetTagsNS
                     // and move to next captioned if startToolStripMenuItem is still running
                     if ((startToolStripMenuItem.Checked ||
                         manualToolStripMenuItem1.Checked) && skipUncaptionedToolStripMenuItem.Checked) NextCaptioned(ref iSeq);
+                    if (iSeq == -1) iSeq = 0;
 
-                    // move to last
-                    iSeq = Math.Min(iMove, LocalFilesToShow.GetUpperBound(0));
-                    // and move to previous captioned if startToolStripMenuItem is still running
-                    if ((startToolStripMenuItem.Checked ||
-                        manualToolStripMenuItem1.Checked) && skipUncaptionedToolStripMenuItem.Checked) PrevCaptioned(ref iSeq);
+                    if (iMove != 0)
+                    {
+                        // move to last
+                        iSeq = Math.Min(iMove, LocalFilesToShow.GetUpperBound(0));
+                        // and move to previous captioned if startToolStripMenuItem is still running
+                        if ((startToolStripMenuItem.Checked ||
+                            manualToolStripMenuItem1.Checked) && skipUncaptionedToolStripMenuItem.Checked) PrevCaptioned(ref iSeq);
+                    }
                 }
 
                 // Cleared after saving so the next file starts as unedited and is not saved unless
@@ -546,7 +553,7 @@ namespace SetTagsNS
                 if (!Int32.TryParse(split[0], out j)) return true;
 
                 // read format values and apply to caption (except for transparency and size as these wont have been written to the file)
-                if (!(Common.GetConfig(Common.sEnv, "rbPersistAndApply") == "True" || Common.GetConfig(Common.sEnv, "rbSetCaptions") == "True") || timer1.Enabled == false)
+                if (split.GetUpperBound(0) >= 3 && (!(Common.GetConfig(Common.sEnv, "rbPersistAndApply") == "True" || Common.GetConfig(Common.sEnv, "rbSetCaptions") == "True") || timer1.Enabled == false))
                 {
                     // Fields 1 and 2 are the multiline and title height proportions, field 3 the
                     // left alignment flag.
@@ -913,7 +920,7 @@ namespace SetTagsNS
                         SetStatePartGpBox(true);
 
                     // From here sImage may be the rendered page rather than the document itself.
-                    using (var fs = new FileStream(sImage, FileMode.Open, FileAccess.Read))
+                    using (var fs = new FileStream(sImage, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, sExt == ".pdf" ? FileOptions.DeleteOnClose : FileOptions.None))
                     {
                         //
                         // Image
@@ -924,6 +931,7 @@ namespace SetTagsNS
                         {
                             // The old image is disposed before the new one is loaded, so two
                             // images are never held; a failure while disposing is ignored.
+                            pictureBox1.Image = null;
                             if (Image != null) Image.Dispose();
                         }
                         catch
@@ -931,7 +939,12 @@ namespace SetTagsNS
 
                         }
 
-                        Image = Image.FromStream(fs);
+                        // The file is copied to memory so the image does not depend on the file
+                        // stream, which is closed below.
+                        MemoryStream ms = new MemoryStream();
+                        fs.CopyTo(ms);
+                        ms.Position = 0;
+                        Image = Image.FromStream(ms);
 
                         // test for size of image and do not allow it to be captioned if below the minimum height
                         if(Image.Height < Common.MinHeight  && Common.AppNameKey.GetValue("NoMinHeight") == null)

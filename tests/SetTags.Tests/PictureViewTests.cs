@@ -261,6 +261,11 @@ namespace SetTags.Tests
                 typeof(PictureView).GetField("bCaptionEntered", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(v.Form, true);
                 v.Call("SaveAndMove", 1);
                 Assert.Equal(3, PictureView.iSeq);
+                v.Call("SaveAndMove", 1);   // only the uncaptioned video lies further on
+                Assert.Equal(3, PictureView.iSeq);
+                v.Call("SaveAndMove", 0);   // start: the first captioned file
+                Assert.Equal(1, PictureView.iSeq);
+                v.Call("SaveAndMove", 3);
                 v.Call("SaveAndMove", -1);
                 Assert.Equal(1, PictureView.iSeq);
                 Assert.Equal("One edited", v.Tags(File(1))[0]);
