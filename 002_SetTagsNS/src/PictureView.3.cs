@@ -145,7 +145,7 @@ namespace SetTagsNS
         {
             double dFactor = 1.0;
             Font f = new Font("Arial", FontPoints);
-            if (!bUseArialRegular) f = SetFont(FontPoints);
+            if (!bUseArialRegular) { f.Dispose(); f = SetFont(FontPoints); }
             try
             {
                 // Shrinks one point at a time down to 1, then by 0.1, until the line height fits
@@ -156,9 +156,11 @@ namespace SetTagsNS
                         FontPoints--;
                     else
                         FontPoints -= (float).1;
-                    // Every step after the first uses SetFont, even when bUseArialRegular asked
-                    // for plain Arial.
-                    f = SetFont(FontPoints);
+                    // Each step keeps the face chosen above: plain Arial when bUseArialRegular
+                    // is set, otherwise SetFont.
+                    Font fOld = f;
+                    f = bUseArialRegular ? new Font("Arial", FontPoints) : SetFont(FontPoints);
+                    fOld.Dispose();
                 }
                 return f;
             }
