@@ -88,7 +88,7 @@ namespace SetTagsNS
                                     // Subfolders are counted as well, so a folder is removed only
                                     // when nothing at all is left in it. Directory.Delete without
                                     // recursion needs it to be empty.
-                                    int iCount = Directory.GetFiles(sDirectoryName, "*.*", System.IO.SearchOption.AllDirectories).Length;
+                                    int iCount = Directory.GetFileSystemEntries(sDirectoryName).Length;
                                     if (iCount == 0) Directory.Delete(sDirectoryName);
                                 }
                             }
@@ -176,7 +176,7 @@ namespace SetTagsNS
                 {
                     // The filter is by value, so every entry equal to the current path is removed.
                     LocalFilesToShow = LocalFilesToShow.Where(w => w != LocalFilesToShow[iSeq]).ToArray();
-                    if (iSeq == 0) iSeq = 1; else iSeq--;
+                    if (iSeq > 0) iSeq--;
                     ShowImage(false);
                     rbAdd.Checked = true;
                 }
@@ -318,17 +318,18 @@ namespace SetTagsNS
                                                 {
                                                     string sNewFile = SetTags.RemoveTagsFromFileName(strFileToShow, false, true);
                                                     sFile = sNewFile;
-                                                    File.Move(strFileToShow, sNewFile);
+                                                    if (sNewFile != strFileToShow) File.Move(strFileToShow, sNewFile);
+                                                    strFileToShow = sNewFile;
                                                 }
                                             }
                                             else
                                             {
                                                 // tags comes from the name before this tag was
-                                                // added. An upper bound of 1 means two entries, such
-                                                // as "!TS!,a", and then the file is moved straight
+                                                // added. An upper bound of 0 means the file had no
+                                                // tags, so this is its only one, and then it is moved straight
                                                 // into the folder. Otherwise it is copied into each
                                                 // folder and the source is deleted after the loop.
-                                                if (tags.GetUpperBound(0) == 1)
+                                                if (tags.GetUpperBound(0) == 0)
                                                 { File.Move(strFileToShow, sDestinationFile); }
                                                 else
                                                     File.Copy(strFileToShow, sDestinationFile);
@@ -339,7 +340,7 @@ namespace SetTagsNS
                                 }
                                 // This deletes the source only after every tag folder has received
                                 // its copy.
-                                if (tags.GetUpperBound(0) > 1 && Common.AppNameKey.GetValue("ShortcutMode").ToString() == "rbMove")
+                                if (tags.GetUpperBound(0) > 0 && Common.AppNameKey.GetValue("ShortcutMode").ToString() == "rbMove")
                                 {
                                     File.Delete(strFileToShow); //Delete source file
                                 }
