@@ -127,9 +127,10 @@ namespace SetTagsNS
 				Cursor.Current = Cursors.WaitCursor;
 				string Ext = Path.GetExtension(LocalFilesToShow[iSeq]);
 				string tempFile = Path.Combine(Path.GetTempPath(), "Temp" + Ext);
+				if (File.Exists(tempFile)) File.SetAttributes(tempFile, FileAttributes.Normal);
 				File.Copy(LocalFilesToShow[iSeq], tempFile, true);
 				// Set after the copy. File.Copy with overwrite fails on an existing read-only
-				// target, so a second preview of the same extension throws and ends up in the log.
+				// target, so the attribute of an earlier copy is cleared first.
 				File.SetAttributes(tempFile, FileAttributes.ReadOnly);
 				Process Edit = Process.Start(tempFile);
 				Cursor.Current = Cursors.Default;
@@ -229,13 +230,14 @@ namespace SetTagsNS
                 if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") MessageBox.Show("About to set last write time for " + LocalFilesToShow[iSeq]);
                 File.SetLastWriteTime(LocalFilesToShow[iSeq], OrigDate);  // need to do this as edit can change last write date
                 // Runs four passes (0 to 3), sleeping 500 ms on each pass where the date still
-                // differs, so at most about 2 seconds pass before the final check. The date is not
-                // reapplied inside the loop.
+                // differs, so at most about 2 seconds pass before the final check. The date is
+                // reapplied inside the loop on each such pass.
                 for (int iLoop = 0; !(iLoop > 3); iLoop++)
                 {
                      if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") MessageBox.Show("Checking last write time for " + LocalFilesToShow[iSeq]);
                     if (File.GetLastWriteTime(LocalFilesToShow[iSeq]) != OrigDate)
                     {
+                        File.SetLastWriteTime(LocalFilesToShow[iSeq], OrigDate);
                         Thread.Sleep(500);
                     }
                 }
@@ -371,19 +373,21 @@ namespace SetTagsNS
 		}
 		private void UpdateTextPosition()
 		{
-			Graphics graph = this.CreateGraphics();
-			double strLen = graph.MeasureString(this.Text.Trim(), this.Font).Width;
-			if (strLen > this.Width) return;
-			double padLen = this.Width / 2 - strLen / 2;
-			double onePad = graph.MeasureString(" ", this.Font).Width;
-			string padString = " ";
-			double actLen = 0.00;
-			while (actLen + onePad < padLen)
+			using (Graphics graph = this.CreateGraphics())
 			{
-				padString += " ";
-				actLen += onePad;
+				double strLen = graph.MeasureString(this.Text.Trim(), this.Font).Width;
+				if (strLen > this.Width) return;
+				double padLen = this.Width / 2 - strLen / 2;
+				double onePad = graph.MeasureString(" ", this.Font).Width;
+				string padString = " ";
+				double actLen = 0.00;
+				while (actLen + onePad < padLen)
+				{
+					padString += " ";
+					actLen += onePad;
+				}
+				this.Text = padString + this.Text.Trim();
 			}
-			this.Text = padString + this.Text.Trim();
 		}
         /// <summary>
         /// Sets up the batch for the current file: chooses caption and sub-caption by the
@@ -399,6 +403,7 @@ namespace SetTagsNS
                     Owner = this
                 };
                 Form1.ShowDialog();  // set up required captions
+            Form1.Dispose();
             }
             // bRunBatch is set by the settings dialog; false means the user cancelled.
             if (!bRunBatch) return;	// selected cancel 
@@ -598,8 +603,11 @@ namespace SetTagsNS
                     string sNew = Path.GetDirectoryName(sFull) + @"\" + iSeq.ToString("D4") + "_" + sFile;
                     // Any existing file with the target name is deleted before the move, since
                     // File.Move fails when the target exists.
-                    if (File.Exists(sNew)) File.Delete(sNew);
-                    File.Move(LocalFilesToShow[iSeq], sNew);
+                    if (!string.Equals(Path.GetFullPath(sNew), Path.GetFullPath(sFull), StringComparison.OrdinalIgnoreCase))
+                    {
+                        if (File.Exists(sNew)) File.Delete(sNew);
+                        File.Move(LocalFilesToShow[iSeq], sNew);
+                    }
                     // The array is updated so later steps use the renamed path.
                     LocalFilesToShow[iSeq] = sNew;
                 }
