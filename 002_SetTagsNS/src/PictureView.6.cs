@@ -39,9 +39,9 @@ namespace SetTagsNS
                 {
 
                     var msg = o.GetLink;
-                    // A shortcut whose target is explorer.exe gets the new date straight away, and
-                    // the search ends at the first such shortcut whatever file it refers to.
-                    if (msg.Path == @"C:\Windows\explorer.exe")
+                    // A shortcut whose target is explorer.exe gets the new date only when its
+                    // Description resolves to the shown file.
+                    if (string.Equals(System.IO.Path.GetFileName((string)msg.Path), "explorer.exe", StringComparison.OrdinalIgnoreCase) && Common.GetAbsolutePath(msg.Description.Substring(8), sSrcPath) == sFileToUpdate)
                     {
                         System.IO.File.SetLastWriteTime(sFile, newModDate);
                         return false;
@@ -101,15 +101,15 @@ namespace SetTagsNS
                         // changed and nothing else.
                         if (reader.GetTagValue<DateTime>(ExifLib.ExifTags.DateTime, out datePictureTaken))
                         {
-                            // The EXIF date is compared with the file's current modified date, not
-                            // with the picker value.
-                            if (datePictureTaken == origModDate)
+                            // The EXIF date is compared with the picker value; Date Taken is rewritten
+                            // only when they differ, and nothing is done when neither date changes.
+                            if (datePictureTaken == dtPickerFile.Value && origModDate == dtPickerFile.Value)
                             {
                                 System.Windows.Forms.MessageBox.Show("Date Taken to change to is  the same as existing Date Taken for file");
                                 return;
                             }
                             else
-                                bDateTaken = true;
+                                bDateTaken = datePictureTaken != dtPickerFile.Value;
                         }
                     }
                 }
