@@ -278,7 +278,7 @@ namespace SetTagsNS
 
             // If there are files in the folder, ask whether to replace them or add a sequence number
             int iCount = Directory.GetFiles(sParentFolder, "*.*", SearchOption.AllDirectories).Length;
-            bool bOverwrite = true;
+            bool bOverwrite = false;
             if (iCount != 0)
             {
                 DialogResult dr = MessageBox.Show("Do you want to replace existing files with the same name as captioned file (Yes)? or add sequence number (No)?", "Copy Captioned files"
@@ -375,8 +375,8 @@ namespace SetTagsNS
             Cursor.Current = Cursors.WaitCursor;
 
             // Ends the text in a newline before handing it to the multi-line caption form, so new
-            // lines are added after it; the check compares one char against Environment.NewLine.
-            if (this.txtTitle.Text != "" && this.txtTitle.Text[this.txtTitle.Text.Length - 1].ToString() != System.Environment.NewLine)
+            // lines are added after it; the check tests whether the text ends with Environment.NewLine.
+            if (this.txtTitle.Text != "" && !this.txtTitle.Text.EndsWith(System.Environment.NewLine))
                 Common.sMultiLineCaption = this.txtTitle.Text + System.Environment.NewLine;
             else
                 Common.sMultiLineCaption = this.txtTitle.Text;
@@ -575,7 +575,7 @@ namespace SetTagsNS
             gpBox2.Refresh();
             
             // Make sure resize video window
-            if (!Common.IsSetTags() && Common.IsCaptionableVideo(LocalFilesToShow[iSeq]))
+            if (!Common.IsSetTags() && ArrayNotNullorEmpty(LocalFilesToShow) && Common.IsCaptionableVideo(LocalFilesToShow[iSeq]))
                 ShowVideoCaption();
 
             // Manual or start split modes keep their current split; otherwise the split is
