@@ -392,7 +392,7 @@ namespace SetTagsNS
         {
             PasteDragDrop pc = new PasteDragDrop(false);
             pc.Owner = this;
-            pc.Parent = this;
+            pc.StartPosition = FormStartPosition.CenterParent;
             pc.ShowDialog();
         }
 
@@ -482,8 +482,8 @@ namespace SetTagsNS
             panVideoCaption.Height = iHeight;
             // The panel is drawn directly, so the drawing is lost on repaint. The Paint handler
             // redraws it through WriteVideoCaption.
-            Graphics g = panVideoCaption.CreateGraphics();
-            g.Clear(Color.White);
+            using (Graphics g = panVideoCaption.CreateGraphics())
+                g.Clear(Color.White);
 
             if (!Common.IsObjNullOrEmpty(txtTitle.Text))
             {
@@ -579,13 +579,13 @@ namespace SetTagsNS
                 ffmpegProcess.StartInfo.CreateNoWindow = true;
                 ffmpegProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden; // No window
                 ffmpegProcess.Start();
-                // This waits on every process named ffmpeg, not just the one started here, before
-                // the temp file is used.
+                // This waits on the ffmpeg process started here before the temp file is used.
                 ffmpegProcess.WaitForExit();
-                while (Process.GetProcessesByName("ffmpeg").GetUpperBound(0) > -1)
+                while (!ffmpegProcess.HasExited)
                 {
                     Thread.Sleep(100);
                 }
+                ffmpegProcess.Dispose();
 
                 if (sPdfToolTempFile != "")
                 {
