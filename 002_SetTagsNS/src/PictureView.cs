@@ -337,9 +337,11 @@ namespace SetTagsNS
 
         public void GetDpi(ref double dpiX, ref double dpiY)
         {
-            Graphics graphics = this.CreateGraphics();
-            dpiX = graphics.DpiX;
-            dpiY = graphics.DpiY;
+            using (Graphics graphics = this.CreateGraphics())
+            {
+                dpiX = graphics.DpiX;
+                dpiY = graphics.DpiY;
+            }
         }
 
         public PictureView(string[] args = null)
@@ -639,7 +641,7 @@ namespace SetTagsNS
                 {
                     // The time zone is recorded only once, when no value is stored yet; later runs
                     // keep the first value even after the system zone changes.
-                    Common.SetConfig(Common.sEnv, "TimeZone", TimeZoneInfo.FindSystemTimeZoneById(TimeZone.CurrentTimeZone.StandardName).DisplayName, false);
+                    Common.SetConfig(Common.sEnv, "TimeZone", TimeZoneInfo.Local.DisplayName, false);
                     // The offset is taken at the current moment, so it includes daylight saving if
                     // active at first run.
                     Common.SetConfig(Common.sEnv, "TimeZoneUTCOffset", TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).ToString(), false);
@@ -720,14 +722,14 @@ namespace SetTagsNS
                 Common.sTitle = sTitle;
                 txtTitle.Text = Common.sTitle;
             }
-            // Zero means no proportion was set; the box shows the stored value, or 15 when none,
-            // but the working value is always reset to 15 whatever was stored.
+            // Zero means no proportion was set; the box and the working value take the stored
+            // value, or 15 when none.
             if (Common.dMultiLineProportion == 0d)
             {
                 string sCaptionProportion = Common.GetConfig(Common.sEnv, "cboCaptionProportion", false);
                 if (sCaptionProportion == "") sCaptionProportion = "15";
                 cboCaptionProportion.Text = sCaptionProportion;
-                Common.dMultiLineProportion = 15d;
+                Common.dMultiLineProportion = Common.ToDouble(sCaptionProportion);
             }
             else cboCaptionProportion.Text = Common.dMultiLineProportion.ToString();
             // The same rule as above with a default of 10 for the caption proportion.
@@ -736,7 +738,7 @@ namespace SetTagsNS
                 string sTitleProportion = Common.GetConfig(Common.sEnv, "cboTitleProportion", false);
                 if (sTitleProportion == "") sTitleProportion = "10";
                 cboTitleProportion.Text = sTitleProportion;
-                Common.dTitleProportion = 10d;
+                Common.dTitleProportion = Common.ToDouble(sTitleProportion);
             }
             else cboTitleProportion.Text = Common.dTitleProportion.ToString();
             if (!Common.bMultiLineAlignLeft)
