@@ -33,9 +33,9 @@ namespace SetTagsNS
                         fis = dr.GetFiles("*.*", SearchOption.AllDirectories);
                     }
                     catch (Exception) { }
-                    // GetUpperBound(0) is the count minus one, so this loop runs only when two or
-                    // more files were found.
-                    if (fis.GetUpperBound(0) > 0)
+                    // GetUpperBound(0) is the count minus one, so this loop runs when at least
+                    // one file was found.
+                    if (fis.GetUpperBound(0) >= 0)
                     {
                         foreach (FileInfo fi in fis)
                         {
@@ -97,9 +97,9 @@ namespace SetTagsNS
                                     dynamic shell = new Shell32.Shell();
                                     dynamic folder = shell.NameSpace(dPath);
                                     dynamic folderItem = folder.ParseName(fPath);
-                                    // If the shortcut cannot be parsed, sFile keeps the value from
-                                    // the previous shortcut, so a bad link can export the previous
-                                    // file again into this tag's folder.
+                                    // sFile is cleared first, so a shortcut that cannot be parsed
+                                    // exports nothing into this tag's folder.
+                                    sFile = "";
                                     if (folderItem != null)
                                     {
                                         dynamic p2 = folderItem.GetLink;
