@@ -459,9 +459,8 @@ namespace SetTagsNS
                     string sMsg = "";
                     if (!System.IO.Directory.Exists(filepath))
                     {
-                        // This uses CurrentRow rather than SelectedRows[0]. With multiple rows
-                        // selected these can be different rows.
-                        if ((string)dgTagged.CurrentRow.Cells[0].Tag == "FileIcon")
+                        // The item kind is read from the same row as the path, SelectedRows[0].
+                        if ((string)dr.Cells[0].Tag == "FileIcon")
                         {
                             sMsg = "File " + filepath + " not found to preview.";
                             if (gDisplay == GridDisplay.Input_Data)
@@ -475,7 +474,7 @@ namespace SetTagsNS
                         }
                         else
                         {
-                            if ((string)dgTagged.CurrentRow.Cells[0].Tag == "FolderIcon")
+                            if ((string)dr.Cells[0].Tag == "FolderIcon")
                             {
                                 {
                                     sMsg = "Folder " + filepath + " not found to preview.";
@@ -494,7 +493,12 @@ namespace SetTagsNS
                                 string sItem = "mail message";
                                 if (IsURL(sDir)) sItem = "web page";
 
-                                if (Common.IsObjNullOrEmpty(dgTagged.SelectedRows[0].Cells[6].Value.ToString()))
+                                axShow.Ctlcontrols.stop();
+                                axShow.Visible = false;
+                                pvShow.Visible = false;
+                                pbShow.Visible = false;
+                                txtShow.Visible = false;
+                                if (Common.IsObjNullOrEmpty(dgTagged.SelectedRows[0].Cells[6].Value?.ToString()))
                                     MessageBox.Show("No text content from " + sItem + " stored");
                                 else
                                 {
@@ -528,6 +532,10 @@ namespace SetTagsNS
                         }
                         catch
                         { }
+                        axShow.Ctlcontrols.stop();
+                        axShow.Visible = false;
+                        pvShow.Visible = false;
+                        pbShow.Visible = false;
                         txtShow.Text = sFolderContent;
                         txtShow.Visible = true;
                         return;
@@ -569,8 +577,12 @@ namespace SetTagsNS
                         // Loading through a read-only FileStream means the picture box does not
                         // keep the file handle open after the using block, which lets the file be
                         // copied or overwritten.
-                        Image img = System.Drawing.Image.FromStream(fsFile);
+                        Image img;
+                        using (Image imgStream = System.Drawing.Image.FromStream(fsFile))
+                            img = new Bitmap(imgStream);
+                        Image imgOld = this.pbShow.Image;
                         this.pbShow.Image = img;
+                        if (imgOld != null) imgOld.Dispose();
                     }
                     Cursor.Current = Cursors.Default;
                     return;
@@ -607,6 +619,10 @@ namespace SetTagsNS
                     // text box.
                     if (Common.IsValidTextFile(filepath,4*1024))
                     {
+                        axShow.Ctlcontrols.stop();
+                        axShow.Visible = false;
+                        pvShow.Visible = false;
+                        pbShow.Visible = false;
                         this.txtShow.Text = System.IO.File.ReadAllText(filepath);
                         txtShow.Visible = true;
                         return;
