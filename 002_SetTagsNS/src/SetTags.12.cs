@@ -108,9 +108,9 @@ namespace SetTagsNS
                         DataTable dt = Common.GetFromDB(Common.sEnv, "Select Tag from MailTags Inner Join Mail on Mail.MailID = MailTags.MailID where Mail.OutlookEntryID = '" + file.Replace("'", "''") + "'", ref sErr);
                         if (sErr != "")
                             Common.ShowUserError("Error " + sErr + " getting MailTags from Mail inner Join MailTags with EntryID = " + file);
-                        // Only a null table stops the delete here; an empty table still continues
-                        // to DeleteSelectedTagsSingle.
-                        if ( dt == null)
+                        // A null or empty table stops the delete here; only a mail item with tags
+                        // continues to DeleteSelectedTagsSingle.
+                        if ( dt == null || dt.Rows.Count == 0)
                         {
                             MessageBox.Show("No tags applied mail item  to remove.");
                             return;
