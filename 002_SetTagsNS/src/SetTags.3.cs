@@ -26,7 +26,7 @@ namespace SetTagsNS
 			// This is the baseline for the error count. The difference between the highest ID in
 			// the Errors table before and after the run is shown as the number of errors. For
 			// example, 120 before and 125 after shows " 5 errors.".
-			int iCurrErrCount = Common.MaxIDFromTable(Common.sEnvNetwork, "Errors", "ID");
+			int iCurrErrCount = Common.MaxIDFromTable(Common.sEnv, "Errors", "ID");
 			foreach (string fileName in FileList)
 			{
                 // The cloud-folder warning applies only to license code 8.
@@ -46,6 +46,7 @@ namespace SetTagsNS
                             // If the proceed flag is false, the method returns before any file is
                             // changed, and no progress text is set.
                             if (!bNoCloudFolderProceed) return;
+                            bWarnedOnFileExtension = true;
 
                         }
 
