@@ -184,7 +184,7 @@ namespace SetTagsNS
 			// If there are several matching rows, the last one read decides storedDate.
 			foreach (DataRow dr in dt.Rows)
 			{
-				if (!string.IsNullOrEmpty(dr.Field<DateTime>("DateAdded").ToString()))
+				if (!dr.IsNull("DateAdded"))
 				{
 					storedDate = dr.Field<DateTime>("DateAdded");
 				}
@@ -667,6 +667,7 @@ namespace SetTagsNS
 					{
 						txtSearch.Text = txtSearch.Text + @"folder:""" + sCheckedItem + @"""" + sConjunction;
 					}
+					txtSearch.Text = txtSearch.Text.Substring(0, txtSearch.Text.Length - 5);
 				}
 				else
 				{
@@ -792,10 +793,10 @@ namespace SetTagsNS
 							// bSearchOptionSet is false. After that, the stored so is reused.
 							if (!bSearchOptionSet)
 							{
-								// Both counts are one less than the files found, with a floor of
-								// zero, so an empty folder shows 0, not -1.
-								int iTotAllFiles = Math.Max(Directory.GetFiles(sFolder, "*.*", SearchOption.AllDirectories).Length - 1, 0);
-								int iTotTopFiles = Math.Max(Directory.GetFiles(sFolder, "*.*", SearchOption.TopDirectoryOnly).Length - 1, 0);
+								// Both counts are the number of files found, with a floor of
+								// zero.
+								int iTotAllFiles = Math.Max(Directory.GetFiles(sFolder, "*.*", SearchOption.AllDirectories).Length, 0);
+								int iTotTopFiles = Math.Max(Directory.GetFiles(sFolder, "*.*", SearchOption.TopDirectoryOnly).Length, 0);
 								Cursor.Current = Cursors.Default;
 								DialogResult ans = MessageBox.Show("Delete selected tags  from  " + iTotAllFiles.ToString() + " files Selected folder and sub-folders (Yes) or " + iTotTopFiles.ToString() + " in Selected folder only (No) or Cancel?", "Delete from sub-folders?",
 									 MessageBoxButtons.YesNoCancel);
