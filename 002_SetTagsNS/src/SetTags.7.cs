@@ -56,10 +56,10 @@ namespace SetTagsNS
                                         try
                                         {
                                             dynamic link = folderitem.GetLink;
-                                            // The comparison is exact and case-sensitive, so a
-                                            // target stored with different casing or on another
-                                            // drive goes down the resolved-path branch instead.
-                                            if (link.Path != "C:\\Windows\\explorer.exe")  // Folder shortcuts target explorer.exe
+                                            // Only the target file name is compared, ignoring case,
+                                            // so casing or drive differences still reach the
+                                            // relative path branch.
+                                            if (!string.Equals(Path.GetFileName((string)link.Path), "explorer.exe", StringComparison.OrdinalIgnoreCase))  // Folder shortcuts target explorer.exe
                                             {
                                                 if (link.Path == "")
                                                 {
@@ -85,8 +85,8 @@ namespace SetTagsNS
                                                 string sPath = link.Description;
                                                 // Substring(8) drops the first eight characters of
                                                 // the description. A description shorter than eight
-                                                // characters throws, and the empty catch below skips
-                                                // this shortcut silently.
+                                                // characters throws, and the catch below logs it and
+                                                // skips this shortcut.
                                                 string lnkTarget = Global.Common.GetAbsolutePath(sPath.Substring(8), path);
                                                 if (!File.Exists(lnkTarget))
                                                 {
@@ -101,8 +101,9 @@ namespace SetTagsNS
                                                 }
                                             }
                                         }
-                                        catch
+                                        catch (Exception ex)
                                         {
+                                            Global.Common.LogError("GetTaggedFilePathsSel2 shortcut Error " + f.FullName, ex);
                                         }
                                     }
                                 }
@@ -269,22 +270,19 @@ namespace SetTagsNS
                 string sSQL = "";
                 if (sTags != null)
                 {
-                    foreach (string tag in sTags)
-                    {
-                        orList += (tag ?? "").Replace("'", "''") + " or ";
-                    }
+                    for (int i = 0; i < sTags.Length; i++)
+                        orList += "URLTags.Tag = @Tag" + i + " or ";
                     // Removes the final " or ". An empty sTags array makes this Substring throw,
                     // which is logged and nothing is added.
                     orList = orList.Substring(0, orList.Length - 4);
-                    // orList sits inside one quoted literal, so two tags A and B give Tag = 'A or
-                    // B', which matches only a tag literally named that. Only a single tag matches
-                    // as expected.
-                    sSQL = "Select Distinct URL.URL from URL Inner Join URLTags On URL.URLID = URLTags.URLID where URLTags.Tag = '" + orList + "';";
+                    // orList holds one Tag comparison per tag joined by or, so two tags A and B
+                    // match URLs tagged with either.
+                    sSQL = "Select Distinct URL.URL from URL Inner Join URLTags On URL.URLID = URLTags.URLID where " + orList + ";";
                 }
                 if (mTag == MailTag.AnyTag) sSQL = "Select Distinct URL.URL from URL Inner Join URLTags On URL.URLID = URLTags.URLID;"; // Get any tagged item
                 if (mTag == MailTag.NoTag) sSQL = "Select Distinct URL.URL, URLTags.Tag from URL Left Outer  Join URLTags On URL.URLID = URLTags.URLID;"; // Get untagged URLs
                 string sErr = "";
-                DataTable dt = Global.Common.GetFromDB(Global.Common.sEnvNetwork , sSQL, ref sErr);
+                DataTable dt = GetFromDBTags(Global.Common.sEnvNetwork, sSQL, mTag == MailTag.Tag ? sTags : null, ref sErr);
                 if (sErr != "") throw new ArgumentException("Exception in AddTaggedURLs getting URLs - " + sErr);
                 if (dt == null) return;
                 foreach (DataRow row in dt.Rows)
@@ -306,6 +304,40 @@ namespace SetTagsNS
         }
 
         /// <summary>
+        /// Runs sSQL with sTags[i] as parameter @Tagi on a connection of its own. Like GetFromDB,
+        /// returns null and sets sErr on failure.
+        /// </summary>
+        private static DataTable GetFromDBTags(string sConn, string sSQL, string[] sTags, ref string sErr)
+        {
+            try
+            {
+                using (System.Data.Common.DbConnection conn = Global.Common.IsVistaConnection(sConn)
+                    ? (System.Data.Common.DbConnection)new VistaDB.Provider.VistaDBConnection(sConn) : new System.Data.SqlClient.SqlConnection(sConn))
+                using (System.Data.Common.DbCommand cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = sSQL;
+                    for (int i = 0; sTags != null && i < sTags.Length; i++)
+                    {
+                        System.Data.Common.DbParameter p = cmd.CreateParameter();
+                        p.ParameterName = "@Tag" + i;
+                        p.Value = sTags[i] ?? "";
+                        cmd.Parameters.Add(p);
+                    }
+                    conn.Open();
+                    DataTable dt = new DataTable("Results");
+                    using (System.Data.Common.DbDataReader reader = cmd.ExecuteReader())
+                        dt.Load(reader);
+                    return dt;
+                }
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message;
+                return null;
+            }
+        }
+
+        /// <summary>
         /// Adds mail entry IDs and then, through AddTaggedURLs2, URLs. An exception in the mail
         /// step skips the URL step as well. A null sTags with MailTag.Tag throws in the loop and is
         /// logged.
@@ -319,17 +351,15 @@ namespace SetTagsNS
                 if (mTag == MailTag.Tag)
                 {
                     string orList = "";
-                    foreach (string tag in sTags)
-                    {
-                        orList += (tag ?? "").Replace("'", "''") + " or ";
-                    }
+                    for (int i = 0; i < sTags.Length; i++)
+                        orList += "MailTags.Tag = @Tag" + i + " or ";
                     orList = orList.Substring(0, orList.Length - 4);
-                    sSQL = "Select Distinct OutlookEntryID from Mail Inner Join MailTags On Mail.MailID = MailTags.MailID where MailTags.Tag = '" + orList + "';";
+                    sSQL = "Select Distinct OutlookEntryID from Mail Inner Join MailTags On Mail.MailID = MailTags.MailID where " + orList + ";";
                 }
                 if (mTag == MailTag.AnyTag) sSQL = "Select Distinct OutlookEntryID from Mail Inner Join MailTags On Mail.MailID = MailTags.MailID;"; // Get any tagged mail
                 if (mTag == MailTag.NoTag) sSQL = "Select Distinct OutlookEntryID, Tag from Mail Left Outer  Join MailTags On Mail.MailID = MailTags.MailID;"; // Get untagged mails
                 string sErr = "";
-                DataTable dt = Global.Common.GetFromDB(Global.Common.sEnv, sSQL, ref sErr);
+                DataTable dt = GetFromDBTags(Global.Common.sEnv, sSQL, mTag == MailTag.Tag ? sTags : null, ref sErr);
                 if (sErr != "") throw new ArgumentException("Exception in AddTaggedMails getting mails - " + sErr);
                 if (dt != null)
                 {

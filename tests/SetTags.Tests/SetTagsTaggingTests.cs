@@ -279,6 +279,10 @@ namespace SetTags.Tests
             Tag("ENTRY1", "Red");
             Assert.Equal("!TS!,Red", st.Call("GetMailTags", "ENTRY1"));
             Assert.Contains("ENTRY1", Selected(false, "Red"));
+            Tag("ENTRY2", "Green");
+            string[] either = Selected(false, "Red", "Green");
+            Assert.Contains("ENTRY1", either);
+            Assert.Contains("ENTRY2", either);
 
             // Several at once, with no cloud folder notice, as mails lie in no folder.
             st.Check("Blue");
