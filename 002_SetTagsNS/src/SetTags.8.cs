@@ -277,8 +277,8 @@ namespace SetTagsNS
 				return;
 			}
 
-			PictureView PlayForm = new PictureView(null);
-			PlayForm.ShowDialog();
+			using (PictureView PlayForm = new PictureView(null))
+				PlayForm.ShowDialog();
 		}
 
 		private void cboTagOrder_SelectedIndexChanged(object sender, EventArgs e)
