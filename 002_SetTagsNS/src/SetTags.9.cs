@@ -104,9 +104,11 @@ namespace SetTagsNS
                             {
                                 // SLR_UPDATE lets the shell rewrite the stored path when the
                                 // target has moved, so the Path read next is the refreshed one.
+                                string sOldDesc = linkObject.Description;
                                 linkObject.Resolve(SLR_FLAGS.SLR_UPDATE);
                                 strPath = linkObject.Path;//update the link path
                                 linkObject.Description = "Target: " + strPath;
+                                if (linkObject.Description != sOldDesc) linkObject.Save();
                             }
                             else //handle relative paths
                             {
@@ -123,11 +125,13 @@ namespace SetTagsNS
                                         File.Delete(sFile);
                             }
                         }
-                        catch
+                        catch (System.Exception ex)
                         {
-                            // Any failure while reading or resolving a link deletes the shortcut
-                            // file, so a link that throws is treated as having an invalid target.
-                            File.Delete(sFile);
+                            // A link whose target Resolve cannot find (COMException) is deleted as
+                            // having an invalid target; any other failure, such as a relative
+                            // description shorter than eight characters, is logged and the link kept.
+                            if (ex is COMException) File.Delete(sFile);
+                            else LogError("PurgeShortcuts " + sFile, ex, "", "Error", false);
                         }
                     }
                     // The counter advances for every file, including those that ParseName could
@@ -397,13 +401,14 @@ namespace SetTagsNS
             else
             {
                 int ictr = 0;            
+                string cnt = null;
                 // A failed read or write, for example while another user holds the shared log, is
                 // retried once a second, up to eleven attempts with ictr 0 to 10.
                 while (ictr <= 10)
                 {
                     try
                     {
-                        string cnt;
+                        if (cnt == null)
                         using (StreamReader sr = new StreamReader(strLog)) //read in existing entries
                         {
                             cnt = sr.ReadToEnd();
@@ -413,8 +418,7 @@ namespace SetTagsNS
                         File.Delete(strLog);
                         using (StreamWriter sw = new StreamWriter(strLog, false))
                         {
-                            cnt = strLine + Environment.NewLine + cnt;
-                            sw.Write(cnt);
+                            sw.Write(strLine + Environment.NewLine + cnt);
                         }
                     }
                     catch
@@ -428,9 +432,9 @@ namespace SetTagsNS
                 }
 
                 Cursor.Current = Cursors.Default;
-                // After a successful write on the tenth retry ictr is also 10, so this message can
-                // appear even though the write succeeded.
-                if (ictr >= 10)
+                // ictr exceeds 10 only when every attempt failed, so this message appears only
+                // when the write did not succeed.
+                if (ictr > 10)
                 {
                     MessageBox.Show("Failed to write to action log after 10 tries");
                 }
