@@ -65,10 +65,17 @@ namespace SetTagsNS
                 // Outlook's install folder is read from the App Paths key, first in the native
                 // view and then in the 32-bit Wow6432Node view. If neither key exists,
                 // sOutlookExeLocation keeps its prior value. If the key exists without a "Path"
-                // value, GetValue returns null and ToString throws into the outer catch.
+                // value, sOutlookExeLocation also keeps its prior value.
                 var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\Outlook.exe", false);
                 if (key == null) key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\App Paths\Outlook.exe", false);
-                if (key != null) sOutlookExeLocation = key.GetValue("Path").ToString();
+                if (key != null)
+                {
+                    using (key)
+                    {
+                        object oPath = key.GetValue("Path");
+                        if (oPath != null) sOutlookExeLocation = oPath.ToString();
+                    }
+                }
 
 
                 AllowDrop = true;
@@ -291,18 +298,25 @@ namespace SetTagsNS
                     else
                     {
                         Common.sEnvNetwork = oNetworkConnection.ToString();
-                        // A stored network string always goes through Common.NetworkConnection
-                        // (SqlClient) here, even when it is then detected as VistaDB.
+                        // A stored network string goes through Common.NetworkConnection (SqlClient)
+                        // unless it is detected as VistaDB, which uses Common.NetworkConnectionVDB.
                         // bNetworkVista is only ever set to true in this branch, never reset.
-                        Common.NetworkConnection.ConnectionString = Common.sEnvNetwork;
-                        if (Common.NetworkConnection.State == ConnectionState.Open)
-                            Common.NetworkConnection.Close();
-                        Common.NetworkConnection.Open();
+                        if (!Common.IsVistaConnection(Common.sEnvNetwork))
+                        {
+                            Common.NetworkConnection.ConnectionString = Common.sEnvNetwork;
+                            if (Common.NetworkConnection.State == ConnectionState.Open)
+                                Common.NetworkConnection.Close();
+                            Common.NetworkConnection.Open();
+                        }
                         sConnectDebug = "Using connection string " + Common.sEnvNetwork + " for  network connection, " + Common.sEnv + " for local connection";
 
                         if (Common.IsVistaConnection(Common.sEnvNetwork))
                         {
                             Common.bNetworkVista = true;
+                            Common.NetworkConnectionVDB.ConnectionString = Common.sEnvNetwork;
+                            if (Common.NetworkConnectionVDB.State == ConnectionState.Open)
+                                Common.NetworkConnectionVDB.Close();
+                            Common.NetworkConnectionVDB.Open();
                         }
 
 
@@ -545,15 +559,17 @@ namespace SetTagsNS
                 if (Common.SetTagsAction == 1 || Common.SetTagsAction == 2 || Common.SetTagsAction == 6)
                     tmrLoad.Enabled = true;
 
-                // bLoading stays true after any early return or exception, since it is cleared
-                // only here.
+                // bLoading stays true after an early return; it is cleared here and in the catch
+                // below.
                 bLoading = false;
             }
             catch (Exception Ex)
             {
-                // All load failures are only logged, so the form can open half initialised with no
-                // message shown.
+                // LogError shows the failure to the user; the form can still open half
+                // initialised, and its change handlers work again.
                 Common.LogError("SetTags_Load", Ex);
+                Cursor.Current = Cursors.Default;
+                bLoading = false;
             }
         }
 
