@@ -50,6 +50,7 @@ namespace VistaDB.DDA
         /// <summary>The column of that name, or null.</summary>
         IVistaDBColumnAttributes this[string columnName] { get; }
         IDictionary<string, IVistaDBIndexInformation> Indexes { get; }
+        IDictionary<string, IVistaDBConstraintInformation> Constraints { get; }
         void AddColumn(string name, VistaDBType type);
         void DefineColumnAttributes(string name, bool allowNull, bool readOnly, bool encrypted, bool packed, string defaultValue, string description);
         /// <summary>Makes the column the table's row id, numbered 1, 2, 3... by the database.</summary>

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace VistaDB.DDA
 {
-    internal sealed class IndexInfo : IVistaDBIndexInformation, IVistaDBConstraintInformation
+    internal sealed class IndexInfo : IVistaDBIndexInformation
     {
         public IndexInfo(string name, string keyExpression, bool primary, bool unique)
         {
@@ -24,6 +24,7 @@ namespace VistaDB.DDA
     internal sealed class VistaDBTableSchema : IVistaDBTableSchema
     {
         private readonly Dictionary<string, IVistaDBIndexInformation> indexes = new Dictionary<string, IVistaDBIndexInformation>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, IVistaDBConstraintInformation> constraints = new Dictionary<string, IVistaDBConstraintInformation>(StringComparer.OrdinalIgnoreCase);
 
         public VistaDBTableSchema(string name)
         {
@@ -39,6 +40,12 @@ namespace VistaDB.DDA
         public IDictionary<string, IVistaDBIndexInformation> Indexes
         {
             get { return indexes; }
+        }
+
+        /// <summary>Check constraints; nothing here defines one, so it stays empty.</summary>
+        public IDictionary<string, IVistaDBConstraintInformation> Constraints
+        {
+            get { return constraints; }
         }
 
         public IVistaDBColumnAttributes this[string columnName]
@@ -83,7 +90,7 @@ namespace VistaDB.DDA
 
         public void DropConstraint(string name)
         {
-            DropIndex(name);
+            constraints.Remove(name);
         }
 
         public void Dispose()

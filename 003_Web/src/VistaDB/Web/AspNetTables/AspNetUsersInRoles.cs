@@ -141,11 +141,11 @@ namespace VistaDB.Web.AspNetTables
 
           // drop all constraints
           List<string> indices = new List<string>();
-          // Every index is cast to a constraint here. The names are collected first, because
+          // Every constraint is collected here. The names are collected first, because
           // dropping while iterating would change the collection being read.
-          foreach (IVistaDBIndexInformation info in schema.Indexes.Values)
+          foreach (IVistaDBConstraintInformation info in schema.Constraints.Values)
           {
-            IVistaDBConstraintInformation ct = (IVistaDBConstraintInformation)info;
+            IVistaDBConstraintInformation ct = info;
             indices.Add(ct.Name);
           }
           foreach (string index in indices)
@@ -450,10 +450,10 @@ namespace VistaDB.Web.AspNetTables
       bool valid;
       using (IVistaDBTable userTable = GetTable(true, db))
       {
-        FilterByRoleId(roleId, userTable);
+        IVistaDBRow filter = FilterByRoleId(roleId, userTable);
         // Find positions the table at or after the key, so EndOfTable being false does not by
         // itself prove that this role has a binding.
-        valid = !userTable.EndOfTable;
+        valid = FetchNextEntry(userTable, filter) != null;
       }
       return valid;
     }
@@ -463,8 +463,8 @@ namespace VistaDB.Web.AspNetTables
       bool valid;
       using (IVistaDBTable roleTable = GetTable(true, db))
       {
-        FilterByUserId(userId, roleTable);
-        valid = !roleTable.EndOfTable;
+        IVistaDBRow filter = FilterByUserId(userId, roleTable);
+        valid = FetchNextEntry(roleTable, filter) != null;
       }
       return valid;
     }
