@@ -853,6 +853,7 @@ namespace SetTagsNS
                             string sMessage = "File to tag " + file + " is not in a folder synchronised with cloud storage and will not be accessible to other users or from other devices. Proceed?";
                             NotCloudFolder f = new NotCloudFolder(sMessage);
                             f.ShowDialog();
+                            bFinishWithoutCloudFolderProceed = true;
 
                         }
 

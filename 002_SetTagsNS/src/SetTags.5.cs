@@ -293,7 +293,7 @@ namespace SetTagsNS
 
             // The error count is the rise in the highest Errors ID during the run, not a count
             // kept in memory.
-            int iErrCountStart = Common.MaxIDFromTable(Common.sEnvNetwork, "Errors", "ID");
+            int iErrCountStart = Common.MaxIDFromTable(Common.sEnv, "Errors", "ID");
             
             List<string> OutFileList = new List<string>();
             foreach (string file in FileList)
@@ -309,6 +309,7 @@ namespace SetTagsNS
                             string sMsg = "File to tag " + file + " is not in a folder synchronised with cloud storage and will not be accessible to other users or from other devices. Proceed?";
                             dlg = new NotCloudFolder(sMsg);
                             dlg.ShowDialog();
+                            bAllSelectedOutsideCloud = true;
                         }
                         if (!bNoCloudFolderProceed) return OutFileList;
                     }
