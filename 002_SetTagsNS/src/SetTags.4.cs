@@ -358,7 +358,7 @@ namespace SetTagsNS
                                     // target in Description. The first 8 characters are a fixed
                                     // prefix before the path, which may be relative to the
                                     // shortcut's folder.
-                                    if (linkz.TargetPath == "C:\\Windows\\explorer.exe")
+                                    if (string.Equals(System.IO.Path.GetFileName((string)linkz.TargetPath), "explorer.exe", StringComparison.OrdinalIgnoreCase))
                                     {
                                         string sPath = linkz.Description.Substring(8);    // "/select , for Windows 7
                                         string sFullFilez = Common.GetAbsolutePath(sPath, Path.GetDirectoryName(sShortTargFile));

@@ -55,7 +55,7 @@ namespace SetTagsNS
 									dynamic objShellLink = objFolderItem.GetLink;
 									// Links pointing at explorer.exe carry their real target in
 									// the Description instead of the link path.
-									if (objShellLink.Path != "C:\\Windows\\explorer.exe")  // only links created by SetTags and facet creation tags
+									if (!string.Equals(System.IO.Path.GetFileName((string)objShellLink.Path), "explorer.exe", StringComparison.OrdinalIgnoreCase))  // only links created by SetTags and facet creation tags
 									{
 										// Flag 4 asks Resolve not to show UI, so a moved target is
 										// updated without a dialog; skipped when bUpdateTarget is

@@ -100,7 +100,7 @@ namespace SetTagsNS
                             // Shortcuts that launch explorer.exe hold a relative target in their
                             // Description, so Resolve is skipped for them and the path is rebuilt
                             // from the description text.
-                            if (!linkObject.Path.StartsWith("C:\\Windows\\explorer.exe"))
+                            if (!string.Equals(System.IO.Path.GetFileName((string)linkObject.Path), "explorer.exe", StringComparison.OrdinalIgnoreCase))
                             {
                                 // SLR_UPDATE lets the shell rewrite the stored path when the
                                 // target has moved, so the Path read next is the refreshed one.
