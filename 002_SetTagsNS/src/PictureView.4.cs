@@ -232,8 +232,8 @@ namespace SetTagsNS
                 // rename.
                 if (Common.CheckFileStatus(sImage, Common.FileStatus.ImageFile))
                 {
-                    if (Paths.GetExtension(sFile) != ".pdf")
-                        pictureBox1.Image.Dispose();
+                    if (Paths.GetExtension(sFile) != ".pdf" && pictureBox1.Image != null)
+                    { var img = pictureBox1.Image; pictureBox1.Image = null; img.Dispose(); }
                 }
                 else
                 {
