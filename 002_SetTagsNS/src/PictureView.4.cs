@@ -298,7 +298,7 @@ namespace SetTagsNS
                                                 // example, "x.jpg" in a folder whose highest number
                                                 // is 2 becomes "x(3).jpg".
                                                 sDestinationFile = folderPath + @"\" + Paths.GetFileNameWithoutExtension(sDestinationFile) + "(" + (sameName + 1) + ")" + Paths.GetExtension(sDestinationFile);
-                                                if (Common.AppNameKey.GetValue("ShortcutMode").ToString() == "rbCopy")
+                                                if (Common.AppNameKey.GetValue("ShortcutMode").ToString() == "rbCopy" || tags.GetUpperBound(0) > 0)
                                                     File.Copy(strFileToShow, sDestinationFile);
                                                 else
                                                     File.Move(strFileToShow, sDestinationFile);

@@ -557,9 +557,13 @@ namespace SetTagsNS
                                                 {
                                                     sMovedFileName = Common.getNextFileName(sMovedFileName);
                                                 }
+                                                if (Tags.GetUpperBound(0) == 1)
+                                                {
                                                 File.Move(sNewFileName, sMovedFileName);
                                                 //Remove new file if being tagged more than once
                                                 FilesInFolder = FilesInFolder.Where(w => w != (sNewFileName)).ToArray();
+                                                }
+                                                else File.Copy(sNewFileName, sMovedFileName);
                                             }
                                     }
                                 }
