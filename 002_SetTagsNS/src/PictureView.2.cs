@@ -1112,7 +1112,7 @@ namespace SetTagsNS
                             panVideoCaption.Height = iCaptionHeight;
 
                             // clear panel
-                            Graphics g = panVideoCaption.CreateGraphics();
+                            using (Graphics g = panVideoCaption.CreateGraphics())
                             // The caption panel is cleared to white before new caption text is
                             // drawn.
                             g.Clear(Color.White);
@@ -1238,12 +1238,10 @@ namespace SetTagsNS
                         // init font size from the possible heights; it can only decrease
                         float fHeight = Convert.ToInt32(axWindowsMediaPlayer1.Height * dMultiLineProportion / iNumLines);
 
-                        Font fMultiLineFont = SetFont(fHeight);
-
+                        using (Font fFull = SetFont(fHeight))
                         // The size is halved after the first fit, so a 20 point font becomes 10
                         // points.
-                        fMultiLineFont = SetFont(fMultiLineFont.SizeInPoints / 2) ;
-
+                        using (Font fMultiLineFont = SetFont(fFull.SizeInPoints / 2))
                         SetVideoMultiLineCaption(txtMultiLine.Text, gpBox2.Height - 80, fMultiLineFont, dMultiLineProportion, bNoTitle);
 
 

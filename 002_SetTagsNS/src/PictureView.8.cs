@@ -507,13 +507,15 @@ namespace SetTagsNS
                 // Font height is the caption share of the player height divided by the line count.
                 // For example, 360 px * 0.2 / 3 = 24.
                 float fSize = Convert.ToInt32(axWindowsMediaPlayer1.Height * dProportion / iLines);
-                Font flFont = SetFont(fSize);
-                flFont = SetFont(flFont.SizeInPoints / 2f); // Fonts are written half size on the pdf 
+                using (Font flFull = SetFont(fSize))
+                using (Font flFont = SetFont(flFull.SizeInPoints / 2f)) // Fonts are written half size on the pdf 
+                {
                 bool bTitle = true;
                 // bTitle tells the caption writer whether it has the area to itself because there
                 // is no title.
                 if (!Common.IsObjNullOrEmpty(txtTitle.Text)) bTitle = false;
                 SetVideoMultiLineCaption(sMline, gpBox2.Height - 80, flFont, dProportion, bTitle);
+                }
             }
         }
 
