@@ -654,7 +654,7 @@ namespace Global
                 request.PreAuthenticate = true;
                 request.Credentials = CredentialCache.DefaultCredentials;
                 //Getting the Web Response.
-                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
+                using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
 
                 // Returning true if the HTTP status code is OK (200)
                 return response.StatusCode == HttpStatusCode.OK;

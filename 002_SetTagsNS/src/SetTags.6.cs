@@ -232,7 +232,8 @@ namespace SetTagsNS
 			try
 			{
 				string url = string.Format("http://maps.google.com/maps/api/geocode/json?latlng=" + coordinate + "&sensor=false");
-				var json = new WebClient().DownloadString(url);
+				string json;
+				using (WebClient wc = new WebClient()) json = wc.DownloadString(url);
 				var nv = JObject.Parse(json);
 				var reader = new JavaScriptSerializer();
 				var jsonObject = reader.Deserialize<GoogleGeoCodeResponse>(json);
