@@ -111,7 +111,7 @@ namespace SetTagsNS
                                     string sFile = sWorking + @"\" + sTag + @"\" + sNewName + sExt;
                                     if (File.Exists(sFile)) File.Delete(sFile);
                                     var sFolder = sWorking + @"\" + sTag;
-                                    if (System.IO.Directory.GetFiles(sFolder).Length == 0)
+                                    if (System.IO.Directory.GetFileSystemEntries(sFolder).Length == 0)
                                         Directory.Delete(sFolder);
                                 }
                                 catch (Exception ex)

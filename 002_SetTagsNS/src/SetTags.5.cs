@@ -244,7 +244,7 @@ namespace SetTagsNS
                                     {
                                         File.Delete(file);
                                     }
-                                    if (FolderFileTypeCount(sSubFolder, "*.*") == 0) Directory.Delete(sSubFolder);
+                                    if (Directory.GetFileSystemEntries(sSubFolder).Length == 0) Directory.Delete(sSubFolder);
                                 }
                                 else
                                 {
@@ -531,10 +531,10 @@ namespace SetTagsNS
                                                 string sDeleteFile = sFacetsFolder + "\\" + sTag + "\\" + sFileNoExt + sExt;
                                                 if (File.Exists(sDeleteFile)) File.Delete(sDeleteFile);
                                                 string sDeleteFolder = sFacetsFolder + "\\" + sTag;
-                                                // The tag folder is deleted once no files remain
+                                                // The tag folder is deleted once nothing remains
                                                 // directly inside it. Failures in this step are
                                                 // logged, and the next tag is still processed.
-                                                if (Directory.GetFiles(sDeleteFolder).Length == 0) Directory.Delete(sDeleteFolder); //Delete the facet folder if empty
+                                                if (Directory.GetFileSystemEntries(sDeleteFolder).Length == 0) Directory.Delete(sDeleteFolder); //Delete the facet folder if empty
                                             }
                                             catch (Exception ex)
                                             {
