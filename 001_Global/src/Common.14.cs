@@ -152,6 +152,7 @@ namespace Global
             {
                 try { p.Kill(); }
                 catch (Exception ex) { logger.Debug("KillProc " + sProcessName + ": " + ex.Message); }
+                p.Dispose();
             }
         }
 
@@ -162,7 +163,9 @@ namespace Global
 
         public static int ProcessesRunning(string sProcessName)
         {
-            return Process.GetProcessesByName(Path.GetFileNameWithoutExtension(sProcessName)).Length;
+            Process[] processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(sProcessName));
+            foreach (Process p in processes) p.Dispose();
+            return processes.Length;
         }
 
         /// <summary>

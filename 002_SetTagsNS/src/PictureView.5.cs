@@ -132,7 +132,7 @@ namespace SetTagsNS
 				// Set after the copy. File.Copy with overwrite fails on an existing read-only
 				// target, so the attribute of an earlier copy is cleared first.
 				File.SetAttributes(tempFile, FileAttributes.ReadOnly);
-				Process Edit = Process.Start(tempFile);
+				Process.Start(tempFile)?.Dispose();
 				Cursor.Current = Cursors.Default;
 			}
 			catch (Exception Ex)
@@ -166,6 +166,7 @@ namespace SetTagsNS
                 foreach (Process MyProcess in Process.GetProcessesByName(sProcess))
                 {
                     if (ProcessAccessibleForCurrentUser(MyProcess)) iProcesses++;
+                    MyProcess.Dispose();
                 }
                 if (Assoc == "Windows Photo Viewer")
 					if (MessageBox.Show("Only image rotation possible with Windows Photo Viewer as default image editor. Change default image editor if cropping or other manipulations required. Continue?", "Image Editor limited capability", MessageBoxButtons.YesNo) == DialogResult.No) return;
@@ -178,6 +179,7 @@ namespace SetTagsNS
 					foreach (Process MyProcess in Process.GetProcessesByName(sProcess))
 					{
                         if (ProcessAccessibleForCurrentUser(MyProcess)) MyProcess.Kill();
+                        MyProcess.Dispose();
 					}
 					iProcesses = 0;                   
                 }
@@ -194,7 +196,9 @@ namespace SetTagsNS
                     if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") MessageBox.Show("Process is null");
 					if (Common.CheckFileStatus(LocalFilesToShow[iSeq], Common.FileStatus.FileSharingError))
 					{
-                        int edited = Process.GetProcessesByName(sProcess).GetUpperBound(0) + 1;
+                        Process[] EditProcesses = Process.GetProcessesByName(sProcess);
+                        int edited = EditProcesses.GetUpperBound(0) + 1;
+                        foreach (Process MyProcess in EditProcesses) MyProcess.Dispose();
                         if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") MessageBox.Show(edited + " instances of Process " + sProcess + " found.");
                         // Waits until this user's instance count falls back to the baseline in
                         // iProcesses, meaning the editor launched for this file has closed. If it
@@ -209,8 +213,10 @@ namespace SetTagsNS
                         MessageBox.Show("Close Microsoft Edge after view/edit if used as default application for PDF files");
                         // The loop counts MicrosoftEdge processes of every user, and exits only
                         // when none remain.
-                        while (Process.GetProcessesByName("MicrosoftEdge").GetUpperBound(0) > -1)
+                        Process[] EdgeProcesses;
+                        while ((EdgeProcesses = Process.GetProcessesByName("MicrosoftEdge")).GetUpperBound(0) > -1)
                         {
+                            foreach (Process MyProcess in EdgeProcesses) MyProcess.Dispose();
                             Thread.Sleep(100);
                         }
                     }
@@ -226,6 +232,7 @@ namespace SetTagsNS
 						Thread.Sleep(100);
 						iLoop++;
 					}
+					MyEdit.Dispose();
 				}
                 if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") MessageBox.Show("About to set last write time for " + LocalFilesToShow[iSeq]);
                 File.SetLastWriteTime(LocalFilesToShow[iSeq], OrigDate);  // need to do this as edit can change last write date
@@ -263,6 +270,7 @@ namespace SetTagsNS
                 foreach (Process MyProcess in Process.GetProcessesByName(sProcessName))
                 {
                     if (ProcessAccessibleForCurrentUser(MyProcess)) processes++;
+                    MyProcess.Dispose();
                 }
                 return processes;
             }

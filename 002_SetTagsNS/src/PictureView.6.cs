@@ -228,8 +228,8 @@ namespace SetTagsNS
             // opening while the selection is being set from code.
             if (cboTag.Text == "New.." && bSuppressNewTag == false)
             {
-                var frmTags = new LaunchFindAlikeNS.UserTags();
-                frmTags.ShowDialog();
+                using (var frmTags = new LaunchFindAlikeNS.UserTags())
+                    frmTags.ShowDialog();
                 SetTagNamesDictionary();
                 this.ShowTagsAll();
             }

@@ -56,8 +56,8 @@ namespace SetTagsNS
 
         private void supportToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            Support s = new Support();
-            s.ShowDialog();
+            using (Support s = new Support())
+                s.ShowDialog();
         }
 
         private void errorsToolStripMenuItem_Click(object sender, EventArgs e)
@@ -69,8 +69,8 @@ namespace SetTagsNS
         {
             tmrOptions.Enabled = true;
             Cursor.Current = Cursors.WaitCursor;
-            Options o = new Options(Convert.ToInt32(this.cmdLargeSmall.Tag));
-            o.ShowDialog();
+            using (Options o = new Options(Convert.ToInt32(this.cmdLargeSmall.Tag)))
+                o.ShowDialog();
             // after return process controls
             if (Common.GetConfig(Common.sEnv, "chkShowVideoControls", false) == "True")
                 this.axWindowsMediaPlayer1.uiMode = "Full";
@@ -121,8 +121,8 @@ namespace SetTagsNS
             // Outside SetTags this opens the modified-date form instead of reordering.
             if (!Common.IsSetTags()) // Display order changes are only for SetTags
             {
-                Form f = new SetModified();
-                f.ShowDialog();
+                using (Form f = new SetModified())
+                    f.ShowDialog();
             }
             else
             {
@@ -218,8 +218,8 @@ namespace SetTagsNS
                 return;
             }
 
-            MetaData m = new MetaData();
-            m.ShowDialog();
+            using (MetaData m = new MetaData())
+                m.ShowDialog();
         }
         #endregion
 
@@ -451,11 +451,13 @@ namespace SetTagsNS
                 return;
             }
 
-            AutoCaption a = new AutoCaption(Convert.ToInt32(this.cmdLargeSmall.Tag)); // "0" when image view in SmallView (so image shrinks where gets too big), 1 when LargeView
-            a.Owner = this;
-            // Modal so the returned label text is present before anything else changes the
-            // caption.
-            a.ShowDialog(); // Has to be shown as dialog return so label text can be spliced on to any existing label text
+            using (AutoCaption a = new AutoCaption(Convert.ToInt32(this.cmdLargeSmall.Tag))) // "0" when image view in SmallView (so image shrinks where gets too big), 1 when LargeView
+            {
+                a.Owner = this;
+                // Modal so the returned label text is present before anything else changes the
+                // caption.
+                a.ShowDialog(); // Has to be shown as dialog return so label text can be spliced on to any existing label text
+            }
         }
 
         private void tmrAutoCaption_Tick(object sender, EventArgs e)

@@ -346,8 +346,8 @@ namespace SetTagsNS
 
         private void cmdMultiImage_Click(object sender, EventArgs e)
         {
-            Form fpic = new ImageCaption();
-            fpic.ShowDialog(this);
+            using (Form fpic = new ImageCaption())
+                fpic.ShowDialog(this);
             // Set text box again in case user escaped from form
             if (ImageCaptionFile != "")
               txtMultiLine.Text = "Image Caption from " + ImageCaptionFile;
@@ -372,8 +372,8 @@ namespace SetTagsNS
 
         private void pasteToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            PasteDragDrop pc = new PasteDragDrop(false);
-            pc.ShowDialog();
+            using (PasteDragDrop pc = new PasteDragDrop(false))
+                pc.ShowDialog();
             // On cancel, the arrays are cleared in place, so their lengths stay but the entries
             // become null.
             if (!bPasteDropCancelled)
@@ -390,10 +390,12 @@ namespace SetTagsNS
 
         private void dropToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            PasteDragDrop pc = new PasteDragDrop(false);
-            pc.Owner = this;
-            pc.StartPosition = FormStartPosition.CenterParent;
-            pc.ShowDialog();
+            using (PasteDragDrop pc = new PasteDragDrop(false))
+            {
+                pc.Owner = this;
+                pc.StartPosition = FormStartPosition.CenterParent;
+                pc.ShowDialog();
+            }
         }
 
         private void tmrPaste_Tick(object sender, EventArgs e)
@@ -404,8 +406,8 @@ namespace SetTagsNS
 
         private void reorderToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            PasteDragDrop pc = new PasteDragDrop(true);
-            pc.ShowDialog();
+            using (PasteDragDrop pc = new PasteDragDrop(true))
+                pc.ShowDialog();
             if (!bPasteDropCancelled)
             {
                 // After reordering, the scroll bar returns to the first file.
@@ -770,8 +772,8 @@ namespace SetTagsNS
 
         private void intervalToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            SetSlideshowInterval sIntervalForm = new SetSlideshowInterval();
-            sIntervalForm.ShowDialog();
+            using (SetSlideshowInterval sIntervalForm = new SetSlideshowInterval())
+                sIntervalForm.ShowDialog();
         }
 
         private void infoToolStripMenuItem4_Click(object sender, EventArgs e)
