@@ -60,13 +60,11 @@ namespace Global
                 }
                 else
                 {
-                    // The SQL Server branch opens its own connection from the same string; the
-                    // variable name does not reflect the engine.
-                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
+                    using (SqlConnection sqlConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        vistaDBConn.Open();
-                        tCommand.Connection = vistaDBConn;
+                        sqlConn.Open();
+                        tCommand.Connection = sqlConn;
 
                         tCommand.CommandText = "ALTER TABLE FILES ADD [AUTHOR] NVARCHAR(500) NULL";
                         tCommand.ExecuteNonQuery();
@@ -85,7 +83,7 @@ namespace Global
                         tCommand.Parameters.AddWithValue("@NewVer", NewVer);
                         tCommand.ExecuteNonQuery();
 
-                        vistaDBConn.Dispose();
+                        sqlConn.Dispose();
                     }
                 }
             }
@@ -135,11 +133,11 @@ namespace Global
                 }
                 else
                 {
-                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
+                    using (SqlConnection sqlConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        vistaDBConn.Open();
-                        tCommand.Connection = vistaDBConn;
+                        sqlConn.Open();
+                        tCommand.Connection = sqlConn;
 
                         tCommand.CommandText = "ALTER TABLE SOURCEIndexes ADD [EDRMSCopied] INT NULL";
                         tCommand.ExecuteNonQuery();
@@ -155,7 +153,7 @@ namespace Global
                         tCommand.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
                         tCommand.Parameters.AddWithValue("@NewVer", NewVer);
                         tCommand.ExecuteNonQuery();
-                        vistaDBConn.Dispose();
+                        sqlConn.Dispose();
                     }
                 }
             }
@@ -195,11 +193,11 @@ namespace Global
                 }
                 else
                 {
-                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
+                    using (SqlConnection sqlConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        vistaDBConn.Open();
-                        tCommand.Connection = vistaDBConn;
+                        sqlConn.Open();
+                        tCommand.Connection = sqlConn;
 
                         tCommand.CommandText = "ALTER TABLE Files ADD [TextExtractDuration] FLOAT NULL";
                         tCommand.ExecuteNonQuery();
@@ -207,7 +205,7 @@ namespace Global
                         tCommand.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
                         tCommand.Parameters.AddWithValue("@NewVer", NewVer);
                         tCommand.ExecuteNonQuery();
-                        vistaDBConn.Dispose();
+                        sqlConn.Dispose();
 
                     }
                 }
@@ -249,11 +247,11 @@ namespace Global
                 }
                 else
                 {
-                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
+                    using (SqlConnection sqlConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        vistaDBConn.Open();
-                        tCommand.Connection = vistaDBConn;
+                        sqlConn.Open();
+                        tCommand.Connection = sqlConn;
 
                         // TOP 100000 both makes the ORDER BY legal in a SQL Server view and caps
                         // the view at the 100000 errors with the highest ID, so older rows drop
@@ -264,7 +262,7 @@ namespace Global
                         tCommand.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
                         tCommand.Parameters.AddWithValue("@NewVer", NewVer);
                         tCommand.ExecuteNonQuery();
-                        vistaDBConn.Dispose();
+                        sqlConn.Dispose();
 
                     }
                 }
@@ -311,11 +309,11 @@ namespace Global
                 }
                 else
                 {
-                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
+                    using (SqlConnection sqlConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        vistaDBConn.Open();
-                        tCommand.Connection = vistaDBConn;
+                        sqlConn.Open();
+                        tCommand.Connection = sqlConn;
 
                         tCommand.CommandText = "ALTER TABLE [UserLog] ADD CONSTRAINT [PK_ID] PRIMARY KEY ([ID])";
                         tCommand.ExecuteNonQuery();
@@ -325,7 +323,7 @@ namespace Global
                         tCommand.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
                         tCommand.Parameters.AddWithValue("@NewVer", NewVer);
                         tCommand.ExecuteNonQuery();
-                        vistaDBConn.Dispose();
+                        sqlConn.Dispose();
 
                     }
                 }
@@ -378,11 +376,11 @@ namespace Global
                 }
                 else
                 {
-                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
+                    using (SqlConnection sqlConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        vistaDBConn.Open();
-                        tCommand.Connection = vistaDBConn;
+                        sqlConn.Open();
+                        tCommand.Connection = sqlConn;
 
                         tCommand.CommandText = "Create Table [BinaryClasses] ([Class] nvarchar(500) Not Null, [Use] bit NOT NULL DEFAULT (1), [Visible] bit NOT NULL DEFAULT (1))";
                         tCommand.ExecuteNonQuery();
@@ -399,7 +397,7 @@ namespace Global
                         tCommand.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
                         tCommand.Parameters.AddWithValue("@NewVer", NewVer);
                         tCommand.ExecuteNonQuery();
-                        vistaDBConn.Dispose();
+                        sqlConn.Dispose();
 
                     }
                 }
@@ -442,11 +440,11 @@ namespace Global
                 }
                 else
                 {
-                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
+                    using (SqlConnection sqlConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        vistaDBConn.Open();
-                        tCommand.Connection = vistaDBConn;
+                        sqlConn.Open();
+                        tCommand.Connection = sqlConn;
 
                         tCommand.CommandText = "ALTER TABLE [BinaryClasses] ADD [Classifier] NVarChar(MAX) NULL";
                         tCommand.ExecuteNonQuery();
@@ -456,7 +454,7 @@ namespace Global
                         tCommand.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
                         tCommand.Parameters.AddWithValue("@NewVer", NewVer);
                         tCommand.ExecuteNonQuery();
-                        vistaDBConn.Dispose();
+                        sqlConn.Dispose();
 
                     }
                 }
@@ -499,11 +497,11 @@ namespace Global
                 }
                 else
                 {
-                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
+                    using (SqlConnection sqlConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        vistaDBConn.Open();
-                        tCommand.Connection = vistaDBConn;
+                        sqlConn.Open();
+                        tCommand.Connection = sqlConn;
 
                         tCommand.CommandText = "ALTER TABLE [Errors] ADD [ErrFile] NVarChar(MAX) NULL, [ErrFolder] NVarChar(MAX) NULL";
                         tCommand.ExecuteNonQuery();
@@ -511,7 +509,7 @@ namespace Global
                         tCommand.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
                         tCommand.Parameters.AddWithValue("@NewVer", NewVer);
                         tCommand.ExecuteNonQuery();
-                        vistaDBConn.Dispose();
+                        sqlConn.Dispose();
 
                     }
                 }
@@ -558,11 +556,11 @@ namespace Global
                 }
                 else
                 {
-                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
+                    using (SqlConnection sqlConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        vistaDBConn.Open();
-                        tCommand.Connection = vistaDBConn;
+                        sqlConn.Open();
+                        tCommand.Connection = sqlConn;
 
                         tCommand.CommandText = "ALTER TABLE [Licenses] ADD [Program] NVarChar(MAX) NULL";
                         tCommand.ExecuteNonQuery();
@@ -573,7 +571,7 @@ namespace Global
                         tCommand.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
                         tCommand.Parameters.AddWithValue("@NewVer", NewVer);
                         tCommand.ExecuteNonQuery();
-                        vistaDBConn.Dispose();
+                        sqlConn.Dispose();
 
                     }
                 }
@@ -622,11 +620,11 @@ namespace Global
                 }
                 else
                 {
-                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
+                    using (SqlConnection sqlConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        vistaDBConn.Open();
-                        tCommand.Connection = vistaDBConn;
+                        sqlConn.Open();
+                        tCommand.Connection = sqlConn;
 
                         tCommand.CommandText = "ALTER TABLE [UserLog] ADD [Application] NVarChar(MAX) NULL";
                         tCommand.ExecuteNonQuery();
@@ -642,7 +640,7 @@ namespace Global
                         tCommand.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
                         tCommand.Parameters.AddWithValue("@NewVer", NewVer);
                         tCommand.ExecuteNonQuery();
-                        vistaDBConn.Dispose();
+                        sqlConn.Dispose();
 
                     }
                 }
@@ -685,11 +683,11 @@ namespace Global
                 }
                 else
                 {
-                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
+                    using (SqlConnection sqlConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        vistaDBConn.Open();
-                        tCommand.Connection = vistaDBConn;
+                        sqlConn.Open();
+                        tCommand.Connection = sqlConn;
 
                         tCommand.CommandText = "ALTER TABLE [ConceptNames] ADD [Description] NVarChar(MAX) NULL";
                         tCommand.ExecuteNonQuery();
@@ -697,7 +695,7 @@ namespace Global
                         tCommand.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
                         tCommand.Parameters.AddWithValue("@NewVer", NewVer);
                         tCommand.ExecuteNonQuery();
-                        vistaDBConn.Dispose();
+                        sqlConn.Dispose();
 
                     }
                 }
@@ -742,11 +740,11 @@ namespace Global
                 }
                 else
                 {
-                    using (SqlConnection vistaDBConn = new SqlConnection(sFile))
+                    using (SqlConnection sqlConn = new SqlConnection(sFile))
                     using (SqlCommand tCommand = new SqlCommand())
                     {
-                        vistaDBConn.Open();
-                        tCommand.Connection = vistaDBConn;
+                        sqlConn.Open();
+                        tCommand.Connection = sqlConn;
 
                         tCommand.CommandText = "Update LicenseTypes Set [License]= 'Desktop Demo' Where ID = 2";
                         tCommand.ExecuteNonQuery();
@@ -754,7 +752,7 @@ namespace Global
                         tCommand.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
                         tCommand.Parameters.AddWithValue("@NewVer", NewVer);
                         tCommand.ExecuteNonQuery();
-                        vistaDBConn.Dispose();
+                        sqlConn.Dispose();
 
                     }
                 }

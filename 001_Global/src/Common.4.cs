@@ -348,9 +348,9 @@ namespace Global
 			IDisposable conn = null;
 			try
 			{
-				SqlConnection vdb = new SqlConnection(SQLconnection.ConnectionString);
-				conn = vdb;
-				vdb.Open();
+				SqlConnection sqlConn = new SqlConnection(SQLconnection.ConnectionString);
+				conn = sqlConn;
+				sqlConn.Open();
 
 				int iNet;
 				if (bNetwork)iNet = 1;
@@ -358,18 +358,18 @@ namespace Global
 
 				string sTmp;
 				DataTable dt;
-				if (RecordExists(ref vdb, "Configuration", "[Name]", ConfigName))
+				if (RecordExists(ref sqlConn, "Configuration", "[Name]", ConfigName))
 				{
-					if (vdb.State == ConnectionState.Closed) vdb.Open();
-					SqlCommand cmd = new SqlCommand("Update Configuration Set [Value] = @Value where [Name] = @Name", vdb);
+					if (sqlConn.State == ConnectionState.Closed) sqlConn.Open();
+					SqlCommand cmd = new SqlCommand("Update Configuration Set [Value] = @Value where [Name] = @Name", sqlConn);
 					cmd.Parameters.AddWithValue("@Value", ConfigValue);
 					cmd.Parameters.AddWithValue("@Name", ConfigName);
 					cmd.ExecuteScalar();
 				}
 				else
 				{
-					if (vdb.State == ConnectionState.Closed) vdb.Open();
-					SqlCommand cmd = new SqlCommand("Insert Into  Configuration([Name],[Value],network) Values (@Name,@Value," + iNet.ToString() + ")", vdb);
+					if (sqlConn.State == ConnectionState.Closed) sqlConn.Open();
+					SqlCommand cmd = new SqlCommand("Insert Into  Configuration([Name],[Value],network) Values (@Name,@Value," + iNet.ToString() + ")", sqlConn);
 					cmd.Parameters.AddWithValue("@Name", ConfigName);
 					cmd.Parameters.AddWithValue("@Value", ConfigValue);
 					cmd.ExecuteScalar();
@@ -378,12 +378,12 @@ namespace Global
 				// Update config dictionary
 				ConfigSQL.Clear();
 				sTmp = "";
-				dt = GetFromDB(ref vdb, "Select [Name],[Value] from Configuration", ref sTmp);
+				dt = GetFromDB(ref sqlConn, "Select [Name],[Value] from Configuration", ref sTmp);
 				foreach (DataRow dr in dt.Rows)
 				{
 					ConfigSQL.Add(dr[0].ToString(), dr[1].ToString());
 				}
-				vdb.Dispose();
+				sqlConn.Dispose();
 			}
 			catch (Exception ex)
 			{
@@ -464,10 +464,10 @@ namespace Global
 							ConfigSQL.Add(ConfigName, ConfigValue);
 						}
 					}
-					SqlConnection vdb = new SqlConnection();
-					conn = vdb;
-					vdb.ConnectionString = sConnectionString;
-					vdb.Open();
+					SqlConnection sqlConn = new SqlConnection();
+					conn = sqlConn;
+					sqlConn.ConnectionString = sConnectionString;
+					sqlConn.Open();
 
 					if (bNetwork)iNet = 1;
 					else iNet = 0;
@@ -476,16 +476,16 @@ namespace Global
 					DataTable dt;
 					if (RecordExists(sConnectionString, "Configuration", "[Name]", ConfigName))
 					{
-						if (vdb.State == ConnectionState.Closed) vdb.Open();
-						SqlCommand cmd = new SqlCommand("Update Configuration Set [Value] = @Value where [Name] = @Name", vdb);
+						if (sqlConn.State == ConnectionState.Closed) sqlConn.Open();
+						SqlCommand cmd = new SqlCommand("Update Configuration Set [Value] = @Value where [Name] = @Name", sqlConn);
 						cmd.Parameters.AddWithValue("@Value", ConfigValue);
 						cmd.Parameters.AddWithValue("@Name", ConfigName);
 						cmd.ExecuteScalar();
 					}
 					else
 					{
-						if (vdb.State == ConnectionState.Closed) vdb.Open();
-						SqlCommand cmd = new SqlCommand("Insert Into  Configuration([Name],[Value],network) Values (@Name,@Value," + iNet.ToString() + ")", vdb);
+						if (sqlConn.State == ConnectionState.Closed) sqlConn.Open();
+						SqlCommand cmd = new SqlCommand("Insert Into  Configuration([Name],[Value],network) Values (@Name,@Value," + iNet.ToString() + ")", sqlConn);
 						cmd.Parameters.AddWithValue("@Name", ConfigName);
 						cmd.Parameters.AddWithValue("@Value", ConfigValue);
 						cmd.ExecuteScalar();
@@ -494,12 +494,12 @@ namespace Global
 					// Update config dictionary
 					ConfigSQL.Clear();
 					sTmp = "";
-					dt = GetFromDB(ref vdb, "Select [Name],[Value] from Configuration", ref sTmp);
+					dt = GetFromDB(ref sqlConn, "Select [Name],[Value] from Configuration", ref sTmp);
 					foreach (DataRow dr in dt.Rows)
 					{
 						ConfigSQL.Add(dr[0].ToString(), dr[1].ToString());
 					}
-					vdb.Dispose();
+					sqlConn.Dispose();
 				}
 			}
 			catch (Exception ex)
