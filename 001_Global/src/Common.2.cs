@@ -538,12 +538,12 @@ namespace Global
                         var start = new System.Diagnostics.ProcessStartInfo();
                         start.Verb = "Open";
                         start.FileName = sPath + "\\Outlook.exe";
-                        var Wordmark = sFolder.Substring(0, sFolder.LastIndexOf(@"\"));
-                        var Wordmark2 = sFolder.Substring(sFolder.LastIndexOf(@"\") + 1);
-                        var wordmark3 = sFolder.Replace("/", "%2F");
+                        var sParentFolder = sFolder.Substring(0, sFolder.LastIndexOf(@"\"));
+                        var sFolderName = sFolder.Substring(sFolder.LastIndexOf(@"\") + 1);
+                        var sOutlookPath = sFolder.Replace("/", "%2F");
                         // Slashes in the folder path are written as %2F so they are not read as
                         // separators in the outlook: path.
-                        start.Arguments = "/select \"outlook:\\\\" + wordmark3;
+                        start.Arguments = "/select \"outlook:\\\\" + sOutlookPath;
 
                         start.UseShellExecute = false;
                         var process = Process.Start(start);

@@ -196,12 +196,12 @@ namespace Global
 						sFolder = sFolder.Substring(idx);        // Skip the Mapi keyword
 
 						string[] sep = { @"\" };
-						string sBulProfile = "";     // holds fullpre of URL
+						string sMailbox = "";     // holds fullpre of URL
 						string[] sReverse;
 						if (sFile[0] != '/')
 						{
 							sReverse = sFolder.Split(sep, StringSplitOptions.None);
-							sBulProfile = sReverse[1];    // Second entry (stored profile)
+							sMailbox = sReverse[1];    // Second entry (stored profile)
 						}
 						else
 						{
@@ -228,13 +228,13 @@ namespace Global
 						}
 
 						sEntryID = ProcessHangul(sAtstring);
-						int e = sBulProfile.LastIndexOf('(');  // Remove name and host id
+						int e = sMailbox.LastIndexOf('(');  // Remove name and host id
 						if (e == -1)
 						{
-							MessageBox.Show("Parse of mailbox " + sBulProfile + " failed to find last (");
+							MessageBox.Show("Parse of mailbox " + sMailbox + " failed to find last (");
 							return "";
 						}
-						sBulProfile = sBulProfile.Substring(0, e);
+						sMailbox = sMailbox.Substring(0, e);
 
 						// Reconstitute folder name (remaining items in URL)
 
@@ -250,7 +250,7 @@ namespace Global
 						}
 						try
 						{
-							sFolder = sBulProfile + "\\" + sNextFolderLevel.Remove(sNextFolderLevel.Length - 1);
+							sFolder = sMailbox + "\\" + sNextFolderLevel.Remove(sNextFolderLevel.Length - 1);
 						}
 						catch
 						{ 
@@ -814,21 +814,21 @@ namespace Global
 			{
 				if (IsVistaConnection(sConnection))
 				{
-					using (VistaDBConnection dbEvidence = new VistaDBConnection(sConnection))
+					using (VistaDBConnection conn = new VistaDBConnection(sConnection))
 
-					using (VistaDBCommand cmd = new VistaDBCommand(Query, dbEvidence))
+					using (VistaDBCommand cmd = new VistaDBCommand(Query, conn))
 					{
-						dbEvidence.Open();
+						conn.Open();
 						resultTable.Load(cmd.ExecuteReader());
 					}
 				}
 				else
 				{
-					using (SqlConnection dbEvidence = new SqlConnection(sConnection))
+					using (SqlConnection conn = new SqlConnection(sConnection))
 
-					using (SqlCommand cmd = new SqlCommand(Query, dbEvidence))
+					using (SqlCommand cmd = new SqlCommand(Query, conn))
 					{
-						dbEvidence.Open();
+						conn.Open();
 						resultTable.Load(cmd.ExecuteReader());
 					}
 				}

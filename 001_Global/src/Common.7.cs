@@ -409,18 +409,18 @@ namespace Global
                         // " OR  " has two trailing spaces so that it is 5 characters long, the
                         // same as " AND ". That lets the single Substring below cut the last
                         // joiner either way.
-                        string And = " OR  ";
+                        string sJoiner = " OR  ";
                         if (radioAnd.Checked)
                         {
-                            And = " AND ";
+                            sJoiner = " AND ";
                         }
                         if (AppNameKey.GetValue("TagStore").ToString() == "Metadata")
                         {
-                            Preamble = Preamble + " Keywords: \"" + li2.SubItems[0].Text + "\"" + And;
+                            Preamble = Preamble + " Keywords: \"" + li2.SubItems[0].Text + "\"" + sJoiner;
                         }
                         else
                         {
-                            Preamble = Preamble + "name:~ \"*[*" + li2.SubItems[0].Text + "*].*\"" + And;
+                            Preamble = Preamble + "name:~ \"*[*" + li2.SubItems[0].Text + "*].*\"" + sJoiner;
                         }
                     }
                     Preamble = Preamble.Substring(0, Preamble.Length - 5);

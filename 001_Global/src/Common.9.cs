@@ -33,9 +33,9 @@ namespace Global
                 FI = null;
 
                 Exception er = new Exception();
-                float durationms = 0;
+                float fDurationSecs = 0;
                 int sleeptime = 200;
-                double maxcpusecs = 5000;
+                double dMaxCpuMs = 5000;
 
                 // On a 64-bit process, PDFs go to pdftotext.exe and every other type goes to
                 // IFilterTextExtractor.exe.
@@ -45,8 +45,8 @@ namespace Global
                     string sexepath = ExePath;
                     if (ExePath == "")
                         sexepath = Common.ToStringArray(RegistryTools.GetSetting("FindAlike", "ExeDir", p))[0];
-                    string sIfilterEXE = sexepath + @"\pdftotext.exe";
-                    if (!File.Exists(sIfilterEXE))
+                    string sExtractorExe = sexepath + @"\pdftotext.exe";
+                    if (!File.Exists(sExtractorExe))
                     {
                         Exception ie = new Exception();
                         string sm = "pdftotext.exe executable not found in " + sexepath + " .";
@@ -61,34 +61,34 @@ namespace Global
                     pr.CreateNoWindow = true;
 
 
-                    pr.FileName = sIfilterEXE;      // started as given: Process quotes it where needed
+                    pr.FileName = sExtractorExe;      // started as given: Process quotes it where needed
                     // pdftotext takes the source file and the output file, each quoted so paths
                     // with spaces stay single arguments.
                     string spsinfo = "\"" + sFilePath + "\" \"" + sexepath + @"\Out.txt" + "\"";
                     pr.Arguments = spsinfo;
                     pr.UseShellExecute = false;
                     File.Delete(sexepath + @"\Out.txt");   // no text left over from the file before
-                    System.Diagnostics.Process IFExtractproc = System.Diagnostics.Process.Start(pr);
+                    System.Diagnostics.Process extractProc = System.Diagnostics.Process.Start(pr);
                     // The loop polls every 200 ms until the helper exits or is killed.
-                    while (!IFExtractproc.HasExited)
+                    while (!extractProc.HasExited)
                     {
-                        // durationms grows by 0.2 per poll, so after 50 polls (about 10 s)
-                        // durationms * 1000 passes maxcpusecs * 2 = 10000 and the helper is
+                        // fDurationSecs grows by 0.2 per poll, so after 50 polls (about 10 s)
+                        // fDurationSecs * 1000 passes dMaxCpuMs * 2 = 10000 and the helper is
                         // killed.
-                        durationms = durationms + (float)(sleeptime / 1000.0);
+                        fDurationSecs = fDurationSecs + (float)(sleeptime / 1000.0);
                         // Kill process if CPU Time exceeds 5 seconds or duration exceeds twice maxCPU
-                        if (IFExtractproc.TotalProcessorTime.TotalMilliseconds > maxcpusecs || (durationms * 1000) > (maxcpusecs * 2))
+                        if (extractProc.TotalProcessorTime.TotalMilliseconds > dMaxCpuMs || (fDurationSecs * 1000) > (dMaxCpuMs * 2))
                         {
                             // After Kill the loop sees HasExited and ends; whatever Out.txt holds
                             // is still read below.
-                            IFExtractproc.Kill();
+                            extractProc.Kill();
                             Exception et = new Exception();
                             LogError("IfilterTextExtractor timeout", et, " processing " + sFilePath, "Error", bShowError);
                         }
                         System.Threading.Thread.Sleep(sleeptime);
                     }
                     // Poll time in seconds is kept for the caller through TextExtractDuration.
-                    TextExtractDuration = durationms;
+                    TextExtractDuration = fDurationSecs;
                     // A missing Out.txt is logged as a failure and yields empty text.
                     if (File.Exists(sexepath + @"\Out.txt"))
                     {
@@ -107,8 +107,8 @@ namespace Global
                     string sexepath = ExePath;
                     if (ExePath == "")
                         sexepath = Common.ToStringArray(RegistryTools.GetSetting("FindAlike", "ExeDir", p))[0];
-                    string sIfilterEXE = sexepath + @"\IFilterTextExtractor.exe";
-                    if (!File.Exists(sIfilterEXE))
+                    string sExtractorExe = sexepath + @"\IFilterTextExtractor.exe";
+                    if (!File.Exists(sExtractorExe))
                     {
                         Exception ie = new Exception();
                         string sm = "Ifilter Text Extractor executable not found in " + sexepath + " .";
@@ -123,29 +123,29 @@ namespace Global
                     pr.CreateNoWindow = true;
 
 
-                    pr.FileName = sIfilterEXE;      // started as given: Process quotes it where needed
+                    pr.FileName = sExtractorExe;      // started as given: Process quotes it where needed
                     // IFilterTextExtractor takes a third argument, an error file it writes only
                     // when extraction fails.
                     string spsinfo = "\"" + sFilePath + "\" \"" + sexepath + @"\Out.txt" + "\" \"" + sexepath + @"\Err.txt" + "\"";
                     pr.Arguments = spsinfo;
                     pr.UseShellExecute = false;
                     File.Delete(sexepath + @"\Out.txt");   // no text left over from the file before
-                    System.Diagnostics.Process IFExtractproc = System.Diagnostics.Process.Start(pr);
+                    System.Diagnostics.Process extractProc = System.Diagnostics.Process.Start(pr);
                     if (ExePath == "")
-                        maxcpusecs = Convert.ToDouble(GetConfig(sEnv, "IfilterTextExtractorMaxCPU", false));
-                    while (!IFExtractproc.HasExited)
+                        dMaxCpuMs = Convert.ToDouble(GetConfig(sEnv, "IfilterTextExtractorMaxCPU", false));
+                    while (!extractProc.HasExited)
                     {
-                        durationms = durationms + (float)(sleeptime / 1000.0);
+                        fDurationSecs = fDurationSecs + (float)(sleeptime / 1000.0);
                         // Kill process if CPU Time exceeds 5 seconds or duration exceeds twice maxCPU
-                        if (IFExtractproc.TotalProcessorTime.TotalMilliseconds > maxcpusecs || (durationms * 1000) > (maxcpusecs * 2))
+                        if (extractProc.TotalProcessorTime.TotalMilliseconds > dMaxCpuMs || (fDurationSecs * 1000) > (dMaxCpuMs * 2))
                         {
-                            IFExtractproc.Kill();
+                            extractProc.Kill();
                             Exception et = new Exception();
                             LogError("IfilterTextExtractor timeout", et, " processing " + sFilePath, "Error", bShowError);
                         }
                         System.Threading.Thread.Sleep(sleeptime);
                     }
-                    TextExtractDuration = durationms;
+                    TextExtractDuration = fDurationSecs;
                     // The error file's presence, not the exit code, marks a failed extraction.
                     if (!File.Exists(sexepath + @"\Err.txt"))
                     {
@@ -162,18 +162,18 @@ namespace Global
                         sContent = File.ReadAllText(sexepath + @"\Out.txt");
                     }
                     // Releases the process handle; the helper has already exited at this point.
-                    IFExtractproc.Close();
+                    extractProc.Close();
                     return sContent;
                 }
             }
             catch (Exception eg1)
             {
-                string surl = "IfilterTextExtractor";
+                string sTool = "IfilterTextExtractor";
                 // The tool name in the log is chosen with the same test used to pick the helper
                 // above.
                 if (sExt == ".pdf" && System.Environment.Is64BitProcess)
-                    surl = "PdftoText";
-                LogError("GetFileContent2 - Error getting text with " + surl + ":", eg1, " from " + sFilePath, "Error", bShowError, -1, Path.GetFileName(sFilePath), Path.GetDirectoryName(sFilePath));
+                    sTool = "PdftoText";
+                LogError("GetFileContent2 - Error getting text with " + sTool + ":", eg1, " from " + sFilePath, "Error", bShowError, -1, Path.GetFileName(sFilePath), Path.GetDirectoryName(sFilePath));
                 return sContent;
             }
         }
@@ -239,9 +239,9 @@ namespace Global
                 string sCmdLine = "\"" + sFilePath + "\" \"" + sexepath + @"\Err.txt";
                 pr.Arguments = sCmdLine;
                 pr.UseShellExecute = false;
-                System.Diagnostics.Process IFExtractproc = System.Diagnostics.Process.Start(pr);
+                System.Diagnostics.Process deleteProc = System.Diagnostics.Process.Start(pr);
                 // Waits without a time limit, unlike the text extractors.
-                IFExtractproc.WaitForExit();                
+                deleteProc.WaitForExit();                
                 if (!File.Exists(sexepath + @"\Err.txt"))
                 {
                     return false;
@@ -584,9 +584,9 @@ namespace Global
                 scope.Options = opts;
                 // Paths marked in use are read before the table is cleared so their flag can be
                 // restored on reinsert.
-                DataTable lSharDT = GetFromDB(ref connection, "Select LocalPath from LocalShares where [Use] = 1",ref sEr);
+                DataTable dtShares = GetFromDB(ref connection, "Select LocalPath from LocalShares where [Use] = 1",ref sEr);
                 List<string> lShares = new List<string>();
-                foreach (DataRow drs in lSharDT.Rows)
+                foreach (DataRow drs in dtShares.Rows)
                 {
                     lShares.Add(drs[0].ToString());
                 }
@@ -654,9 +654,9 @@ namespace Global
                 }
                 if (ipaddress == "")
                     ipaddress = Environment.MachineName;
-                DataTable lSharDT = GetFromDB(ref connection, "Select LocalPath from LocalShares where [Use] = 1", ref sEr);
+                DataTable dtShares = GetFromDB(ref connection, "Select LocalPath from LocalShares where [Use] = 1", ref sEr);
                 List<string> lShares = new List<string>();
-                foreach (DataRow drs in lSharDT.Rows)
+                foreach (DataRow drs in dtShares.Rows)
                 {
                     lShares.Add(drs.Field<string>("LocalPath").ToString());
                 }
@@ -785,7 +785,7 @@ namespace Global
         /// </summary>
         public static string ShowAsShare(string sFolder)
         {
-            string sUserConn = sFolder;
+            string sUncPath = sFolder;
             foreach (DataRow dr in Shares.Rows)
             {
                 string sPath = dr.Field<string>("LocalPath");
@@ -795,11 +795,11 @@ namespace Global
                 {
                     // The +1 drops the separator after the share root: C:\Data\Docs with share
                     // Data at C:\Data becomes \\machine\Data\Docs.
-                    sUserConn = @"\\" + NetworkMachineName + @"\" + dr.Field<string>("ShareName") + @"\" + sFolder.Substring(sPath.Length + 1);
-                    return sUserConn;
+                    sUncPath = @"\\" + NetworkMachineName + @"\" + dr.Field<string>("ShareName") + @"\" + sFolder.Substring(sPath.Length + 1);
+                    return sUncPath;
                 }
             }
-            return sUserConn;
+            return sUncPath;
         }
 
         public static bool TestRegKeyValTrue(object RegKeyVal)
