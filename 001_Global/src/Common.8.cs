@@ -12,7 +12,6 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using VistaDB.Provider;
-using SystemVisual = Microsoft.VisualBasic.Devices;
 using Microsoft.VisualBasic;
 using System.Media;
 using System.Net.NetworkInformation;
