@@ -727,7 +727,7 @@ namespace Global
                 // earlier in the path, iPos points there rather than inside the bracket.
                 iPos = sDoc.IndexOf(sTags);
                 iLen = sTags.Length;
-                iPos = ((int)iPos + iLen + 1);
+                iPos = iPos + iLen + 1;
                 // Substring(iPos) runs from the character after the closing "]" to the end of the
                 // text. Because the non-short-circuit & is used, this Substring is evaluated even
                 // when bChangeName is false, and an index past the end throws into the catch,
