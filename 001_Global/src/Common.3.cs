@@ -462,8 +462,7 @@ namespace Global
                     {
                         try
                         {
-                            string val = ConfigVDB.First(x => x.Key == ConfigName).Value;
-                            return val;
+                            return ConfigVDB.First(x => x.Key == ConfigName).Value;
                         }
                         catch
                         {
@@ -613,8 +612,7 @@ namespace Global
             {
                 try
                 {
-                    string val = ConfigVDB.First(x => x.Key == ConfigName).Value;
-                    return val;
+                    return ConfigVDB.First(x => x.Key == ConfigName).Value;
                 }
                 catch
                 {
@@ -663,8 +661,7 @@ namespace Global
                     {
                     try
                     {
-                        string val = ConfigSQL.First(x => x.Key == ConfigName).Value;
-                        return val;
+                        return ConfigSQL.First(x => x.Key == ConfigName).Value;
                     }
                     catch
                     {

@@ -64,8 +64,7 @@ namespace Global
                     pr.FileName = sExtractorExe;      // started as given: Process quotes it where needed
                     // pdftotext takes the source file and the output file, each quoted so paths
                     // with spaces stay single arguments.
-                    string spsinfo = "\"" + sFilePath + "\" \"" + sexepath + @"\Out.txt" + "\"";
-                    pr.Arguments = spsinfo;
+                    pr.Arguments = "\"" + sFilePath + "\" \"" + sexepath + @"\Out.txt" + "\"";
                     pr.UseShellExecute = false;
                     File.Delete(sexepath + @"\Out.txt");   // no text left over from the file before
                     System.Diagnostics.Process extractProc = System.Diagnostics.Process.Start(pr);
@@ -126,8 +125,7 @@ namespace Global
                     pr.FileName = sExtractorExe;      // started as given: Process quotes it where needed
                     // IFilterTextExtractor takes a third argument, an error file it writes only
                     // when extraction fails.
-                    string spsinfo = "\"" + sFilePath + "\" \"" + sexepath + @"\Out.txt" + "\" \"" + sexepath + @"\Err.txt" + "\"";
-                    pr.Arguments = spsinfo;
+                    pr.Arguments = "\"" + sFilePath + "\" \"" + sexepath + @"\Out.txt" + "\" \"" + sexepath + @"\Err.txt" + "\"";
                     pr.UseShellExecute = false;
                     File.Delete(sexepath + @"\Out.txt");   // no text left over from the file before
                     System.Diagnostics.Process extractProc = System.Diagnostics.Process.Start(pr);

@@ -281,8 +281,7 @@ namespace Global
         {
             // https://stackoverflow.com/questions/1209847/how-to-tell-what-version-of-windows-without-vanity-edition-name
             RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
-            string productName = (string)regKey?.GetValue("ProductName") ?? "";
-            return productName;
+            return (string)regKey?.GetValue("ProductName") ?? "";
         }
         public static string GetTempPath()
         {
