@@ -608,10 +608,7 @@ namespace VistaDB.Web
         public override void SetPropertyValues(SettingsContext context, SettingsPropertyValueCollection collection)
         {
             string username = (string)context[CONTEXT_USERNAME];
-            // The flag is the negation of the context's IsAuthenticated value, so despite its name
-            // it is true for anonymous users; every later test that reads it depends on this
-            // inversion.
-            bool userIsAuthenticated = !(((bool)context[CONTEXT_AUTH]));
+            bool isAnonymous = !(((bool)context[CONTEXT_AUTH]));
 
             using (IVistaDBDatabase database = Utils.GetDatabaseInstance(connection))
             {
@@ -635,7 +632,7 @@ namespace VistaDB.Web
                         IVistaDBRow userRow = AspNetUsers.FetchByUserName(username, appRow, usersTable, database);
 
                         if (userRow == null)
-                            userRow = AspNetUsers.CreateEntry(username, userIsAuthenticated, appRow, usersTable, database);
+                            userRow = AspNetUsers.CreateEntry(username, isAnonymous, appRow, usersTable, database);
 
                         using (IVistaDBTable profileTable = AspNetProfile.GetTable(false, database))
                         {
@@ -659,7 +656,7 @@ namespace VistaDB.Web
                                 // user is anonymous and the property does not allow anonymous
                                 // storage. Removed names are recorded so the insert pass below
                                 // does not recreate them.
-                                if ((val == null) || (val.UsingDefaultValue) || ((userIsAuthenticated) && (!allowAnonymous)))
+                                if ((val == null) || (val.UsingDefaultValue) || ((isAnonymous) && (!allowAnonymous)))
                                 {
                                     AspNetProfile.DeleteEntry(profRow, profileTable);
                                     keywords.Add(name);
@@ -689,7 +686,7 @@ namespace VistaDB.Web
                                 {
                                     // Anonymous users may only create rows for properties that
                                     // allow anonymous storage; signed-in users may create any.
-                                    if ((!userIsAuthenticated) || (allowAnonymous))
+                                    if ((!isAnonymous) || (allowAnonymous))
                                     {
                                         AspNetProfile.CreateEntry(userRow, val, profileTable);
                                         update = true;
