@@ -441,37 +441,34 @@ namespace VistaDB.Web.AspNetTables
     #endregion
 
     #region traits
-    /// <summary>
-    /// The table variable is named userTable but opens the bindings table.
-    /// </summary>
-    [SuppressMessage("Microsoft.Performance", "CA1804:RemoveUnusedLocals", MessageId = "userTable")]
+    [SuppressMessage("Microsoft.Performance", "CA1804:RemoveUnusedLocals", MessageId = "bindings")]
     public static bool HasUsers(long roleId, IVistaDBDatabase db)
     {
       bool valid;
-      using (IVistaDBTable userTable = GetTable(true, db))
+      using (IVistaDBTable bindings = GetTable(true, db))
       {
-        IVistaDBRow filter = FilterByRoleId(roleId, userTable);
+        IVistaDBRow filter = FilterByRoleId(roleId, bindings);
         // Find positions the table at or after the key, so EndOfTable being false does not by
         // itself prove that this role has a binding.
-        valid = FetchNextEntry(userTable, filter) != null;
+        valid = FetchNextEntry(bindings, filter) != null;
       }
       return valid;
     }
-    [SuppressMessage("Microsoft.Performance", "CA1804:RemoveUnusedLocals", MessageId = "roleTable")]
+    [SuppressMessage("Microsoft.Performance", "CA1804:RemoveUnusedLocals", MessageId = "bindings")]
     public static bool HasRoles(long userId, IVistaDBDatabase db)
     {
       bool valid;
-      using (IVistaDBTable roleTable = GetTable(true, db))
+      using (IVistaDBTable bindings = GetTable(true, db))
       {
-        IVistaDBRow filter = FilterByUserId(userId, roleTable);
-        valid = FetchNextEntry(roleTable, filter) != null;
+        IVistaDBRow filter = FilterByUserId(userId, bindings);
+        valid = FetchNextEntry(bindings, filter) != null;
       }
       return valid;
     }
     public static bool HasId(long userId, long roleId, IVistaDBDatabase db)
     {
-      using (IVistaDBTable userTable = GetTable(true, db))
-        return HasId(userId, roleId, userTable);
+      using (IVistaDBTable bindings = GetTable(true, db))
+        return HasId(userId, roleId, bindings);
     }
     public static bool HasId(IVistaDBRow user, IVistaDBRow role, IVistaDBTable table)
     {
@@ -485,8 +482,8 @@ namespace VistaDB.Web.AspNetTables
     }
     public static bool HasUid(Guid userUid, Guid roleUid, IVistaDBDatabase db)
     {
-      using (IVistaDBTable userTable = GetTable(true, db))
-        return HasUid(userUid, roleUid, userTable);
+      using (IVistaDBTable bindings = GetTable(true, db))
+        return HasUid(userUid, roleUid, bindings);
     }
     public static bool HasUid(Guid userUid, Guid roleUid, IVistaDBTable table)
     {
