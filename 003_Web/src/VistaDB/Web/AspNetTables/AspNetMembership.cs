@@ -105,8 +105,7 @@ namespace VistaDB.Web.AspNetTables
         /// </summary>
         public static IVistaDBTable GetTable(bool readOnly, IVistaDBDatabase db)
         {
-            IVistaDBTable             result = db.OpenTable(TABLE_NAME, false, readOnly);
-            return result;
+            return db.OpenTable(TABLE_NAME, false, readOnly);
         }
 
         /// <summary>

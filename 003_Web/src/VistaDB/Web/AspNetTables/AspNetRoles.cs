@@ -81,11 +81,7 @@ namespace VistaDB.Web.AspNetTables
     /// <returns>Returns an open table.</returns>
     public static IVistaDBTable GetTable(bool readOnly, IVistaDBDatabase db)
     {
-      // Get the table
-      IVistaDBTable table = db.OpenTable(TABLE_NAME, false, readOnly);
-
-      // Return the open table
-      return table;
+      return db.OpenTable(TABLE_NAME, false, readOnly);
     }
     #endregion
 
