@@ -465,7 +465,7 @@ namespace VistaDB.Web.AspNetTables
             if(member != null)
                 return (int)member[PWD_FORMAT].Value;
 
-            return 0; // clear
+            return (int)MembershipPasswordFormat.Clear;
         }
 
         /// <summary>

@@ -269,14 +269,14 @@ namespace VistaDB.Web.AspNetTables
       return GetId(entry);
     }
     /// <summary>
-    /// A null row yields 0, which equals NO_ENTRY, so a missing role can be told from a real one by
+    /// A null row yields NO_ENTRY, so a missing role can be told from a real one by
     /// its id.
     /// </summary>
     public static long GetId(IVistaDBRow entry)
     {
       if (entry != null)
         return (long)entry[ID].Value;
-      return 0;
+      return NO_ENTRY;
     }
     public static long GetId(string name, long appId, IVistaDBDatabase db)
     {

@@ -493,13 +493,13 @@ namespace VistaDB.Web.AspNetTables
     {
       if (entry != null)
         return (long)entry[USER_ID].Value;
-      return 0;
+      return AspNetUsers.NO_ENTRY;
     }
     public static long GetRoleId(IVistaDBRow entry)
     {
       if (entry != null)
         return (long)entry[ROLE_ID].Value;
-      return 0;
+      return AspNetRoles.NO_ENTRY;
     }
     #endregion
   }
