@@ -89,8 +89,8 @@ namespace SetTagsNS
                 Shell = new Shell32.Shell();
                 foreach (string sFile in Directory.EnumerateFiles(GetFacetFolder(), "*.lnk", SearchOption.AllDirectories))
                 {
-                    var Shell16 = Shell.NameSpace(Path.GetDirectoryName(sFile));
-                    dynamic link = Shell16.ParseName(Path.GetFileName(sFile));
+                    var folder = Shell.NameSpace(Path.GetDirectoryName(sFile));
+                    dynamic link = folder.ParseName(Path.GetFileName(sFile));
                     string strPath = "";
                     if (link != null)
                     {
