@@ -352,26 +352,26 @@ namespace SetTagsNS
                                     {
                                         continue;
                                     }
-                                    IWshRuntimeLibrary.WshShell shellz = new IWshRuntimeLibrary.WshShell();
-                                    IWshRuntimeLibrary.IWshShortcut linkz = (IWshRuntimeLibrary.IWshShortcut)shellz.CreateShortcut(sShortTargFile);
+                                    IWshRuntimeLibrary.WshShell wsh = new IWshRuntimeLibrary.WshShell();
+                                    IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)wsh.CreateShortcut(sShortTargFile);
                                     // Shortcuts that open explorer.exe with /select keep the
                                     // target in Description. The first 8 characters are a fixed
                                     // prefix before the path, which may be relative to the
                                     // shortcut's folder.
-                                    if (string.Equals(System.IO.Path.GetFileName((string)linkz.TargetPath), "explorer.exe", StringComparison.OrdinalIgnoreCase))
+                                    if (string.Equals(System.IO.Path.GetFileName((string)shortcut.TargetPath), "explorer.exe", StringComparison.OrdinalIgnoreCase))
                                     {
-                                        string sPath = linkz.Description.Substring(8);    // "/select , for Windows 7
-                                        string sFullFilez = Common.GetAbsolutePath(sPath, Path.GetDirectoryName(sShortTargFile));
+                                        string sPath = shortcut.Description.Substring(8);    // "/select , for Windows 7
+                                        string sFullFile = Common.GetAbsolutePath(sPath, Path.GetDirectoryName(sShortTargFile));
                                         // A shortcut is deleted only when its target is the same
                                         // file once tags are ignored. Another file with the same
                                         // untagged name keeps its shortcut.
-                                        if (RemoveTagsFromFileName(sFullFilez, bShowErrors, true) ==
+                                        if (RemoveTagsFromFileName(sFullFile, bShowErrors, true) ==
                                             RemoveTagsFromFileName(sFile, bShowErrors, true))
                                             File.Delete(sShortTargFile);
                                     }
                                     else
                                     {
-                                        if (RemoveTagsFromFileName(linkz.TargetPath, bShowErrors, true) ==
+                                        if (RemoveTagsFromFileName(shortcut.TargetPath, bShowErrors, true) ==
                                             RemoveTagsFromFileName(sFile, bShowErrors, true))
                                             File.Delete(sShortTargFile);
                                     }
