@@ -167,7 +167,7 @@ namespace SetTagsNS
 
                 // Each dtAuto row holds operator bits, tag, match text and a regex flag. The text
                 // source is chosen by the bits in the order 1, 2, 4, and each later bit overwrites
-                // sFileToops. For example, operator 3 on a file compares against the full path,
+                // sTextToMatch. For example, operator 3 on a file compares against the full path,
                 // not the file name.
                 foreach (DataRow dr in dtAuto.Rows)
                 {
@@ -177,12 +177,12 @@ namespace SetTagsNS
                     bool bRegex = dr.Field<bool>(3);
 
                     //sFile is fully qualified path. Check that one. Should always be.
-                    string sFileToops = "";
+                    string sTextToMatch = "";
                     if ((operatorByte & 1) != 0)
                     {
                         //FileSubject. Get filename or mail subject.
                         if (IsFileOrFolder(sFile))
-                            sFileToops = Path.GetFileName(sFile);
+                            sTextToMatch = Path.GetFileName(sFile);
                         else
                         {
                             if (!IsURL(sFile))
@@ -196,7 +196,7 @@ namespace SetTagsNS
                                 // This line runs even when no Mail row was found. In that case
                                 // Rows[0] throws, and the outer catch logs the error and abandons
                                 // this item.
-                                sFileToops = dt.Rows[0].Field<string>(0);
+                                sTextToMatch = dt.Rows[0].Field<string>(0);
                                 dt.Dispose();
                             }
                         }
@@ -205,7 +205,7 @@ namespace SetTagsNS
                     {
                         //FilePath
                         if (IsFileOrFolder(sFile))
-                            sFileToops = sFile;
+                            sTextToMatch = sFile;
                     }
                     //Get other text
                     if ((operatorByte & 4) != 0)
@@ -214,11 +214,11 @@ namespace SetTagsNS
                         if (File.Exists(sFile))
                         {
                             if (Common.IsTextFile(sFile))
-                                sFileToops = Common.GetFileContent2(sFile, false, Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\SetTags\\");
+                                sTextToMatch = Common.GetFileContent2(sFile, false, Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\SetTags\\");
                         }
                         else
                         {
-                            // A folder has no content text, so sFileToops stays "" and a
+                            // A folder has no content text, so sTextToMatch stays "" and a
                             // plain-text rule only matches if its text is "".
                             if (Directory.Exists(sFile))
                             {
@@ -226,7 +226,7 @@ namespace SetTagsNS
                             else if (IsURL(sFile))
                             {
                                 //Text already cached in URL table
-                                sFileToops = GetUrlContentFromDb(sFile);
+                                sTextToMatch = GetUrlContentFromDb(sFile);
                             }
                             else
                             { 
@@ -237,7 +237,7 @@ namespace SetTagsNS
                                 if (sErrText != "") Common.ShowUserError("Error getting Bodytext from Mail with EntryID = " + sFile, "");
                                 if (dt.Rows.Count == 0) Common.ShowUserMessage("No record with EntryID " + sFile + " found in Mail table", "");
                                 if (dt.Rows.Count > 1) Common.ShowUserMessage("Multiple records with EntryID " + sFile + " found in Mail table", "");
-                                sFileToops = dt.Rows[0].Field<string>(0);
+                                sTextToMatch = dt.Rows[0].Field<string>(0);
                                 dt.Dispose();                                
                             }
                         }
@@ -247,7 +247,7 @@ namespace SetTagsNS
                     {
                         // IndexOf(string) is culture-sensitive and case-sensitive. An empty sText
                         // matches every item.
-                        if (!(sFileToops.IndexOf(sText) == -1))
+                        if (!(sTextToMatch.IndexOf(sText) == -1))
                         {
                             //Tag found
                             SelectTagInList(sTag);                            
@@ -257,7 +257,7 @@ namespace SetTagsNS
                     {
                         // sText is used as a regex pattern. A malformed pattern throws, and the
                         // outer catch then abandons the whole item.
-                        MatchCollection m = Regex.Matches((sFileToops), sText);
+                        MatchCollection m = Regex.Matches((sTextToMatch), sText);
 
                         if (m.Count > 0)
                         {
