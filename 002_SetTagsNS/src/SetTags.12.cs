@@ -488,8 +488,8 @@ namespace SetTagsNS
                     {
                         // Page text is fetched with a limit of 8000 and inserted alongside the
                         // load time; an existing row is deleted first so each URL keeps one row.
-                        string sButify = GetURLContent(sURL, 8000);
-                        Common.RecordInsert3(Common.sEnvNetwork, "URL", "URL", sURL, "DateLoaded", DateTime.Now, "Text", sButify);
+                        string sPageText = GetURLContent(sURL, 8000);
+                        Common.RecordInsert3(Common.sEnvNetwork, "URL", "URL", sURL, "DateLoaded", DateTime.Now, "Text", sPageText);
                     }
                 }
 
@@ -941,8 +941,8 @@ namespace SetTagsNS
                           MessageBoxButtons.YesNo) == DialogResult.No) continue;
                         Common.RecordDelete(Common.sEnvNetwork, "URL", "URL", file);  // delete existing tag URL entry
                     }
-                    string sButify = GetURLContent(file, 8000);
-                    Common.RecordInsert3(Common.sEnvNetwork, "URL", "URL", file, "DateLoaded", DateTime.Now, "Text", sButify);
+                    string sPageText = GetURLContent(file, 8000);
+                    Common.RecordInsert3(Common.sEnvNetwork, "URL", "URL", file, "DateLoaded", DateTime.Now, "Text", sPageText);
                 }
                 // An upper bound of 0 means exactly one URL; only then are its existing tags shown
                 // in the tag box.
