@@ -233,7 +233,7 @@ namespace SetTagsNS
                 SqlDataAdapter da2;
 
                 // System tags are excluded, so they are never offered for removal.
-                string strQx = "SELECT ConceptNamesDisplay as [User Tags], Description FROM TagNames  " +
+                string sSQL = "SELECT ConceptNamesDisplay as [User Tags], Description FROM TagNames  " +
                                "Where [User] <> 'System'";
 
                 dataSet.Clear();
@@ -241,12 +241,12 @@ namespace SetTagsNS
                 // the deletes below always target the network environment.
                 if (bNetworkVista)
                 {
-                        da = new VistaDBDataAdapter(strQx, NetworkConnectionVDB);
+                        da = new VistaDBDataAdapter(sSQL, NetworkConnectionVDB);
                         da.Fill(dataSet, "TagNames");
                 }
                 else
                 {
-                    da2 = new SqlDataAdapter(strQx, NetworkConnection);
+                    da2 = new SqlDataAdapter(sSQL, NetworkConnection);
                     da2.Fill(dataSet, "TagNames");
                 }
 
