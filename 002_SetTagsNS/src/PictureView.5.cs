@@ -316,7 +316,7 @@ namespace SetTagsNS
 			{
 				cboTag.Text = "";
 				string[] sTags;
-				string strTAF;
+				string sTagFolder;
 				string value = Common.AppNameKey.GetValue("ShortcutMode").ToString();
                 switch (value)
                 {
@@ -335,8 +335,8 @@ namespace SetTagsNS
                     case "rbMove":
                     case "rbCopy":
                         // add tags corresponding to shortcut document and folder
-                        strTAF = Path.GetDirectoryName(sImage);
-                        this.cboTag.Items.Add(Path.GetFileName(strTAF));
+                        sTagFolder = Path.GetDirectoryName(sImage);
+                        this.cboTag.Items.Add(Path.GetFileName(sTagFolder));
                         break;
                     default:
                         // in title mode 
