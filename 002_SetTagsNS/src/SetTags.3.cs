@@ -187,7 +187,7 @@ namespace SetTagsNS
 					}
 					// The search words begin at this point in the sentence. The bold range for
 					// them is measured from here up to the end of the words.
-					int iCurrPasrgTextLen = sRuleExplanation.Length;
+					int iBoldStart = sRuleExplanation.Length;
 					int iWordCount = dtRuleSearch.Rows.Count;
 					int iThisWord = 0; // to add or between last 2 words
 					foreach (DataRow dWordPairs in dtRuleSearch.Rows)
@@ -204,12 +204,12 @@ namespace SetTagsNS
 					// Drops the trailing ", " left by the last word, so it is not bolded.
 					sRuleExplanation = sRuleExplanation.Substring(0, sRuleExplanation.Length - 2);
 					//Bold searched words or phrases
-					AutoRuleBoldIndexLength.Add(iCurrTextLen + iCurrPasrgTextLen, sRuleExplanation.Length - iCurrPasrgTextLen);
+					AutoRuleBoldIndexLength.Add(iCurrTextLen + iBoldStart, sRuleExplanation.Length - iBoldStart);
 					if (dtRuleSearch.Rows.Count == 1) sRuleExplanation += " appears in ";
 					else sRuleExplanation += " appear in ";
 					// This resets the start mark so that the next bold range covers only the
 					// domain names.
-					iCurrPasrgTextLen = sRuleExplanation.Length;
+					iBoldStart = sRuleExplanation.Length;
 					// AutoRuleOperation is a bit mask: 1 is file name, 2 is path and 4 is text
 					// content. Any combination is listed, joined with " or ".
 					if ((RuleDescriptionType & 1) != 0)
@@ -229,7 +229,7 @@ namespace SetTagsNS
 					// Removes the trailing ", " after the last domain.
 					sRuleExplanation = sRuleExplanation.Substring(0, sRuleExplanation.Length - 2);
 					//Bold file and/or path
-					AutoRuleBoldIndexLength.Add(iCurrTextLen + iCurrPasrgTextLen, sRuleExplanation.Length - iCurrPasrgTextLen);
+					AutoRuleBoldIndexLength.Add(iCurrTextLen + iBoldStart, sRuleExplanation.Length - iBoldStart);
 					// Appended only after the offsets are computed from iCurrTextLen, which was
 					// taken before this rule's text.
 					RuleDescription.Text += sRuleExplanation + Environment.NewLine;
