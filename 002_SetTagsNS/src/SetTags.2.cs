@@ -616,16 +616,16 @@ namespace SetTagsNS
 
             // Parts are compared index by index against the first path; a mismatch at the first
             // part means no common root and null is returned.
-            for (int by = 0; by < 39; by++)
+            for (int i = 0; i < 39; i++)
             {
-                string Compare = VList[0][by];
+                string Compare = VList[0][i];
                 if (Compare != null)
                 {
-                    foreach (string[] Arn in VList)
+                    foreach (string[] parts in VList)
                     {
-                        if (Arn[by] != Compare)
+                        if (parts[i] != Compare)
                         {
-                            if (by == 0) return null;
+                            if (i == 0) return null;
                             // The trailing backslash is removed, so "C:\A\B" and "C:\A\C" give
                             // "C:\A".
                             return VFolder.Substring(0,VFolder.Length - 1);
