@@ -132,21 +132,21 @@ namespace SetTagsNS
                         //If using database for tagnames called VistaDB, use Vista SQL and add repeatedly as Addnewtag functions are complicated
                         if (Common.bNetworkVista)
                         {
-                            VistaDBCommand VDB = new VistaDBCommand();
-                            VDB.CommandText = sSQLInsert;
-                            VDB.CommandType = CommandType.Text;
-                            VDB.Connection = Common.NetworkConnectionVDB;
-                            int TagNameID2 = Convert.ToInt32(VDB.ExecuteScalar());
+                            VistaDBCommand vdbCmd = new VistaDBCommand();
+                            vdbCmd.CommandText = sSQLInsert;
+                            vdbCmd.CommandType = CommandType.Text;
+                            vdbCmd.Connection = Common.NetworkConnectionVDB;
+                            int TagNameID2 = Convert.ToInt32(vdbCmd.ExecuteScalar());
                             if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") Common.LogMessageToFile("AddTagSingle Vista option Create " + sSQLInsert);
                         }
                         //Else use SQL Server
                         else
                         {
-                            SqlCommand DB = new SqlCommand();
-                            DB.CommandText = sSQLInsert;
-                            DB.CommandType = CommandType.Text;
-                            DB.Connection = Common.NetworkConnection;
-                            int TagNameID = Convert.ToInt32(DB.ExecuteScalar());
+                            SqlCommand sqlCmd = new SqlCommand();
+                            sqlCmd.CommandText = sSQLInsert;
+                            sqlCmd.CommandType = CommandType.Text;
+                            sqlCmd.Connection = Common.NetworkConnection;
+                            int TagNameID = Convert.ToInt32(sqlCmd.ExecuteScalar());
                         }
                     }
                 }
