@@ -777,8 +777,8 @@ namespace SetTagsNS
         {
             try
             {
-                NameSpace myNamepace = myApp.GetNamespace("MAPI");
-                int itemCount = myNamepace.Categories.Count;
+                NameSpace ns = myApp.GetNamespace("MAPI");
+                int itemCount = ns.Categories.Count;
                 List<string> newTags = sTags.Split(',').ToList();
                 foreach (string newTag in newTags)
                 {
@@ -786,9 +786,9 @@ namespace SetTagsNS
                     // for each of first 10 catgegories).
                     bool found = false;
                     // Outlook collections are indexed from 1, and Count is read again each pass.
-                    for (int i = 1; i <= myNamepace.Categories.Count; i++)
+                    for (int i = 1; i <= ns.Categories.Count; i++)
                     {
-                        if (myNamepace.Categories[i].Name == newTag)
+                        if (ns.Categories[i].Name == newTag)
                         {
                             found = true;
                             break;
@@ -801,7 +801,7 @@ namespace SetTagsNS
                         // with 25 existing categories the next one gets colour 2.
                         int colorIndex = (itemCount % 12) + 1;
                         itemCount += 1;    // Categories collection may not automatically update in this function
-                        myNamepace.Categories.Add(newTag, (OlCategoryColor)colorIndex, OlCategoryShortcutKey.olCategoryShortcutKeyNone);
+                        ns.Categories.Add(newTag, (OlCategoryColor)colorIndex, OlCategoryShortcutKey.olCategoryShortcutKeyNone);
                     }
                 }
             }
