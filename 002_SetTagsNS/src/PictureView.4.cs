@@ -428,13 +428,13 @@ namespace SetTagsNS
             axWindowsMediaPlayer1.Height = gpBox2.Height;
             if (Common.CallingProgram == "SetTags" && !Common.IsSetTags())
             {
-                double iPorportion = 0;
-                if (!Common.IsObjNullOrEmpty(txtTitle.Text)) iPorportion += Convert.ToDouble(cboTitleProportion.Text);
-                if (!Common.IsObjNullOrEmpty(txtMultiLine.Text)) iPorportion += Convert.ToDouble(cboCaptionProportion.Text);
+                double dProportion = 0;
+                if (!Common.IsObjNullOrEmpty(txtTitle.Text)) dProportion += Convert.ToDouble(cboTitleProportion.Text);
+                if (!Common.IsObjNullOrEmpty(txtMultiLine.Text)) dProportion += Convert.ToDouble(cboCaptionProportion.Text);
                 // The title and caption proportions are percentages of the panel height taken for
                 // the caption strip. For example, a 600px height with 10 and 15 gives 150px, and
                 // the player gets the remaining 450px.
-                int iPropSize= Convert.ToInt32(gpBox2.Height * iPorportion / 100);
+                int iPropSize= Convert.ToInt32(gpBox2.Height * dProportion / 100);
                 axWindowsMediaPlayer1.Height = gpBox2.Height - iPropSize;
 
                 //To allow for captions

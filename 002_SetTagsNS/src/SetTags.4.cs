@@ -78,9 +78,9 @@ namespace SetTagsNS
                         case ".jpeg":
                             using (ExifLib.ExifReader exifReader = new ExifLib.ExifReader(sFile))
                             {
-                                DateTime iDate;
-                                if (exifReader.GetTagValue<System.DateTime>(ExifLib.ExifTags.DateTimeOriginal, out iDate))
-                                    modDate = iDate;
+                                DateTime dtTaken;
+                                if (exifReader.GetTagValue<System.DateTime>(ExifLib.ExifTags.DateTimeOriginal, out dtTaken))
+                                    modDate = dtTaken;
                                 File.SetLastWriteTime(sFile, modDate);
                             }
                             break;
@@ -669,10 +669,10 @@ namespace SetTagsNS
                 case ".mov":
                     using (ExifLib.ExifReader exifReader = new ExifLib.ExifReader(lblFile.Text))
                     {
-                    DateTime iDate;
-                    if (exifReader.GetTagValue<System.DateTime>(ExifLib.ExifTags.DateTimeOriginal, out iDate))
+                    DateTime dtTaken;
+                    if (exifReader.GetTagValue<System.DateTime>(ExifLib.ExifTags.DateTimeOriginal, out dtTaken))
                     {
-                        modDate = iDate;
+                        modDate = dtTaken;
 
                         //Determine GPS Location
                         double[] latitudes;
