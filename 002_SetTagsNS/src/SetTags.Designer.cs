@@ -13,7 +13,6 @@ using System.Web;
 using System.Security.Cryptography;
 using VistaDB.DDA;
 using VistaDB.Provider;
-using b = System.Drawing.Bitmap;
 using Xml = System.Xml.Linq;
 
 namespace SetTagsNS {
