@@ -121,7 +121,7 @@ namespace SetTagsNS
         private void cmdBatch_Click(object sender, EventArgs e)
         {
             // Tag "1" means idle, showing Play, and "0" means running, showing Pause.
-            if ((string)cmdBatch.Tag.ToString() == "1")
+            if (cmdBatch.Tag.ToString() == "1")
             {
                 cmdBatch.Tag = "0";
                 cmdBatch.BackgroundImage = Properties.Resources.Pause;
