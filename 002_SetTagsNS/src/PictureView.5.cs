@@ -193,13 +193,13 @@ namespace SetTagsNS
 				if (MyEdit == null)
 				{
 					Thread.Sleep(300);
-                    if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") MessageBox.Show("Process is null");
+                    if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") MessageBox.Show("Process is null");
 					if (Common.CheckFileStatus(LocalFilesToShow[iSeq], Common.FileStatus.FileSharingError))
 					{
                         Process[] EditProcesses = Process.GetProcessesByName(sProcess);
                         int edited = EditProcesses.GetUpperBound(0) + 1;
                         foreach (Process MyProcess in EditProcesses) MyProcess.Dispose();
-                        if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") MessageBox.Show(edited + " instances of Process " + sProcess + " found.");
+                        if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") MessageBox.Show(edited + " instances of Process " + sProcess + " found.");
                         // Waits until this user's instance count falls back to the baseline in
                         // iProcesses, meaning the editor launched for this file has closed. If it
                         // never closes, the UI thread blocks here.
@@ -228,20 +228,20 @@ namespace SetTagsNS
 					// meanwhile; iLoop only limits the debug message to the first pass.
 					while (!MyEdit.HasExited && MyEdit.Responding)
 					{
-                        if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True" && iLoop == 0) MessageBox.Show("Process name = " + MyEdit.ProcessName);
+                        if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True" && iLoop == 0) MessageBox.Show("Process name = " + MyEdit.ProcessName);
 						Thread.Sleep(100);
 						iLoop++;
 					}
 					MyEdit.Dispose();
 				}
-                if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") MessageBox.Show("About to set last write time for " + LocalFilesToShow[iSeq]);
+                if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") MessageBox.Show("About to set last write time for " + LocalFilesToShow[iSeq]);
                 File.SetLastWriteTime(LocalFilesToShow[iSeq], OrigDate);  // need to do this as edit can change last write date
                 // Runs four passes (0 to 3), sleeping 500 ms on each pass where the date still
                 // differs, so at most about 2 seconds pass before the final check. The date is
                 // reapplied inside the loop on each such pass.
                 for (int iLoop = 0; !(iLoop > 3); iLoop++)
                 {
-                     if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") MessageBox.Show("Checking last write time for " + LocalFilesToShow[iSeq]);
+                     if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") MessageBox.Show("Checking last write time for " + LocalFilesToShow[iSeq]);
                     if (File.GetLastWriteTime(LocalFilesToShow[iSeq]) != OrigDate)
                     {
                         File.SetLastWriteTime(LocalFilesToShow[iSeq], OrigDate);
@@ -250,7 +250,7 @@ namespace SetTagsNS
                 }
                 if (File.GetLastWriteTime(LocalFilesToShow[iSeq]) != OrigDate)
                     MessageBox.Show("Failed to reset Modified date after edit. Change date manually using Set Modified", "Date Reset failure");
-                if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") MessageBox.Show("Calling Show Image");
+                if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") MessageBox.Show("Calling Show Image");
                 ShowImage(false);
             }
 			catch (Exception Ex)

@@ -306,7 +306,7 @@ namespace SetTagsNS
                 // In remote desktop mode the form opens maximised and loads every JPEG under the
                 // user's Dropbox folder, or under the Pictures folder if there is no Dropbox
                 // folder. The folder used is saved as LastCaptionFolder.
-                if ((Common.NullToEmpty( Common.AppNameKey.GetValue("RemoteDesktop")  ).ToString() == "True"))
+                if ((Common.NullToEmpty( Common.AppNameKey.GetValue("RemoteDesktop")  ) == "True"))
                 {
 
                     this.WindowState = FormWindowState.Maximized;

@@ -872,7 +872,7 @@ namespace SetTagsNS
                         MessageBoxManager.Unregister();
                     }
 
-                    if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True")
+                    if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True")
                         Common.LogMessageToFile("Calling AddTagSingle sPath =  " + sURL);
 
                     sWho = "";

@@ -35,7 +35,7 @@ namespace SetTagsNS
         {                                                                                               
             try
             {
-            if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") Common.LogMessageToFile("AddTagSingle entered");
+            if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") Common.LogMessageToFile("AddTagSingle entered");
             if (Common.LicenseCode == 8 && IsFileOrFolder(sFile))
 
             { //Cloud
@@ -48,7 +48,7 @@ namespace SetTagsNS
                 }
             }
 
-            if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") Common.LogMessageToFile("AddTagSingle sPath setting ModDate");
+            if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") Common.LogMessageToFile("AddTagSingle sPath setting ModDate");
             DateTime modDate = DateTime.Now;
             Cursor.Current = Cursors.WaitCursor;
 
@@ -67,7 +67,7 @@ namespace SetTagsNS
                     txtTags.Text = GetMailTags(sFile);
             }
 
-            if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") Common.LogMessageToFile("AddTagSingle TxtTags.Text = " + txtTags.Text);
+            if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") Common.LogMessageToFile("AddTagSingle TxtTags.Text = " + txtTags.Text);
             if (!IsURL(sFile))
             {
                 try
@@ -93,7 +93,7 @@ namespace SetTagsNS
                 }
             }
 
-            if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") Common.LogMessageToFile("AddTagSingle Before List Existing Tags");
+            if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") Common.LogMessageToFile("AddTagSingle Before List Existing Tags");
             List<string> ExistingTags = new List<string>();
             // ExistingTags holds the tags the item already carries, without the system markers
             // !TS! and !AT! and without empty entries. Later steps use it so they don't add a tag
@@ -115,7 +115,7 @@ namespace SetTagsNS
             //Create new tag date
             if (bCreate)
             {
-                if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") Common.LogMessageToFile("AddTagSingle sPath setting ModDate");
+                if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") Common.LogMessageToFile("AddTagSingle sPath setting ModDate");
                 foreach (string del in ExistingTags)
                 {
                     if (Common.RecordExists(Common.sEnvNetwork, "TagNames", "ConceptNamesDisplay", del, "", false))
@@ -137,7 +137,7 @@ namespace SetTagsNS
                             vdbCmd.CommandType = CommandType.Text;
                             vdbCmd.Connection = Common.NetworkConnectionVDB;
                             int TagNameID2 = Convert.ToInt32(vdbCmd.ExecuteScalar());
-                            if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") Common.LogMessageToFile("AddTagSingle Vista option Create " + sSQLInsert);
+                            if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") Common.LogMessageToFile("AddTagSingle Vista option Create " + sSQLInsert);
                         }
                         //Else use SQL Server
                         else
@@ -276,14 +276,14 @@ namespace SetTagsNS
             }
 
             //Go through checkboxes ticked and get tags.
-            if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") Common.LogMessageToFile("AddTagSingle Checking list of selected tags");
+            if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") Common.LogMessageToFile("AddTagSingle Checking list of selected tags");
             // !TS! always leads the tag string. In replace mode this gives "!TS!,a,b," with a
             // trailing comma that is removed later.
             string sTags = "!TS!,";
             foreach (ListBoxWithToolTip.ListBoxItem tagInCheckList in chkListTags.CheckedItems)
             {
                 string sTag = tagInCheckList.DisplayText; 
-                if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") Common.LogMessageToFile("AddTagSingle Checking Tag Name " + sTag);
+                if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") Common.LogMessageToFile("AddTagSingle Checking Tag Name " + sTag);
                 if (sTag != Common.AutoLocationTag && sTag != Common.AutoTimeTag)
                 {
                     if (bReplace) // Replace all tags test system tags and add all ticked ones
@@ -317,7 +317,7 @@ namespace SetTagsNS
             // The comma is trimmed only from the displayed text; sTags keeps its trailing comma
             // until the mode-specific steps below.
             txtTags.Text = txtTags.Text.TrimEnd(',');
-            if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") Common.LogMessageToFile("AddTagsSingle - Tag string =  " + txtTags.Text);
+            if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") Common.LogMessageToFile("AddTagsSingle - Tag string =  " + txtTags.Text);
 
             //Identify file without tags, if no tags then pass filename
             string sFileNoTags = Path.GetFileName(RemoveTagsFromFileName(sFile, bShowErrors, true));
@@ -445,7 +445,7 @@ namespace SetTagsNS
             // tag-folder work.
             if (Common.RecordExists(Common.sEnv, "Mail", "OutlookEntryID", sFile, "", true))
             {
-                if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") Common.LogMessageToFile("Tagging MailItem " + sFile + " with " +sTags);
+                if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") Common.LogMessageToFile("Tagging MailItem " + sFile + " with " +sTags);
                 //Just update tag record for email, change text on form and categorise mail item. Don't move file or shortcuts.
                 TagMailItem(sFile, sTags);
                 txtTags.Text = sTags.Replace("!TS!,", ""); 
@@ -455,14 +455,14 @@ namespace SetTagsNS
 
             if (Common.RecordExists(Common.sEnvNetwork, "URL", "URL", sFile, "", true))
             {
-                if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True") Common.LogMessageToFile("Tagging URL " + sFile + " with " + sTags);
+                if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") Common.LogMessageToFile("Tagging URL " + sFile + " with " + sTags);
                 //Just update tag record for Url and change text on form. Don't move file or shortcuts.
                 TagURL(sFile, sTags);
                 txtTags.Text = sTags.Replace("!TS!,", "");
                 return;
             }
 
-            if (Common.NullToEmpty(    Common.AppNameKey.GetValue("Debug")).ToString() == "True") Common.LogMessageToFile("About to call AddFileNameTags with sTags = " + sTags);
+            if (Common.NullToEmpty(    Common.AppNameKey.GetValue("Debug")) == "True") Common.LogMessageToFile("About to call AddFileNameTags with sTags = " + sTags);
             string sTags2 = "";
             string sMessage="";
 

@@ -42,7 +42,7 @@ namespace SetTagsNS
                 // Check if tags have actually changed
                 if (Common.GetDocTagsFromName(ref sFileToTag, false, true) == sTag)
                 {
-                    if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True")
+                    if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True")
                         Common.LogMessageToFile("Tag for file  " + sFileToTag + " unchanged. Tag = " + sTag);
                     txtOut = sTag;
                     lblOut = "Added selected tag(s) to file name of " + sFileToTag;
@@ -68,7 +68,7 @@ namespace SetTagsNS
                 }
                 string sNewFileName2 = sNewNameWOutExt + "[" + sTag + "]" + sExt;
                 string sFileToTag2 = sFileToTag;
-                if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")).ToString() == "True")
+                if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True")
                     Common.LogMessageToFile("Tag for file  " + sFileToTag + " = " + sTag );
                 if (sTag == "")
                 {

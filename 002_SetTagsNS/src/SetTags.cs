@@ -251,10 +251,10 @@ namespace SetTagsNS
                     oLocalConnection = "Data Source='" + sExeFolder + sDatabaseName + ".vdb5'";
                     Common.sEnv = oLocalConnection.ToString();
 
-                    if (Common.NullToEmpty(Common.NullToEmpty(Common.AppNameKey.GetValue("Debug"))).ToString() == "True") MessageBox.Show("Common.sEnv = " + Common.sEnv);
+                    if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") MessageBox.Show("Common.sEnv = " + Common.sEnv);
 
                     Common.LocalConnectionVDB.ConnectionString = Common.sEnv;
-                    if (Common.NullToEmpty(Common.NullToEmpty(Common.AppNameKey.GetValue("Debug"))).ToString() == "True") MessageBox.Show("Local Connection String = " + Common.LocalConnectionVDB.ConnectionString);
+                    if (Common.NullToEmpty(Common.AppNameKey.GetValue("Debug")) == "True") MessageBox.Show("Local Connection String = " + Common.LocalConnectionVDB.ConnectionString);
 
                     if (Common.LocalConnectionVDB.State == ConnectionState.Open)
                         Common.LocalConnectionVDB.Close();
