@@ -298,9 +298,7 @@ namespace SetTagsNS
                 if (dt.Rows.Count == 0)
                     return "";
 
-                string sDesc = dt.Rows[0].Field<string>(0);
-
-                return sDesc;
+                return dt.Rows[0].Field<string>(0);
             }
             catch (System.Exception Ex)
             {

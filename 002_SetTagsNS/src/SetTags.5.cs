@@ -672,8 +672,7 @@ namespace SetTagsNS
         public static string ReplaceLastOccurrence(string Source, string Find, string Replace)
         {
             int place = Source.LastIndexOf(Find);
-            string result = Source.Remove(place, Find.Length).Insert(place, Replace);
-            return result;
+            return Source.Remove(place, Find.Length).Insert(place, Replace);
         }
 
         // OLE Summary methods

@@ -389,10 +389,8 @@ namespace SetTagsNS
 		public static DataTable resort(DataTable dt, string colName,
 		  string direction)
 		{
-			DataTable dtn = null;
 			dt.DefaultView.Sort = colName + " " + direction;
-			dtn = dt.DefaultView.ToTable();
-			return dtn;
+			return dt.DefaultView.ToTable();
 		}
 
 		/// <summary>
