@@ -627,9 +627,6 @@ namespace SetTagsNS
                             sTargetFile = Common.getNextFileName(sTargetFile);
                     }
 
-                    // The play state is read before the player is cleared.
-                    WMPLib.WMPPlayState wmpps = axWindowsMediaPlayer1.playState;
-
                     // Delete the original file , we need to clear axWindowsMediaPlayer1 if the original is the active file so that the file can be dleeted
                     axWindowsMediaPlayer1.currentPlaylist.clear();
                     axWindowsMediaPlayer1.URL = null;
