@@ -112,7 +112,7 @@ namespace SetTagsNS
                                             // Resolve is asked to find the current target before
                                             // its path is read, so a moved target can still be
                                             // found.
-                                            p2.Resolve(4);
+                                            p2.Resolve((int)SLR_FLAGS.SLR_UPDATE);
                                             sFile = p2.Path;
                                         }
                                         else

@@ -71,11 +71,10 @@ namespace SetTagsNS
                                                 else
                                                 {
                                                     // Try to resolve to a real file path
-                                                    int SLR_RESOLVE_QUIET = 4;
                                                     // Resolve may update link.Path, which is why the
                                                     // path is read again after it rather than reused
                                                     // from the check above.
-                                                    link.Resolve(SLR_RESOLVE_QUIET);
+                                                    link.Resolve((int)SLR_FLAGS.SLR_UPDATE);
                                                     paths.Add(link.Path);
                                                 }
                                             }

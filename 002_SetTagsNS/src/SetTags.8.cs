@@ -57,10 +57,10 @@ namespace SetTagsNS
 									// the Description instead of the link path.
 									if (!string.Equals(System.IO.Path.GetFileName((string)objShellLink.Path), "explorer.exe", StringComparison.OrdinalIgnoreCase))  // only links created by SetTags and facet creation tags
 									{
-										// Flag 4 asks Resolve not to show UI, so a moved target is
-										// updated without a dialog; skipped when bUpdateTarget is
-										// false to keep listing fast.
-										if (bUpdateTarget) objShellLink.Resolve(4);  // update shortcut target
+										// SLR_UPDATE lets Resolve rewrite the stored target when it
+										// has moved; skipped when bUpdateTarget is false to keep
+										// listing fast.
+										if (bUpdateTarget) objShellLink.Resolve((int)SLR_FLAGS.SLR_UPDATE);  // update shortcut target
 										TaggedPaths.Add(objShellLink.Path);
 									}
 									else  // it's a link to another shortcut file
