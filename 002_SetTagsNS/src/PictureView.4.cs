@@ -701,7 +701,6 @@ namespace SetTagsNS
         /// </summary>
         private void SetComboBoxHeight(IntPtr comboBoxHandle, int comboBoxDesiredHeight)
         {
-            const int CB_SETITEMHEIGHT = 0x153;
             const int itemIndexForTextBox = -1;
 
             SendMessage(comboBoxHandle, CB_SETITEMHEIGHT, itemIndexForTextBox, comboBoxDesiredHeight);
