@@ -73,7 +73,7 @@ namespace Global.Tests
             string found = Directory.GetFiles(dir, "FindAlike_Load.vdb5", SearchOption.AllDirectories).FirstOrDefault();
             for (DirectoryInfo d = new DirectoryInfo(dir); found == null && d != null; d = d.Parent)
             {
-                string f = Path.Combine(d.FullName, "001_Global", "Database", "FindAlike_Load.vdb5");
+                string f = Path.Combine(d.FullName, "Global", "Database", "FindAlike_Load.vdb5");
                 if (File.Exists(f)) found = f;
             }
             return found ?? throw new FileNotFoundException("template database FindAlike_Load.vdb5");

@@ -81,7 +81,7 @@ namespace SetTags.Tests
         public static string Installed(string name)
         {
             for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
-                foreach (string f in new[] { Path.Combine(d.FullName, name), Path.Combine(d.FullName, "001_Global", "Database", name) })
+                foreach (string f in new[] { Path.Combine(d.FullName, name), Path.Combine(d.FullName, "Global", "Database", name) })
                     if (File.Exists(f)) return f;
             throw new FileNotFoundException(name);
         }
