@@ -520,8 +520,8 @@ namespace Global
                 FileInfo FI = new FileInfo(sPath);
                 // 1048576 is 2^20 bytes; 5242880 bytes gives "5" and 1572864 gives "1.5" under the
                 // "0.#" format.
-                double iFilesize = FI.Length / 1048576.0;
-                return iFilesize.ToString("0.#"); ;
+                double dFileSizeMB = FI.Length / 1048576.0;
+                return dFileSizeMB.ToString("0.#"); ;
             }
             catch
             {

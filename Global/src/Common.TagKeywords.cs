@@ -395,8 +395,8 @@ namespace Global
             VistaDB.Provider.VistaDBCommand  cmd = new VistaDB.Provider.VistaDBCommand ();
             if (sqlConnection.State == System.Data.ConnectionState.Closed) sqlConnection.Open();
             cmd.CommandText = "Insert Into  SearchSynonyms (ID,Keyword,Synonym) Values (" + ID.ToString() + ",'" +
-                              sKeyword.ToString().Replace("'", "''") + "','" +
-                              Synonym.ToString().Replace("'", "''") + "')";
+                              sKeyword.Replace("'", "''") + "','" +
+                              Synonym.Replace("'", "''") + "')";
             try
             {
                 cmd.CommandType = CommandType.Text;
@@ -418,8 +418,8 @@ namespace Global
             SqlCommand cmd = new SqlCommand();
             if (sqlConnection.State == System.Data.ConnectionState.Closed) sqlConnection.Open();
             cmd.CommandText = "Insert Into  SearchSynonyms (ID,Keyword,Synonym) Values (" + ID.ToString() + ",'" +
-                              sKeyword.ToString().Replace("'", "''") + "','" +
-                              Synonym.ToString().Replace("'", "''") + "')";
+                              sKeyword.Replace("'", "''") + "','" +
+                              Synonym.Replace("'", "''") + "')";
             try
             {
                 cmd.CommandType = CommandType.Text;
@@ -442,7 +442,7 @@ namespace Global
             VistaDB.Provider.VistaDBCommand cmd = new VistaDB.Provider.VistaDBCommand();
             if (sqlConnection.State == System.Data.ConnectionState.Closed) sqlConnection.Open();
             cmd.CommandText = "Insert Into  FileKeywords (IndexID,ID,Seq,Keyword) Values (" + IndexID.ToString() + "," + FileID.ToString () + "," + Seq.ToString() + ",'" +
-                              sKeyword.ToString().Replace("'", "''") + "')";
+                              sKeyword.Replace("'", "''") + "')";
             try
             {
                 cmd.CommandType = CommandType.Text;
@@ -468,7 +468,7 @@ namespace Global
             SqlCommand cmd = new SqlCommand();
             if (sqlConnection.State == System.Data.ConnectionState.Closed) sqlConnection.Open();
             cmd.CommandText = "Insert Into  FileKeywords (IndexID, ID,Seq,Keyword) Values (" + IndexID.ToString () + "," + FileID.ToString() + "," + Seq.ToString() + ",'" +
-                              sKeyword.ToString().Replace("'", "''") + "')";
+                              sKeyword.Replace("'", "''") + "')";
             try
             {
                 cmd.CommandType = CommandType.Text;
