@@ -732,7 +732,7 @@ namespace SetTagsNS
                 Common.dMultiLineProportion = Common.ToDouble(sCaptionProportion);
             }
             else cboCaptionProportion.Text = Common.dMultiLineProportion.ToString();
-            // The same rule as above with a default of 10 for the caption proportion.
+            // The same rule as above with a default of 10 for the title proportion.
             if (Common.dTitleProportion == 0d)
             {
                 string sTitleProportion = Common.GetConfig(Common.sEnv, "cboTitleProportion", false);
