@@ -372,9 +372,26 @@ namespace SetTags.Tests
                 for (int i = 0; i < 100 && v.Run(f => v.Get<System.Windows.Forms.Timer>("timer1").Enabled); i++) Thread.Sleep(200);
                 Assert.False(v.Run(f => v.Get<System.Windows.Forms.Timer>("timer1").Enabled));
                 Assert.Equal(new[] { "0", "1", "2", "3" }, Enumerable.Range(0, 4).Select(i => v.Tags(File(i))[0]).ToArray());
+
+                // Numbering the file names in order, run twice on a folder: the second run finds the number already there.
+                string dir = Directory.CreateDirectory(Path.Combine(v.Folder, "numbered")).FullName;
+                CaptionViewer.MakeJpeg(Path.Combine(dir, "pic.jpg"), Color.Gray);
+                Common.SetConfig(Common.sEnv, "chkSequence", "True");
+                Action<Form> settingsOK = null;   // another dialog (Mono reading the renamed path) leaves it for the settings
+                settingsOK = f => { if (f.Text == "Batch Settings") SetTagsForm.Click(f, "cmdOK"); else v.OnDialog = settingsOK; };
+                for (int run = 0; run < 2; run++)
+                {
+                    v.Run(f => { PictureView.LocalFilesToShow = Directory.GetFiles(dir); PictureView.iSeq = 0; f.ShowImage(false); return 0; });
+                    v.OnDialog = settingsOK;
+                    v.Call("cmdBatch_Click", null, EventArgs.Empty);
+                    for (int i = 0; i < 100 && v.Run(f => v.Get<System.Windows.Forms.Timer>("timer1").Enabled); i++) Thread.Sleep(200);
+                }
+                Assert.Equal(new[] { Path.Combine(dir, "0000_pic.jpg") }, Directory.GetFiles(dir));
             }
             finally
             {
+                Common.SetConfig(Common.sEnv, "chkSequence", "False");
+                v.Run(f => { PictureView.LocalFilesToShow = PictureView.LocalFilesToShowLoaded; return 0; });
                 for (int i = 0; i < settings.Length; i += 2) Common.SetConfig(Common.sEnv, settings[i], settings[i] == "rbCaptionNone" || settings[i] == "rbSubCaptionNone" ? "True" : "False");
             }
         }
