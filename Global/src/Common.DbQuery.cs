@@ -771,7 +771,22 @@ namespace Global
             }
         }
 
-        public static DataTable GetFromDB(string connectionString, string queryString, ref string exception)
+        private static void AddValues(System.Data.Common.DbCommand command, object[] values)
+        {
+            for (int i = 0; values != null && i < values.Length; i++)
+            {
+                System.Data.Common.DbParameter p = command.CreateParameter();
+                p.ParameterName = "@p" + i;
+                p.Value = values[i] ?? "";
+                command.Parameters.Add(p);
+            }
+        }
+
+        /// <summary>
+        /// Runs the query and returns its rows, or null with the message in exception. values, if
+        /// any, are bound in order as @p0, @p1 ... (a null as "").
+        /// </summary>
+        public static DataTable GetFromDB(string connectionString, string queryString, ref string exception, params object[] values)
         {
             DataTable dt = new DataTable("Results");
             if (IsVistaConnection(connectionString))
@@ -786,6 +801,7 @@ namespace Global
                         using (VistaDBCommand command = new VistaDBCommand(queryString,
                             LocalConnectionVDB))
                         {
+                            AddValues(command, values);
                             if (command.Connection.State == ConnectionState.Closed) command.Connection.Open();
                             command.CommandTimeout = Common.GetTimeout();
                             using (VistaDBDataReader reader = command.ExecuteReader()) 
@@ -801,6 +817,7 @@ namespace Global
                         using (VistaDBCommand command = new VistaDBCommand(queryString,
                             NetworkConnectionVDB))
                         {
+                            AddValues(command, values);
                             if (command.Connection.State == ConnectionState.Closed) command.Connection.Open();
                             command.CommandTimeout = Common.GetTimeout();
                             command.ExecuteNonQuery();
@@ -830,6 +847,7 @@ namespace Global
                             // This overload opens a connection of its own and closes it on both
                             // success and failure, so the caller's shared connections are not
                             // affected.
+                            AddValues(command, values);
                             command.Connection.Open();
                             command.CommandTimeout = Common.GetTimeout();
                             command.ExecuteNonQuery();

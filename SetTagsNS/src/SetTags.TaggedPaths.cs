@@ -270,7 +270,7 @@ namespace SetTagsNS
                 if (sTags != null)
                 {
                     for (int i = 0; i < sTags.Length; i++)
-                        orList += "URLTags.Tag = @Tag" + i + " or ";
+                        orList += "URLTags.Tag = @p" + i + " or ";
                     // Removes the final " or ". An empty sTags array makes this Substring throw,
                     // which is logged and nothing is added.
                     orList = orList.Substring(0, orList.Length - 4);
@@ -281,7 +281,7 @@ namespace SetTagsNS
                 if (mTag == MailTag.AnyTag) sSQL = "Select Distinct URL.URL from URL Inner Join URLTags On URL.URLID = URLTags.URLID;"; // Get any tagged item
                 if (mTag == MailTag.NoTag) sSQL = "Select Distinct URL.URL, URLTags.Tag from URL Left Outer  Join URLTags On URL.URLID = URLTags.URLID;"; // Get untagged URLs
                 string sErr = "";
-                DataTable dt = GetFromDBTags(Global.Common.sEnvNetwork, sSQL, mTag == MailTag.Tag ? sTags : null, ref sErr);
+                DataTable dt = Global.Common.GetFromDB(Global.Common.sEnvNetwork, sSQL, ref sErr, mTag == MailTag.Tag ? sTags : null);
                 if (sErr != "") throw new ArgumentException("Exception in AddTaggedURLs getting URLs - " + sErr);
                 if (dt == null) return;
                 foreach (DataRow row in dt.Rows)
@@ -303,40 +303,6 @@ namespace SetTagsNS
         }
 
         /// <summary>
-        /// Runs sSQL with sTags[i] as parameter @Tagi on a connection of its own. Like GetFromDB,
-        /// returns null and sets sErr on failure.
-        /// </summary>
-        private static DataTable GetFromDBTags(string sConn, string sSQL, string[] sTags, ref string sErr)
-        {
-            try
-            {
-                using (System.Data.Common.DbConnection conn = Global.Common.IsVistaConnection(sConn)
-                    ? (System.Data.Common.DbConnection)new VistaDB.Provider.VistaDBConnection(sConn) : new System.Data.SqlClient.SqlConnection(sConn))
-                using (System.Data.Common.DbCommand cmd = conn.CreateCommand())
-                {
-                    cmd.CommandText = sSQL;
-                    for (int i = 0; sTags != null && i < sTags.Length; i++)
-                    {
-                        System.Data.Common.DbParameter p = cmd.CreateParameter();
-                        p.ParameterName = "@Tag" + i;
-                        p.Value = sTags[i] ?? "";
-                        cmd.Parameters.Add(p);
-                    }
-                    conn.Open();
-                    DataTable dt = new DataTable("Results");
-                    using (System.Data.Common.DbDataReader reader = cmd.ExecuteReader())
-                        dt.Load(reader);
-                    return dt;
-                }
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message;
-                return null;
-            }
-        }
-
-        /// <summary>
         /// Adds mail entry IDs and then, through AddTaggedURLs2, URLs. An exception in the mail
         /// step skips the URL step as well. A null sTags with MailTag.Tag throws in the loop and is
         /// logged.
@@ -351,14 +317,14 @@ namespace SetTagsNS
                 {
                     string orList = "";
                     for (int i = 0; i < sTags.Length; i++)
-                        orList += "MailTags.Tag = @Tag" + i + " or ";
+                        orList += "MailTags.Tag = @p" + i + " or ";
                     orList = orList.Substring(0, orList.Length - 4);
                     sSQL = "Select Distinct OutlookEntryID from Mail Inner Join MailTags On Mail.MailID = MailTags.MailID where " + orList + ";";
                 }
                 if (mTag == MailTag.AnyTag) sSQL = "Select Distinct OutlookEntryID from Mail Inner Join MailTags On Mail.MailID = MailTags.MailID;"; // Get any tagged mail
                 if (mTag == MailTag.NoTag) sSQL = "Select Distinct OutlookEntryID, Tag from Mail Left Outer  Join MailTags On Mail.MailID = MailTags.MailID;"; // Get untagged mails
                 string sErr = "";
-                DataTable dt = GetFromDBTags(Global.Common.sEnv, sSQL, mTag == MailTag.Tag ? sTags : null, ref sErr);
+                DataTable dt = Global.Common.GetFromDB(Global.Common.sEnv, sSQL, ref sErr, mTag == MailTag.Tag ? sTags : null);
                 if (sErr != "") throw new ArgumentException("Exception in AddTaggedMails getting mails - " + sErr);
                 if (dt != null)
                 {
