@@ -919,7 +919,8 @@ namespace SetTagsNS
                     if (sImage != "")
                         SetStatePartGpBox(true);
 
-                    // From here sImage may be the rendered page rather than the document itself.
+                    // From here sImage may be the rendered page rather than the document itself;
+                    // that page is deleted when the stream closes, on every way out.
                     using (var fs = new FileStream(sImage, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, sExt == ".pdf" ? FileOptions.DeleteOnClose : FileOptions.None))
                     {
                         //
@@ -1021,9 +1022,6 @@ namespace SetTagsNS
                         fs.Close();
                         fs.Dispose();
                     }
-                    // The page rendered from a PDF is deleted once shown; sImage names that
-                    // rendered file here.
-                    if (sExt == ".pdf") File.Delete(sImage);
                 }
 
                 else
