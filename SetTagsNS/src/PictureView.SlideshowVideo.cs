@@ -585,10 +585,6 @@ namespace SetTagsNS
                 ffmpegProcess.Start();
                 // This waits on the ffmpeg process started here before the temp file is used.
                 ffmpegProcess.WaitForExit();
-                while (!ffmpegProcess.HasExited)
-                {
-                    Thread.Sleep(100);
-                }
                 ffmpegProcess.Dispose();
 
                 if (sPdfToolTempFile != "")
