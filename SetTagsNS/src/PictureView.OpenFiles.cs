@@ -41,7 +41,7 @@ namespace SetTagsNS
                     var msg = o.GetLink;
                     // A shortcut whose target is explorer.exe gets the new date only when its
                     // Description resolves to the shown file.
-                    if (string.Equals(System.IO.Path.GetFileName((string)msg.Path), "explorer.exe", StringComparison.OrdinalIgnoreCase) && Common.GetAbsolutePath(msg.Description.Substring(8), sSrcPath) == sFileToUpdate)
+                    if (SetTags.TargetsExplorer((string)msg.Path) && Common.GetAbsolutePath(msg.Description.Substring(8), sSrcPath) == sFileToUpdate)
                     {
                         System.IO.File.SetLastWriteTime(sFile, newModDate);
                         return false;

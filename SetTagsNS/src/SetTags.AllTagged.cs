@@ -55,7 +55,7 @@ namespace SetTagsNS
 									dynamic objShellLink = objFolderItem.GetLink;
 									// Links pointing at explorer.exe carry their real target in
 									// the Description instead of the link path.
-									if (!string.Equals(System.IO.Path.GetFileName((string)objShellLink.Path), "explorer.exe", StringComparison.OrdinalIgnoreCase))  // only links created by SetTags and facet creation tags
+									if (!TargetsExplorer((string)objShellLink.Path))  // only links created by SetTags and facet creation tags
 									{
 										// SLR_UPDATE lets Resolve rewrite the stored target when it
 										// has moved; skipped when bUpdateTarget is false to keep

@@ -107,7 +107,7 @@ namespace SetTagsNS
                                         // target is taken from the link's description instead of
                                         // its path, made absolute relative to the shortcut's own
                                         // folder.
-                                        if (!string.Equals(System.IO.Path.GetFileName((string)p2.Path), "explorer.exe", StringComparison.OrdinalIgnoreCase))
+                                        if (!TargetsExplorer((string)p2.Path))
                                         {
                                             // Resolve is asked to find the current target before
                                             // its path is read, so a moved target can still be

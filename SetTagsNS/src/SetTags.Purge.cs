@@ -100,7 +100,7 @@ namespace SetTagsNS
                             // Shortcuts that launch explorer.exe hold a relative target in their
                             // Description, so Resolve is skipped for them and the path is rebuilt
                             // from the description text.
-                            if (!string.Equals(System.IO.Path.GetFileName((string)linkObject.Path), "explorer.exe", StringComparison.OrdinalIgnoreCase))
+                            if (!TargetsExplorer((string)linkObject.Path))
                             {
                                 // SLR_UPDATE lets the shell rewrite the stored path when the
                                 // target has moved, so the Path read next is the refreshed one.

@@ -766,7 +766,7 @@ namespace SetTagsNS
                     if (shortcut.TargetPath == sTarget) return file;
                      // Folder shortcuts target explorer.exe, so they are matched by the folder's
                      // last name appearing in Description.
-                     if (string.Equals(System.IO.Path.GetFileName(shortcut.TargetPath), "explorer.exe", StringComparison.OrdinalIgnoreCase)) // for folders
+                     if (TargetsExplorer(shortcut.TargetPath)) // for folders
                     {
                         string sBaseDir = System.IO.Path.GetFileName(sTarget);
                         if (shortcut.Description.IndexOf(sBaseDir) != -1) return file;
@@ -795,7 +795,7 @@ namespace SetTagsNS
                     IWshRuntimeLibrary.WshShell wsh = new IWshRuntimeLibrary.WshShell();
                     IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)wsh.CreateShortcut(file);
                     string sFolder = "";
-                    if (!string.Equals(System.IO.Path.GetFileName(shortcut.TargetPath), "explorer.exe", StringComparison.OrdinalIgnoreCase)) sFolder = shortcut.TargetPath; else
+                    if (!TargetsExplorer(shortcut.TargetPath)) sFolder = shortcut.TargetPath; else
                     {
                         string sD = shortcut.Description; // It's a quoted absolute folder path
                         // The first 8 characters of Description are skipped, and the rest is

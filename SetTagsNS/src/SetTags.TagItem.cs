@@ -358,7 +358,7 @@ namespace SetTagsNS
                                     // target in Description. The first 8 characters are a fixed
                                     // prefix before the path, which may be relative to the
                                     // shortcut's folder.
-                                    if (string.Equals(System.IO.Path.GetFileName(shortcut.TargetPath), "explorer.exe", StringComparison.OrdinalIgnoreCase))
+                                    if (TargetsExplorer(shortcut.TargetPath))
                                     {
                                         string sPath = shortcut.Description.Substring(8);    // "/select , for Windows 7
                                         string sFullFile = Common.GetAbsolutePath(sPath, Path.GetDirectoryName(sShortTargFile));

@@ -59,7 +59,7 @@ namespace SetTagsNS
                                             // Only the target file name is compared, ignoring case,
                                             // so casing or drive differences still reach the
                                             // relative path branch.
-                                            if (!string.Equals(Path.GetFileName((string)link.Path), "explorer.exe", StringComparison.OrdinalIgnoreCase))  // Folder shortcuts target explorer.exe
+                                            if (!TargetsExplorer((string)link.Path))  // Folder shortcuts target explorer.exe
                                             {
                                                 if (link.Path == "")
                                                 {
@@ -301,6 +301,13 @@ namespace SetTagsNS
                 Global.Common.LogError("AddTaggedURLs2 Error", ex);
             }
         }
+
+        /// <summary>
+        /// Whether a shortcut targets explorer.exe, as folder and relative-path shortcuts do,
+        /// whatever the case or drive of the stored path.
+        /// </summary>
+        internal static bool TargetsExplorer(string sTarget) =>
+            string.Equals(System.IO.Path.GetFileName(sTarget), "explorer.exe", StringComparison.OrdinalIgnoreCase);
 
         /// <summary>
         /// Adds mail entry IDs and then, through AddTaggedURLs2, URLs. An exception in the mail
