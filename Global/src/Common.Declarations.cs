@@ -346,13 +346,13 @@ namespace Global
                     sFile += "\\CaptionPro\\Restart.bat";
 
                 // The batch file is rewritten on every call, so the path written into it always
-                // follows the folder chosen above.
+                // follows the folder chosen above (for FindAlike, the launcher's own ExeDir).
                 if (File.Exists(sFile))
                     File.Delete(sFile);
 
                 if (CallingProgram == "FindAlike")
                 {
-                    string[] lines = { "taskkill /F /im LaunchFindAlike.exe", @"start """" """ + sOptionsDir + @"\LaunchFindAlike.exe""" };
+                    string[] lines = { "taskkill /F /im LaunchFindAlike.exe", @"start """" """ + ToStringArray(RegistryTools.GetSetting("FindAlike", "ExeDir", sDir))[0] + @"\LaunchFindAlike.exe""" };
                     File.WriteAllLines(sFile, lines);
                 }
                 else
@@ -414,10 +414,9 @@ namespace Global
                     // Backslashes and single quotes in the share name are escaped so they cannot
                     // end the quoted literal in the WQL WHERE clause.
                     string shareNameEscaped = (shareName ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
-                    // This query uses the searcher's default scope, which is the local machine. It
-                    // does not use the remote scope and credentials above, so for a remote
-                    // sMachine the paths come from the local shares.
-                    System.Management.ManagementObjectSearcher oshare = new System.Management.ManagementObjectSearcher("SELECT Path FROM Win32_share WHERE Name = '" + shareNameEscaped + "'");
+                    // The path is looked up on the same machine, with the same credentials, as the
+                    // share.
+                    System.Management.ManagementObjectSearcher oshare = new System.Management.ManagementObjectSearcher(scope, new System.Management.ObjectQuery("SELECT Path FROM Win32_share WHERE Name = '" + shareNameEscaped + "'"));
                     // If several shares match, the last path wins. If none match, path stays
                     // empty.
                     foreach (var o in oshare.Get())

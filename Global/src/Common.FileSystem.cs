@@ -246,6 +246,7 @@ namespace Global
                 }
                 // An error occured
                 string sError = File.ReadAllText(sexepath + @"\Err.txt");
+                File.Delete(sexepath + @"\Err.txt");   // so the next delete does not report this error
                 Exception er1 = new Exception();
                 LogError("Error deleting file", er1, sError + " deleting " + sFilePath, "Error", bShowError);
                 return true;
@@ -581,7 +582,8 @@ namespace Global
                 ManagementScope scope = new ManagementScope(@"\\" + ipaddress + @"\root\cimv2");
                 scope.Options = opts;
                 // Paths marked in use are read before the table is cleared so their flag can be
-                // restored on reinsert.
+                // restored on reinsert; the table is cleared only once the machine has answered.
+                scope.Connect();
                 DataTable dtShares = GetFromDB(ref connection, "Select LocalPath from LocalShares where [Use] = 1",ref sEr);
                 List<string> lShares = new List<string>();
                 foreach (DataRow drs in dtShares.Rows)
@@ -660,6 +662,7 @@ namespace Global
                 }
                 ManagementScope scope = new ManagementScope(@"\\" + ipaddress + @"\root\cimv2");
                 scope.Options = opts;
+                scope.Connect();   // the table is cleared only once the machine has answered
                 SqlCommand cmd = new SqlCommand();
                 cmd.CommandText = "Delete from LocalShares";
                 cmd.Connection = connection;
@@ -786,14 +789,14 @@ namespace Global
             string sUncPath = sFolder;
             foreach (DataRow dr in Shares.Rows)
             {
-                string sPath = dr.Field<string>("LocalPath");
-                // Match is a plain prefix test on the raw string, case-sensitive, and the first
-                // matching row wins.
-                if (sFolder.IndexOf(sPath) == 0)
+                string sPath = dr.Field<string>("LocalPath").TrimEnd('\\');
+                // Match is the share root itself or a folder below it, case-sensitive, and the
+                // first matching row wins.
+                if (sFolder == sPath || sFolder.StartsWith(sPath + @"\"))
                 {
-                    // The +1 drops the separator after the share root: C:\Data\Docs with share
-                    // Data at C:\Data becomes \\machine\Data\Docs.
-                    sUncPath = @"\\" + NetworkMachineName + @"\" + dr.Field<string>("ShareName") + @"\" + sFolder.Substring(sPath.Length + 1);
+                    // The rest after the share root keeps its separator: C:\Data\Docs with share
+                    // Data at C:\Data becomes \\machine\Data\Docs, and C:\Data itself \\machine\Data.
+                    sUncPath = @"\\" + NetworkMachineName + @"\" + dr.Field<string>("ShareName") + sFolder.Substring(sPath.Length);
                     return sUncPath;
                 }
             }

@@ -196,6 +196,7 @@ namespace Global
                     cmd.Connection = sqlConnection;
                     if (sqlConnection.State == ConnectionState.Closed) sqlConnection.Open();
                     result = Convert.ToInt32(cmd.ExecuteScalar());
+                    return true;
                     }
                 catch (Exception ex)
                     {
@@ -308,6 +309,7 @@ namespace Global
                     cmd.CommandType = CommandType.Text;
                     cmd.Connection = sqlConnection;
                     result = Convert.ToInt32(cmd.ExecuteScalar());
+                    return true;
                     }
                 catch (Exception ex)
                     {
@@ -319,9 +321,17 @@ namespace Global
         static public bool RecordInsert(string ConnectionString, string sTable, string sField, object value, string AutoIncField = "", string CounterField = "") // value - new values being inserted (in order of sField string)
             {
             if (IsVistaConnection(ConnectionString))
+                {
+                if (ConnectionString == sEnv)
+                    return RecordInsert(ref LocalConnectionVDB, sTable, sField, value, AutoIncField, CounterField);
                 return RecordInsert(ref NetworkConnectionVDB, sTable, sField, value, AutoIncField, CounterField);
+                }
             else
+                {
+                if (ConnectionString == sEnv)
+                    return RecordInsert(ref Global.Common.LocalConnection, sTable, sField, value, AutoIncField, CounterField);
                 return RecordInsert(ref Global.Common.NetworkConnection, sTable, sField, value, AutoIncField, CounterField);
+                }
         }
         static public bool RecordInsert(ref SqlConnection sqlConnection, string sTable, string sField, object value, string AutoIncField = "", string CounterField = "") // value - new values being inserted (in order of sField string)
             {
@@ -458,7 +468,7 @@ namespace Global
                 }
                 if (newvalue is bool)
                 {
-                    cmd = new System.Data.SqlClient.SqlCommand("Update [" + sTable + "] Set [" + UpdateField + "] = " + Convert.ToBoolean(newvalue).ToString() + " where [" + sField + "] = " + Convert.ToInt32(value).ToString(), SQLConnection);
+                    cmd = new System.Data.SqlClient.SqlCommand("Update [" + sTable + "] Set [" + UpdateField + "] = '" + Convert.ToBoolean(newvalue).ToString() + "' where [" + sField + "] = " + Convert.ToInt32(value).ToString(), SQLConnection);
                 }
             }
             if (value is string)
@@ -477,7 +487,7 @@ namespace Global
                 }
                 if (newvalue is bool)
                 {
-                    cmd = new System.Data.SqlClient.SqlCommand("Update [" + sTable + "] Set [" + UpdateField + "] = " + Convert.ToBoolean(newvalue).ToString() + " where [" + sField + "] = '" + Convert.ToString(value).Replace("'", "''") + "'", SQLConnection);
+                    cmd = new System.Data.SqlClient.SqlCommand("Update [" + sTable + "] Set [" + UpdateField + "] = '" + Convert.ToBoolean(newvalue).ToString() + "' where [" + sField + "] = '" + Convert.ToString(value).Replace("'", "''") + "'", SQLConnection);
                 }
             }
             if (value is DateTime)
@@ -496,7 +506,7 @@ namespace Global
                 }
                 if (newvalue is bool)
                 {
-                    cmd = new System.Data.SqlClient.SqlCommand("Update [" + sTable + "] Set [" + UpdateField + "] = " + Convert.ToBoolean(newvalue).ToString() + " where [" + sField + "] = '" + Convert.ToDateTime(value).ToString("yyyy-MM-dd HH:mm:ss") + "'", SQLConnection);
+                    cmd = new System.Data.SqlClient.SqlCommand("Update [" + sTable + "] Set [" + UpdateField + "] = '" + Convert.ToBoolean(newvalue).ToString() + "' where [" + sField + "] = '" + Convert.ToDateTime(value).ToString("yyyy-MM-dd HH:mm:ss") + "'", SQLConnection);
                 }
             }
             if (value is bool)
@@ -511,11 +521,11 @@ namespace Global
                 }
                 if (newvalue is int)
                 {
-                    cmd = new System.Data.SqlClient.SqlCommand("Update [" + sTable + "] Set [" + UpdateField + "] = " + Convert.ToInt32(newvalue).ToString() + " where [" + sField + "] = " + Convert.ToBoolean(value).ToString() + "", SQLConnection);
+                    cmd = new System.Data.SqlClient.SqlCommand("Update [" + sTable + "] Set [" + UpdateField + "] = " + Convert.ToInt32(newvalue).ToString() + " where [" + sField + "] = '" + Convert.ToBoolean(value).ToString() + "'", SQLConnection);
                 }
                 if (newvalue is bool)
                 {
-                    cmd = new System.Data.SqlClient.SqlCommand("Update [" + sTable + "] Set [" + UpdateField + "] = " + Convert.ToBoolean(newvalue).ToString() + " where [" + sField + "] = " + Convert.ToBoolean(value).ToString(), SQLConnection);
+                    cmd = new System.Data.SqlClient.SqlCommand("Update [" + sTable + "] Set [" + UpdateField + "] = '" + Convert.ToBoolean(newvalue).ToString() + "' where [" + sField + "] = '" + Convert.ToBoolean(value).ToString() + "'", SQLConnection);
                 }
             }
 

@@ -656,6 +656,11 @@ namespace Global
 				}
 
 				VistaDBCommand command = new VistaDBCommand();
+				// Without a value the record sought is one whose field is empty (NULL).
+				if (value == null)
+				{
+					command = new VistaDBCommand("SELECT COUNT(*) from " + sTable + " where " + sField + " IS NULL" + sWhere, sqlConnection);
+				}
 				if (value is int)
 				{
 					command = new VistaDBCommand("SELECT COUNT(*) from " + sTable + " where " + sField + " = " + Convert.ToInt32(value).ToString() + sWhere, sqlConnection);
@@ -705,6 +710,10 @@ namespace Global
 				SqlCommand command = new SqlCommand();
 				command.CommandTimeout = 600;        // set command timeout
 				
+				if (value == null)
+				{
+					command = new SqlCommand("SELECT COUNT(*) from " + sTable + " where " + sField + " IS NULL" + sWhere, sqlConnection);
+				}
 				if (value is int)
 				{
 					command = new SqlCommand("SELECT COUNT(*) from " + sTable + " where " + sField + " = " + Convert.ToInt32(value).ToString() + sWhere, sqlConnection);

@@ -595,38 +595,38 @@ namespace Global
                     
                     {
                         sFile="FindAlike_Load.vdb5";
-                        if (!System.IO.File.Exists(sExeFolder + sFile)) client.DownloadFile("http://downloads.example/FindAlike_Load.vdb5", sExeFolder + sFile);
+                        if (!System.IO.File.Exists(sExeFolder + sFile)) client.DownloadFile("https://downloads.example/FindAlike_Load.vdb5", sExeFolder + sFile);
                         sFile = "Restart.bat";
                         if (!System.IO.File.Exists(sExeFolder + sFile))
-                            client.DownloadFile("http://downloads.example/Restart.bat", sExeFolder + sFile);
+                            client.DownloadFile("https://downloads.example/Restart.bat", sExeFolder + sFile);
                         if (IsSetTags() == false)
                         {
                             sFile = "Caption Pro User Manual.chm";
                             if (System.IO.File.Exists(sExeFolder + "Caption Pro User Manual.chm") == false)
-                                client.DownloadFile("http://downloads.example/Caption Pro User Manual.chm", sExeFolder + sFile);
+                                client.DownloadFile("https://downloads.example/Caption Pro User Manual.chm", sExeFolder + sFile);
 
                             sFile = "Caption Pro User Manual.pdf";
                             if (System.IO.File.Exists(sExeFolder + "Caption Pro User Manual.pdf") == false)
-                                client.DownloadFile("http://downloads.example/Caption Pro User Manual.pdf", sExeFolder + sFile);
+                                client.DownloadFile("https://downloads.example/Caption Pro User Manual.pdf", sExeFolder + sFile);
 
                             sFile = "Caption Pro FAQs.pdf";
                             if (System.IO.File.Exists(sExeFolder + "Caption Pro FAQs.pdf") == false)
-                                client.DownloadFile("http://downloads.example/Caption Pro FAQs.pdf", sExeFolder + sFile);
+                                client.DownloadFile("https://downloads.example/Caption Pro FAQs.pdf", sExeFolder + sFile);
                         }
                         else
 
                         {
                             sFile = "SetTags User Manual.chm";
                             if (System.IO.File.Exists(sExeFolder + "SetTags User Manual.chm") == false)
-                                client.DownloadFile("http://downloads.example/SetTags User Manual.chm", sExeFolder + sFile);
+                                client.DownloadFile("https://downloads.example/SetTags User Manual.chm", sExeFolder + sFile);
 
                             sFile = "SetTags User Manual.pdf";
                             if (System.IO.File.Exists(sExeFolder + "SetTags User Manual.pdf") == false)
-                                client.DownloadFile("http://downloads.example/SetTags User Manual.pdf", sExeFolder + sFile);
+                                client.DownloadFile("https://downloads.example/SetTags User Manual.pdf", sExeFolder + sFile);
                             sFile = "SetTags FAQs.pdf";
 
                             if (System.IO.File.Exists(sExeFolder + "SetTags FAQs.pdf") == false)
-                                client.DownloadFile("http://downloads.example/SetTags FAQs.pdf", sExeFolder + sFile);
+                                client.DownloadFile("https://downloads.example/SetTags FAQs.pdf", sExeFolder + sFile);
                     }
                     
                     }
@@ -634,7 +634,7 @@ namespace Global
             }
                 catch (Exception ex)
             {
-                LogError("Error copying required file from http://downloads.example/" + sFile + ". Check that Internet connection available", ex, "", "Error", true);
+                LogError("Error copying required file from https://downloads.example/" + sFile + ". Check that Internet connection available", ex, "", "Error", true);
                 return true;
             }
             if (File.Exists(sExeFolder + @"\FindAlike_Load.vdb5") == false)

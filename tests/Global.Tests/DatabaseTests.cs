@@ -88,6 +88,14 @@ namespace Global.Tests
             Common.Shares = new DataTable();
             Assert.False(Common.CreateDataset(Common.sEnv, Common.sEnvNetwork));
             Assert.Equal("/srv/photos", Assert.Single(Common.Shares.Select())["LocalPath"]);
+            // A share's own folder is the share; a sibling folder that only starts with its name is not.
+            Assert.Equal(@"\\" + Common.NetworkMachineName + @"\photos", Common.ShowAsShare("/srv/photos"));
+            Assert.Equal("/srv/photos2", Common.ShowAsShare("/srv/photos2"));
+            // An insert through the local connection string lands in the local database; without a
+            // value, RecordExists looks for a row whose field is empty.
+            Assert.True(Common.RecordInsert(Common.sEnv, "LocalShares", "ShareName", "local"));
+            Assert.True(Common.RecordExists(Common.sEnv, "LocalShares", "ShareName", "local"));
+            Assert.False(Common.RecordExists(Common.sEnvNetwork, "LocalShares", "LocalPath", bShowErrScreen: false));
             Assert.Equal("ID", Common.TextRegex.Tables["TextRegex"].PrimaryKey[0].ColumnName);
             Assert.Equal(typeof(int), Common.SourceIndexes.Tables["SourceIndexes"].Columns["ID"].DataType);
         }
