@@ -220,7 +220,7 @@ namespace SetTagsNS
             {
                 Cursor.Current = Cursors.WaitCursor;
                 string sSite = Common.NullToEmpty(Common.AppNameKey.GetValue("DownloadsURL"));
-                if (sSite == "") sSite = "http://downloads.example/";
+                if (sSite == "") sSite = "https://downloads.example/";
                 if (!sSite.EndsWith("/")) sSite += "/";
                 string sProgram = Common.IsSetTags() ? "SetTags" : "CaptionPro";
                 using (WebClient client = new WebClient())

@@ -341,6 +341,9 @@ namespace SetTagsNS
                                         MessageBox.Show("Applying tag in Move operation mode to file(s) in Facet Folder already tagged will remove tag. Select Copy operation mode  from Options Screen");
                                         return;
                                     case "rbCopy":
+                                        // Copy mode tags a file in the facet folder as any other.
+                                        if (!b) b = TagInName(sIn);
+                                        l.Add(sIn);
                                         break;
                                 }
                             }
@@ -867,9 +870,10 @@ namespace SetTagsNS
 
                 if (bStop == true)
                 {
-                    // bStop is reset so the next run does not stop straight away; FileList is left
-                    // unchanged on this path.
+                    // bStop is reset so the next run does not stop straight away; FileList gets
+                    // only the items tagged before the stop, as at the end.
                     bStop = false;
+                    FileList = lProcessedFiles;
 
                     int iErrorStop = Convert.ToInt32(Common.MaxIDFromTable(Common.sEnv, "Errors", "ID"));
 

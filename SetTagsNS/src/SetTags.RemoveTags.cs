@@ -58,10 +58,10 @@ namespace SetTagsNS
                 string sFileNameWOutTags = RemoveTagsFromFileName(sFileToTag, true, true);
                 string sNewNameWOutExt = sFileNameWOutTags;
                 string sExt = "";
-                // Only files are split at the last '.'; a folder keeps its whole name, so the tag
-                // group goes at the end. For example "report.docx" with sTag "!TS!,a,c" gives
-                // "report[!TS!,a,c].docx".
-                if (sFolderToTag == "")                
+                // Only files with an extension are split at the last '.'; a folder or a name
+                // without one keeps its whole name, so the tag group goes at the end. For example
+                // "report.docx" with sTag "!TS!,a,c" gives "report[!TS!,a,c].docx".
+                if (sFolderToTag == "" && Path.HasExtension(sFileNameWOutTags))
                 {
                     sNewNameWOutExt = sFileNameWOutTags.Substring(0, sFileNameWOutTags.LastIndexOf('.'));
                     sExt = sFileNameWOutTags.Substring(sFileNameWOutTags.LastIndexOf('.'));
@@ -614,6 +614,13 @@ namespace SetTagsNS
                             // AddFileNameTags is given the marker plus the remaining tags. If none
                             // remain, the value is just "!TS!," and the name's tags are cleared.
                             bool bNameTags = AddFileNameTags(sFile, "!TS!" + "," + sTags, false, ref sTxtOut, ref sLblOut, ref sNewFileName);
+                            // A failed rename is already logged and counted as skipped; the item
+                            // keeps its name everywhere.
+                            if (bNameTags)
+                            {
+                                if (bShowErrors) Cursor.Current = Cursors.Default;
+                                return;
+                            }
 
                             // The static input list is updated in place so later items in the same
                             // run use the new name.

@@ -280,6 +280,9 @@ namespace SetTagsNS
             // !TS! always leads the tag string. In replace mode this gives "!TS!,a,b," with a
             // trailing comma that is removed later.
             string sTags = "!TS!,";
+            // In non-replace mode the new tags go after the item's current ones, taken once here
+            // so that auto location and time values added on the way are kept.
+            if (!bReplace && txtTags.Text != "") sTags = txtTags.Text.TrimEnd(',') + ",";
             foreach (ListBoxWithToolTip.ListBoxItem tagInCheckList in chkListTags.CheckedItems)
             {
                 string sTag = tagInCheckList.DisplayText; 
@@ -290,9 +293,7 @@ namespace SetTagsNS
                         sTags += sTag + ",";
                     else
                     {
-                        // In non-replace mode sTags is reset to the current text on each loop
-                        // pass, and each new tag goes after it with one comma between.
-                        if (txtTags.Text != "") sTags = txtTags.Text;
+                        // Each new tag goes after the others with one comma between.
                         if (!ExistingTags.Contains(sTag))
                         {
                             sTags = sTags.TrimEnd(',') + "," + sTag + ",";
@@ -436,9 +437,9 @@ namespace SetTagsNS
                 Common.WriteUserLog(sFile, sTags, "Add Selected", "", "", 0);
 
             // The final tag string has no trailing comma. A ",," here means an earlier step
-            // produced an empty tag, and the debugger stops on it.
+            // produced an empty tag, and an attached debugger stops on it.
             if (sTags[sTags.Length - 1] == ',') sTags = sTags.Remove(sTags.Length - 1);
-            if (sTags.IndexOf(",,")!= -1) Debugger.Break();
+            if (sTags.IndexOf(",,")!= -1 && Debugger.IsAttached) Debugger.Break();
 
             // Mail and URL items exist only as database rows. They are tagged in the database
             // (mail also gets Outlook categories) and return before any file renaming or

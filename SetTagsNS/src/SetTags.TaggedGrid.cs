@@ -886,12 +886,13 @@ namespace SetTagsNS
                     bool bAnyNotFolder = false;
                     var pathArray = new System.Collections.Generic.List<string>();
 
-                    // Unlike the single-row branch, every selected row here is treated as a file
-                    // system path. URL and mail rows have no separate handling.
+                    // As in the single-row branch, a URL row is its URL and a mail row its EntryID;
+                    // other rows are file system paths.
                     foreach (DataGridViewRow dr in dgTagged.SelectedRows)
                     {
                         string sPath = dr.Cells[1].Value.ToString() + Path.DirectorySeparatorChar + dr.Cells[2].Value.ToString() + dr.Cells[3].Value.ToString();
                         sPath = sPath.TrimEnd(Path.DirectorySeparatorChar);
+                        if (dr.Cells[5].Value != null) sPath = IsURL(dr.Cells[1].Value.ToString()) ? dr.Cells[1].Value.ToString() : dr.Cells[5].Value.ToString();
                         if (System.IO.Directory.Exists(sPath))
                             sFolderToTag = sPath;
                         else
@@ -899,7 +900,7 @@ namespace SetTagsNS
 
                         pathArray.Add(sPath);
 
-                        string sExistingTags = Common.GetDocTagsFromName(ref sPath, false, true);
+                        string sExistingTags = dr.Cells[5].Value == null ? Common.GetDocTagsFromName(ref sPath, false, true) : IsURL(sPath) ? GetURLTags(sPath) : GetMailTags(sPath);
                         if (sExistingTags != "")
                             bAnyExisting = true;
                     }

@@ -136,10 +136,12 @@ namespace SetTagsNS
                         foreach (string path in paths)
                         {
                             bool valid = true;
+                            // A file's tags are in its path; a URL's or mail's are in the database.
+                            string sTagText = IsFileOrFolder(path) ? path : IsURL(path) ? GetURLTags(path) : GetMailTags(path);
                             foreach (ListBoxItem chkListItem in chkListTags.CheckedItems)
                             {
                                 // For each selected tag, check if checkbox item is in path. If not, it does not meet selection criteria
-                                if (path.IndexOf(chkListItem.DisplayText) == -1)
+                                if (sTagText.IndexOf(chkListItem.DisplayText) == -1)
                                 {
                                     valid = false;
                                     break;

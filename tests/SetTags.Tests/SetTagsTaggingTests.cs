@@ -124,6 +124,14 @@ namespace SetTags.Tests
             Assert.False(File.Exists(Entry(r, "two.txt")));
             Assert.False(File.Exists(Entry(b, "two.txt")));
             Assert.Empty(st.Dialogs);
+            if (mode != "rbCopy") return;
+
+            // In Copy mode a copy in the facet folder, selected with another file, is tagged too.
+            st.Check("G" + mode);
+            Input(Entry(r, "one.txt"), st.NewFile("three.txt"));
+            Common.SetConfig(Common.sEnv, "chkDontShowAgain", "True");
+            st.Call("AddTagsMaster");
+            Assert.True(File.Exists(Entry("G" + mode, "one.txt")));
         }
 
         [Fact]
@@ -150,6 +158,15 @@ namespace SetTags.Tests
             tagged = (List<string>)args[0];
             Assert.EndsWith("m1[!TS!,Green,Red].txt", tagged[0]);
             Assert.EndsWith("m3[!TS!,Red].txt", tagged[1]);
+
+            // Stopped before the next file: only what was tagged comes back.
+            st.Set("bStop", true);
+            args = new object[] { new List<string> { st.NewFile("m4.txt") } };
+            st.Call("AddTagsMultiple", args);
+            Assert.Empty((List<string>)args[0]);
+
+            // A name without an extension takes its tags at the end.
+            Assert.EndsWith("noext[!TS!,Red]", Tag(st.NewFile("noext"), "Red"));
         }
 
         [Fact]
@@ -240,7 +257,7 @@ namespace SetTags.Tests
                 Assert.Equal("Hello tags & pages", SetTagsNS.SetTags.GetURLContent(url, 8000));
                 Assert.Equal("Hello", SetTagsNS.SetTags.GetURLContent(url, 5));
                 // As a URL passed at start or through Tag Web Page is stored.
-                Common.RecordInsert3(Common.sEnvNetwork, "URL", "URL", url, "DateLoaded", DateTime.Now, "Text", SetTagsNS.SetTags.GetURLContent(url, 8000));
+                Assert.True(Common.RecordInsert3(Common.sEnvNetwork, "URL", "URL", url, "DateLoaded", DateTime.Now, "Text", SetTagsNS.SetTags.GetURLContent(url, 8000)));
                 st.Call("SetDGTagged", new[] { url }, true, false);
                 Assert.Equal(1, st.Run(f => st.Get<DataGridView>("dgTagged").Rows.Count));
 
@@ -283,6 +300,10 @@ namespace SetTags.Tests
             string[] either = Selected(false, "Red", "Green");
             Assert.Contains("ENTRY1", either);
             Assert.Contains("ENTRY2", either);
+            Tag("ENTRY2", "Green", "Red");
+            string[] both = Selected(true, "Red", "Green");
+            Assert.Contains("ENTRY2", both);
+            Assert.DoesNotContain("ENTRY1", both);
 
             // Several at once, with no cloud folder notice, as mails lie in no folder.
             st.Check("Blue");
@@ -292,6 +313,16 @@ namespace SetTags.Tests
             Assert.DoesNotContain(st.Dialogs, d => d.StartsWith("Not in a cloud folder"));
             Assert.Equal("!TS!,Blue", st.Call("GetMailTags", "ENTRY1"));
             Assert.Equal("!TS!,Blue", st.Call("GetMailTags", "ENTRY2"));
+
+            // Both mail rows of the grid at once.
+            st.Call("AddMailMessagesToGrid", new object[] { new[] { "ENTRY1", "ENTRY2" } });
+            st.Check("Plum");
+            st.Run(f => { foreach (DataGridViewRow row in st.Get<DataGridView>("dgTagged").Rows) row.Selected = true; });
+            st.Answers.Enqueue(DialogResult.Yes);   // add to the 2 items selected
+            st.Answers.Enqueue(DialogResult.No);    // Append
+            st.Call("AddTagToSelected");
+            Assert.Equal("!TS!,Blue,Plum", st.Call("GetMailTags", "ENTRY1"));
+            Assert.Equal("!TS!,Blue,Plum", st.Call("GetMailTags", "ENTRY2"));
         }
 
         [Fact]
@@ -316,6 +347,13 @@ namespace SetTags.Tests
             st.Call("DeleteSelectedTagsSingle", args);
             files[0] = (string)args[1];
             Assert.EndsWith("s1[!TS!,Lime].txt", files[0]);
+
+            // A rename that fails (here a path over 255 characters) leaves the item's name in the
+            // input list.
+            string deep = st.NewFile(Path.Combine(new string('d', 240), "long[!TS!,Lime,Navy].txt"));
+            Input(deep);
+            st.Call("DeleteSelectedTagsSingle", deep, "", false);
+            Assert.Equal(deep, SetTagsNS.SetTags.InputFiles[0]);
 
             // Show Tagged, then Refresh after a tagged file is deleted (a clean machine has no mail store yet).
             st.Check("Lime");
@@ -410,6 +448,18 @@ namespace SetTags.Tests
 
             // The month tag from the date taken, and a tag listed after it, as two tags.
             Assert.EndsWith("photo[!TS!,2001-02 (Feb),beach].jpg", Tag(jpg, Common.AutoTimeTag, "beach"));
+
+            // Appended, the month tag and a tag listed after it follow the tags the photo has.
+            string bay = st.NewFile("bay.jpg");
+            File.WriteAllBytes(bay, ExifJpeg("2002:03:04 05:06:07"));
+            bay = Tag(bay, "beach");
+            st.Check(Common.AutoTimeTag, "sea");
+            Input(bay);
+            st.Set("bAppend", true);
+            object[] args = { bay, "", false };
+            st.Call("AddTagSingle", args);
+            st.Set("bAppend", false);
+            Assert.EndsWith("bay[!TS!,beach,2002-03 (Mar),sea].jpg", (string)args[1]);
         }
 
         [Fact]
