@@ -101,14 +101,22 @@ namespace SetTags.Tests
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
             {
-                if (f == main || !f.Visible || !f.Modal) continue;
-                FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                string s = f.Text + ": " + (text?.GetValue(f) ?? "");
-                lock (dialogs) dialogs.Add(s);
-                Action<Form> take = Interlocked.Exchange(ref onDialog, null);
-                if (take != null) f.Invoke(take, f);
-                DialogResult r = take != null ? DialogResult.OK : answer(s);
-                f.BeginInvoke(new Action(() => f.DialogResult = r));
+                // One answered on an earlier tick but not closed yet is left alone.
+                if (f == main || !f.Visible || !f.Modal || f.DialogResult != DialogResult.None) continue;
+                try
+                {
+                    FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                    string s = f.Text + ": " + (text?.GetValue(f) ?? "");
+                    lock (dialogs) dialogs.Add(s);
+                    Action<Form> take = Interlocked.Exchange(ref onDialog, null);
+                    if (take != null) f.Invoke(take, f);
+                    DialogResult r = take != null ? DialogResult.OK : answer(s);
+                    f.Invoke(new Action(() => f.DialogResult = r));
+                }
+                catch (InvalidOperationException)
+                {
+                    // closed in the meantime
+                }
             }
         }
 
