@@ -99,26 +99,32 @@ namespace SetTags.Tests
         /// </summary>
         public static void AnswerDialogs(Form main, List<string> dialogs, ref Action<Form> onDialog, Func<string, DialogResult> answer)
         {
-            foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+            lock (Answered)
             {
-                // One answered on an earlier tick but not closed yet is left alone.
-                if (f == main || !f.Visible || !f.Modal || f.DialogResult != DialogResult.None) continue;
-                try
+                Answered.RemoveWhere(x => !x.Visible);   // closed since, so it may be shown again
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
                 {
-                    FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                    string s = f.Text + ": " + (text?.GetValue(f) ?? "");
-                    lock (dialogs) dialogs.Add(s);
-                    Action<Form> take = Interlocked.Exchange(ref onDialog, null);
-                    if (take != null) f.Invoke(take, f);
-                    DialogResult r = take != null ? DialogResult.OK : answer(s);
-                    f.Invoke(new Action(() => f.DialogResult = r));
-                }
-                catch (InvalidOperationException)
-                {
-                    // closed in the meantime
+                    // One answered on an earlier tick but not closed yet is left alone.
+                    if (f == main || !f.Visible || !f.Modal || !Answered.Add(f)) continue;
+                    try
+                    {
+                        FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                        string s = f.Text + ": " + (text?.GetValue(f) ?? "");
+                        lock (dialogs) dialogs.Add(s);
+                        Action<Form> take = Interlocked.Exchange(ref onDialog, null);
+                        if (take != null) f.Invoke(take, f);
+                        DialogResult r = take != null ? DialogResult.OK : answer(s);
+                        f.BeginInvoke(new Action(() => f.DialogResult = r));
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // closed in the meantime
+                    }
                 }
             }
         }
+
+        private static readonly HashSet<Form> Answered = new HashSet<Form>();
 
         /// <summary>Clicks the named button of a dialog.</summary>
         public static void Click(Form dialog, string button) => ((Button)dialog.Controls.Find(button, true)[0]).PerformClick();
