@@ -753,8 +753,7 @@ namespace Global
                     {
                         logger.Debug("Folderpath element "+i.ToString() + "  = " + folders[i]);
                         Microsoft.Office.Interop.Outlook.Folders subFolders = folder.Folders;
-                        // A lookup that throws is skipped and the walk continues from the current
-                        // folder, so the result can be a parent of the requested folder.
+                        // A step that is not found (null or a throw) ends the walk with null.
                         try
                         {
                             folder = subFolders[folders[i]]
@@ -766,9 +765,10 @@ namespace Global
                                 return null;
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
-                            // Ignore errors, try next folder
+                            LogError("Error Getting Email folder", ex, "FolderPath = " + folderPath, "Error", false);
+                            return null;
                         }
                     }
                 }

@@ -288,6 +288,9 @@ namespace SetTags.Tests
                 cmd.ExecuteNonQuery();
                 cmd.Parameters["@E"].Value = "ENTRY2";
                 cmd.ExecuteNonQuery();
+                cmd.Parameters["@E"].Value = "ENTRY3";
+                cmd.Parameters["@F"].Value = @"\\Mailbox\Inbox\Old";
+                cmd.ExecuteNonQuery();
             }
 
             st.Call("AddMailMessagesToGrid", new object[] { new[] { "ENTRY1" } });
@@ -323,6 +326,15 @@ namespace SetTags.Tests
             st.Call("AddTagToSelected");
             Assert.Equal("!TS!,Blue,Plum", st.Call("GetMailTags", "ENTRY1"));
             Assert.Equal("!TS!,Blue,Plum", st.Call("GetMailTags", "ENTRY2"));
+
+            // A mail whose recorded folder has gone from its store is reported, not categorised
+            // in the folder above it.
+            string inbox = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Outlook", "Mailbox", "Inbox");
+            Directory.CreateDirectory(inbox);
+            File.WriteAllText(Path.Combine(inbox, "ENTRY3.item"), "Subject: Moved\r\n\r\nBody");
+            st.Dialogs.Clear();
+            Tag("ENTRY3", "Red");
+            Assert.Contains(st.Dialogs, d => d.Contains("Mail message not found"));
         }
 
         [Fact]
