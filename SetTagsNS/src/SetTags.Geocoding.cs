@@ -792,10 +792,9 @@ namespace SetTagsNS
 							// bSearchOptionSet is false. After that, the stored so is reused.
 							if (!bSearchOptionSet)
 							{
-								// Both counts are the number of files found, with a floor of
-								// zero.
-								int iTotAllFiles = Math.Max(Directory.GetFiles(sFolder, "*.*", SearchOption.AllDirectories).Length, 0);
-								int iTotTopFiles = Math.Max(Directory.GetFiles(sFolder, "*.*", SearchOption.TopDirectoryOnly).Length, 0);
+								// Both counts are the number of files found.
+								int iTotAllFiles = Directory.GetFiles(sFolder, "*.*", SearchOption.AllDirectories).Length;
+								int iTotTopFiles = Directory.GetFiles(sFolder, "*.*", SearchOption.TopDirectoryOnly).Length;
 								Cursor.Current = Cursors.Default;
 								DialogResult ans = MessageBox.Show("Delete selected tags  from  " + iTotAllFiles.ToString() + " files Selected folder and sub-folders (Yes) or " + iTotTopFiles.ToString() + " in Selected folder only (No) or Cancel?", "Delete from sub-folders?",
 									 MessageBoxButtons.YesNoCancel);
